@@ -1,0 +1,11 @@
+using Microsoft.AspNetCore.Mvc.RazorPages;
+
+namespace Infinity.Server.Pages
+{
+    public class ConfigViewModel : PageModel
+    {
+        public void OnGet()
+        {
+        }
+    }
+}

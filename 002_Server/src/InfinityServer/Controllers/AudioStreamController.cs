@@ -1,0 +1,41 @@
+using Infinity.Server.Services.Audio;
+using Microsoft.AspNetCore.Mvc;
+using System.Collections.Concurrent;
+
+
+namespace Infinity.Server.Controllers;
+
+[Route("audio")]
+[ApiController]
+public class AudioStreamController : ControllerBase
+{
+    readonly ConcurrentDictionary<int, LivewireAudioReceiver> receivers = [];
+
+    [HttpGet("stream")]
+    public async Task StreamAudio(int channel)
+    {
+        HttpContext.Response.ContentType = "audio/wav";
+        var audioReceiver = new LivewireAudioReceiver(channel);
+        if (!receivers.TryAdd(channel, audioReceiver))
+        {
+            await HttpContext.Response.WriteAsync("Channel is already being streamed.");
+            return;
+        }
+
+        audioReceiver.AudioReceived += async (int ChannelNumber, byte[] Data) =>
+        {
+            await HttpContext.Response.Body.WriteAsync(Data);
+            await HttpContext.Response.Body.FlushAsync();
+        };
+
+        audioReceiver.Start();
+
+        HttpContext.RequestAborted.Register(() =>
+        {
+            audioReceiver.Stop();
+            receivers.TryRemove(channel, out _);
+        });
+
+        await Task.Delay(Timeout.Infinite, HttpContext.RequestAborted);
+    }
+}

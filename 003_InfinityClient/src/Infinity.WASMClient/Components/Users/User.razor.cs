@@ -1,0 +1,11 @@
+using Infinity.Shared.Dtos;
+using Microsoft.AspNetCore.Components;
+using Infinity.Client.Components.Basic;
+using Infinity.Client.Repositories.Basic;
+using System.Text.Json.Serialization;
+
+namespace Infinity.Client.Components.Users;
+
+public partial class User : ItemBase, IDtoRenderer<Infinity.Shared.Dtos.User>
+{
+}

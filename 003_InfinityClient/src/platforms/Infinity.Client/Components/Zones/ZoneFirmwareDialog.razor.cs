@@ -1,0 +1,142 @@
+using Infinity.Client.Components.Dialogs;
+using Infinity.Shared;
+using Infinity.Shared.Dtos;
+using Infinity.Shared.Helpers;
+using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Rendering;
+using Microsoft.Extensions.Localization;
+using Microsoft.Extensions.Logging;
+using Infinity.Client.Services;
+using Infinity.Client.ResourceFiles;
+
+namespace Infinity.Client.Components.Zones;
+
+public class ZoneFirmwareDialog : ComponentBase
+{
+    [Inject] private DataService dataService { get; set; } = null!;
+    [Inject] private StateService stateService { get; set; } = null!;
+    [Inject] private ApiService apiService { get; set; } = null!;
+    [Inject] IStringLocalizer<Resource> localizer { get; set; } = null!;
+
+    [Parameter] public Zone? Data { get; set; }
+    [Parameter] public IDataObject? SelectedImage { get; set; }
+
+    protected override void BuildRenderTree(RenderTreeBuilder builder)
+    {
+        builder.OpenElement(0, "div");
+        builder.AddAttribute(1, "class", "w-[800px] h-[600px]");
+        builder.OpenComponent<EditDialog>(2);
+        builder.AddComponentParameter(3, "Class", "w-full h-full");
+        builder.AddComponentParameter(4, "Title", "Zone Firmware");
+        builder.AddComponentParameter(5, "OnCancelClick", EventCallback.Factory.Create<Task>(this, new Action(OnCancelClick)));
+        builder.AddComponentParameter(6, "OnUpdateClick", EventCallback.Factory.Create<Task>(this, new Func<Task>(OnUpdateClick)));
+        builder.AddAttribute(7, "ChildContent", (RenderFragment)(childBuilder =>
+        {
+            childBuilder.OpenComponent<EditZoneFirmwareDialog>(8);
+            childBuilder.AddComponentParameter(9, "SelectedImage", SelectedImage);
+            childBuilder.AddComponentParameter(10, "SelectedImageChanged", EventCallback.Factory.Create<IDataObject>(this, new Action<IDataObject>(value => SelectedImage = value)));
+            childBuilder.CloseComponent();
+        }));
+        builder.CloseComponent();
+        builder.CloseElement();
+    }
+
+    private void OnCancelClick()
+    {
+    }
+
+    private async Task OnUpdateClick()
+    {
+        if (stateService.IsSetFirmwareSelected)
+        {
+            await UpdateFirmware();
+        }
+        else
+        {
+            await UpdateContainer();
+        }
+    }
+
+    private async Task UpdateContainer()
+    {
+        if (Data is not null)
+        {
+            if (SelectedImage is DockerImage dockerImage)
+            {
+                var commands = new List<ApiCommand>();
+
+                foreach (var zoneMember in Data.Id == "ALL" ? dataService.Data.Intercoms.Where(x => string.IsNullOrEmpty(x.SceneId)).Select(x => new ZoneMember { CommandString = CommandStrings.INTERCOM, MemberId = x.Id }).ToList() : Data.Members.Where(x => x.CommandString == CommandStrings.INTERCOM).ToList())
+                {
+                    var intercom = dataService.Data.Intercoms.GetIntercom(zoneMember.MemberId);
+                    if (intercom is not null)
+                    {
+                        if (intercom.Type == (int)IntercomType.FSII_DockerHost || intercom.Type == (int)IntercomType.FSII_DockerClient)
+                        {
+                            if (intercom.DockerImageId != dockerImage.ImageID)
+                            {
+                                commands.Add(ApiCommandHelpers.Intercom(ApiCommand.Create(), intercom.Id).Update().AddParameter("DockerImageId", dockerImage.ImageID));
+                            }
+                        }
+                    }
+                }
+
+                await apiService.SendCommandAsync(commands);
+            }
+        }
+    }
+
+    private async Task UpdateFirmware()
+    {
+        if (Data is not null)
+        {
+            if (stateService.SelectedFirmware is Firmware firmware)
+            {
+                var commands = new List<ApiCommand>();
+
+                var members = new List<ZoneMember>();
+                if (Data.Id == "ALL")
+                {
+                    members.AddRange(dataService.Data.Intercoms.Select(x => new ZoneMember { CommandString = CommandStrings.INTERCOM, MemberId = x.Id }));
+                    members.AddRange(dataService.Data.ExpansionPanels.Select(x => new ZoneMember { CommandString = CommandStrings.EXPANSIONPANEL, MemberId = x.Id }));
+                }
+                else
+                {
+                    members.AddRange(Data.Members.Where(x => x.CommandString == CommandStrings.INTERCOM || x.CommandString == CommandStrings.EXPANSIONPANEL).ToList());
+                }
+
+                foreach (var zoneMember in members)
+                {
+                    switch (zoneMember.CommandString)
+                    {
+                        case CommandStrings.INTERCOM:
+                            var intercom = dataService.Data.Intercoms.GetIntercom(zoneMember.MemberId);
+                            var allowableIntercomTypes = firmware.IsBeltpack ? new[] { (int)IntercomType.Beltstation } : new[] { (int)IntercomType.Basestation, (int)IntercomType.FZeusBasestation, (int)IntercomType.IHold };
+
+                            if (intercom is not null && allowableIntercomTypes.Contains(intercom.Type))
+                            {
+                                commands.Add(ApiCommandHelpers.System(ApiCommand.Create(), "SETFIRMWARE").AddParameters("Intercom", intercom.Id, "VERSION", firmware?.Version));
+                            }
+                            break;
+
+                        case CommandStrings.EXPANSIONPANEL:
+                            var expansionPanel = dataService.Data.ExpansionPanels.GetExpansionPanel(zoneMember.MemberId);
+                            var allowableExpansionPanelTypes = firmware.IsBeltpack ? new[] { (int)ExpansionPanelType.Expander } : new[] { (int)ExpansionPanelType.Remote };
+
+                            if (expansionPanel is not null && allowableExpansionPanelTypes.Contains(expansionPanel.Type))
+                            {
+                                commands.Add(ApiCommandHelpers.System(ApiCommand.Create(), "SETFIRMWARE").AddParameters("ExpansionPanel", expansionPanel.Id, "VERSION", firmware?.Version));
+                            }
+                            break;
+                    }
+                }
+
+                (Data.Id == "ALL" ? dataService.Data.ExpansionPanels.Select(x => new ZoneMember { CommandString = CommandStrings.EXPANSIONPANEL, MemberId = x.Id }).ToList() : Data.Members.Where(x => x.CommandString == CommandStrings.EXPANSIONPANEL).ToList()).ForEach(x =>
+                {
+                    commands.Add(ApiCommandHelpers.System(ApiCommand.Create(), "SETFIRMWARE").AddParameters("ExpansionPanel", x.MemberId, "VERSION", firmware?.Version));
+                });
+
+                await apiService.SendCommandAsync(commands);
+            }
+        }
+    }
+}

@@ -1,0 +1,6 @@
+namespace Infinity.Shared.Dtos;
+
+public interface IZoneMember : ICommandStringMappable
+{
+    string Id { get; set; }
+}

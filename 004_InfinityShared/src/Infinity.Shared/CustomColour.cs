@@ -1,0 +1,9 @@
+using System.Text.Json.Serialization;
+
+namespace Infinity.Shared
+{
+    internal class CustomColour
+    {
+
+    }
+}

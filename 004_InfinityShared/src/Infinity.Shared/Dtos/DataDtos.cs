@@ -1,0 +1,10 @@
+#pragma warning disable
+
+using System.Text.Json.Serialization;
+
+namespace Infinity.Shared.Dtos;
+
+[JsonSerializable(typeof(Data))]
+public partial class DataSourceGen : JsonSerializerContext
+{
+}

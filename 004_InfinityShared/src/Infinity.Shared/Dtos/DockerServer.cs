@@ -1,0 +1,34 @@
+using System.Text.Json.Serialization;
+using Infinity.Shared.Dtos.Attributes;
+using Infinity.Shared.Interfaces;
+
+namespace Infinity.Shared.Dtos;
+
+public class DockerServerList : List<DockerServer>, ICommandStringMappable
+{
+    [JsonIgnore]
+    [Ignore]
+    public CommandStrings CommandString => CommandStrings.PartyLine;
+
+    public DockerServer GetDockerServer(string id)
+    {
+        return this.FirstOrDefault(x => x.Id == id);
+    }
+}
+
+public class DockerServer(ICommand? command) : DataObjectBase(command), ICommandStringMappable, INamed
+{
+    public DockerServer() : this(null)
+    {
+    }
+
+    [JsonIgnore]
+    [Ignore]
+    public new CommandStrings CommandString => CommandStrings.DockerService;
+
+    public string? Host { get; set; }
+
+    public int? BaseHttpPort { get; set; }
+    public int? BaseLwrpPort { get; set; }
+    public int? BaseRtccPort { get; set; }
+}

@@ -1,0 +1,8 @@
+namespace Infinity.Shared.Dtos;
+
+
+
+internal interface IChannel
+{
+    int? Channel { get; set; }
+}

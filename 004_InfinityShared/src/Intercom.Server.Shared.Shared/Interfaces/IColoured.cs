@@ -1,0 +1,67 @@
+namespace Infinity.Shared.Dtos;
+public interface IColoured
+{
+    string BackgroundColour { get; set; }
+    string ForegroundColour { get; set; }
+}
+
+public enum KeyTypes
+{
+    Unknown,
+    Intercom,
+    Source,
+    Group,
+    Ifb,
+    PartyLine,
+    VirtualPort,
+    OnAir
+}
+
+public enum RendererDeviceTypes
+{
+    Intercom,
+    ExpansionPanel
+}
+
+public enum RendererCUTypes
+{
+    None,
+    Group,
+    PartyLine,
+    VirtualPort,
+    Ifb,
+    Destination
+}
+
+
+public enum GpiPinStates
+{
+    Unknown = 0,
+    Low = 1,
+    High = 2,
+}
+
+public enum GpoPinStates
+{
+    Unknown = 0,
+    Low = 1,
+    High = 2,
+}
+
+public enum RoleTL
+{
+
+    Disabled = 0,
+    Manual = 1,
+    Auto = 2,
+    Force = 3,
+
+}
+
+public enum DeviceStatus
+{
+    Online,
+    Offline,
+    InvalidFirmware,
+    InvalidCredentials
+}

@@ -1,0 +1,5 @@
+namespace Infinity.Shared.Dtos;
+public interface IHasFirmware
+{
+    bool IsFirmwareValid { get; set; }
+}

@@ -1,0 +1,6 @@
+namespace Infinity.Shared.Dtos;
+
+public interface INamed
+{
+    string Name { get; set; }
+}

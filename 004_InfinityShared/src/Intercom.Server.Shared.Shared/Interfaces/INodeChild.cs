@@ -1,0 +1,6 @@
+namespace Infinity.Shared.Dtos;
+
+public interface INodeChild
+{
+    string Node { get; set; }
+}

@@ -1,0 +1,5 @@
+namespace Infinity.Shared.Dtos;
+public interface IRenderer
+{
+    int RenderBudget { get; set; }
+}

@@ -1,0 +1,5 @@
+namespace Infinity.Shared.Dtos;
+public interface ITyped
+{
+    int Type { get; set; }
+}

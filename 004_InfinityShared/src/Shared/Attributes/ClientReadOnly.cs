@@ -1,0 +1,10 @@
+namespace Infinity.Shared.Dtos.Attributes
+{
+    /// <summary>
+    /// Class ClientReadOnly.
+    /// </summary>
+    /// <seealso cref="Attribute" />
+    [AttributeUsage(AttributeTargets.All)]
+    internal class ClientReadOnly : Attribute
+    { }
+}

@@ -1,0 +1,10 @@
+namespace Infinity.Shared.Dtos.Attributes
+{
+    /// <summary>
+    /// Class Required.
+    /// </summary>
+    /// <seealso cref="Attribute" />
+    [AttributeUsage(AttributeTargets.All)]
+    public class Required : Attribute
+    { }
+}
