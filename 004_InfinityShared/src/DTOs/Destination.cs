@@ -2,7 +2,6 @@ using System.Net;
 using System.Text.Json.Serialization;
 using Infinity.Shared.Dtos.Attributes;
 using Infinity.Shared.Helpers;
-using Infinity.Shared.Interfaces;
 
 namespace Infinity.Shared.Dtos;
 
@@ -17,7 +16,7 @@ public class DestinationList : List<Destination>, ICommandStringMappable
         return this.Where(x => x.SapEnabled).ToList();
     }
 
-    public Destination? GetDestination(string id, string scene)
+    public Destination? GetDestination(string id, string scene = null)
     {
         return this.FirstOrDefault(x => x.Id == id && x.SceneId == scene);
     }
@@ -32,7 +31,7 @@ public class DestinationList : List<Destination>, ICommandStringMappable
         return this.FirstOrDefault(x => x.Node == nodeId && x.Index == index && x.SceneId == sceneId);
     }
 
-    public Destination? GetDestinationByChannelOnly(int? channelNumber, string sceneId)
+    public Destination? GetDestinationByChannelOnly(int? channelNumber, string sceneId = null)
     {
         return this.FirstOrDefault(x => x.Channel == channelNumber && x.SceneId == sceneId);
     }

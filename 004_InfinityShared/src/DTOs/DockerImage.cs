@@ -1,6 +1,5 @@
 using System.Text.Json.Serialization;
 using Infinity.Shared.Dtos.Attributes;
-using Infinity.Shared.Interfaces;
 
 namespace Infinity.Shared.Dtos;
 

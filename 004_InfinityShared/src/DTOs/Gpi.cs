@@ -1,6 +1,5 @@
 using System.Text.Json.Serialization;
 using Infinity.Shared.Dtos.Attributes;
-using Infinity.Shared.Interfaces;
 
 namespace Infinity.Shared.Dtos;
 
@@ -10,7 +9,7 @@ public class GpiFixedFunctionList : List<GpiFixedFunction>, ICommandStringMappab
     [Ignore]
     public CommandStrings CommandString => CommandStrings.GpiFixedFunction;
 
-    public GpiFixedFunction GetGpiFixedFunction(string intercomId, string function, string sceneId)
+    public GpiFixedFunction GetGpiFixedFunction(string intercomId, string function, string sceneId = null)
     {
         return this.Where(x => x.IntercomId == intercomId && x.Function == function && x.SceneId == sceneId).FirstOrDefault();
     }

@@ -40,7 +40,7 @@ public class GpiFunctionList : List<GpiFunction>, ICommandStringMappable
 	/// </summary>
 	/// <param name="id">Identifies the intercom</param>
 	/// <param name="scene">Identifies the scene</param>
-	public IEnumerable<GpiFunction> GetGpiFunctionsByIntercomId(string id, string scene) => this.Where(x => x.IntercomId == id && x.SceneId == scene);
+	public IEnumerable<GpiFunction> GetGpiFunctionsByIntercomId(string id, string scene = null) => this.Where(x => x.IntercomId == id && x.SceneId == scene);
 
 	/// <summary>
 	/// Returns a list of gpi function with the specified paramters.

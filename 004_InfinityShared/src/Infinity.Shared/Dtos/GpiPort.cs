@@ -16,7 +16,7 @@ public class GpiPortList : List<GpiPort>, ICommandStringMappable
 	/// </summary>
 	/// <param name="id">Identifies the GpiPort</param>
 	/// <param name="scene">Identifies the scene if scenes are in use</param>
-	public GpiPort GetGpiPort(string id, string scene) => this.FirstOrDefault(x => x.Id == id && x.SceneId == scene);
+	public GpiPort GetGpiPort(string id, string scene = null) => this.FirstOrDefault(x => x.Id == id && x.SceneId == scene);
 
 	/// <summary>
 	/// Returns a list of GpiPorts associated with the specified node id. 

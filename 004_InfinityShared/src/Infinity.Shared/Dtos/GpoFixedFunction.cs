@@ -17,7 +17,7 @@ public class GpoFixedFunctionList : List<GpoFixedFunction>, ICommandStringMappab
 	/// <param name="intercomId">Identifies the intercom the function belongs to</param>
 	/// <param name="function">Identifies the Fixed Function value</param>
 	/// <param name="sceneId">Identifies the scene</param>
-	public GpoFixedFunction GetGpoFixedFunction(string intercomId, string function, string sceneId) => this.Where(x => x.IntercomId == intercomId && x.Function == function && x.SceneId == sceneId).FirstOrDefault();
+	public GpoFixedFunction GetGpoFixedFunction(string intercomId, string function, string sceneId = null) => this.Where(x => x.IntercomId == intercomId && x.Function == function && x.SceneId == sceneId).FirstOrDefault();
 }
 
 public class GpoFixedFunction : DataObjectBase, ICommandStringMappable, ISceneMember

@@ -31,7 +31,7 @@ public class GpoFunctionList : List<GpoFunction>, ICommandStringMappable
 	/// </summary>
 	/// <param name="id">Identifies the intercom</param>
 	/// <param name="scene">Identifies the scene</param>
-	public IEnumerable<GpoFunction> GetGpoFunctionsByIntercomId(string id, string scene) => this.Where(x => x.IntercomId == id && x.SceneId == scene);
+	public IEnumerable<GpoFunction> GetGpoFunctionsByIntercomId(string id, string scene = null) => this.Where(x => x.IntercomId == id && x.SceneId == scene);
 
 	/// <summary>
 	/// Returns a list of gpo function with the specified paramters.

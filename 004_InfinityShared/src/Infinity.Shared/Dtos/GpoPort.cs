@@ -16,7 +16,7 @@ public class GpoPortList : List<GpoPort>, ICommandStringMappable
 	/// </summary>
 	/// <param name="id">Identifies the GpoPort</param>
 	/// <param name="scene">Identifies the scene</param>
-	public GpoPort GetGpoPort(string id, string scene) => this.FirstOrDefault(x => x.Id == id && x.SceneId == scene);
+	public GpoPort GetGpoPort(string id, string scene = null) => this.FirstOrDefault(x => x.Id == id && x.SceneId == scene);
 
 	/// <summary>
 	/// Returns a list of GpoPorts associated with the specified node id

@@ -16,7 +16,7 @@ public class GroupList : List<Group>, ICommandStringMappable
 	/// </summary>
 	/// <param name="id">Identifies the Group</param>
 	/// <param name="scene">Identifies the scene</param>
-	public Group GetGroup(string id, string scene) => this.FirstOrDefault(x => x.Id == id && x.SceneId == scene);
+	public Group GetGroup(string id, string scene = null) => this.FirstOrDefault(x => x.Id == id && x.SceneId == scene);
 
 	/// <summary>
 	/// Returns true if the id exists

@@ -16,7 +16,7 @@ public class IfbList : List<Ifb>, ICommandStringMappable
 	/// </summary>
 	/// <param name="id">Identifies the Ifb</param>
 	/// <param name="scene">Identifies the scene</param>
-	public Ifb GetIfb(string id, string scene) => this.FirstOrDefault(x => x.Id == id && x.SceneId == scene);
+	public Ifb GetIfb(string id, string scene = null) => this.FirstOrDefault(x => x.Id == id && x.SceneId == scene);
 
 	/// <summary>
 	/// Returns true if the id exists

@@ -17,7 +17,7 @@ public class IntercomList : List<Intercom>, ICommandStringMappable
 	/// </summary>
 	/// <param name="id">Identifies the Intercom</param>
 	/// <param name="scene">Identifies the scene</param>
-	public Intercom GetIntercom(string id, string scene) => this.FirstOrDefault(x => x.Id == id && x.SceneId == scene);
+	public Intercom GetIntercom(string id, string scene = null) => this.FirstOrDefault(x => x.Id == id && x.SceneId == scene);
 
 	/// <summary>
 	/// Returns raw/bone intercoms.

@@ -65,6 +65,14 @@ namespace Infinity.Shared.Helpers
             apiCommand.Parameters.AddOrUpdate(key4.ToUpper(), value4!);
             return apiCommand;
         }
+        public static ApiCommand AddParameters(this ApiCommand apiCommand, params (string key, object value)[] parameters)
+        {
+            foreach (var (key, value) in parameters)
+            {
+                apiCommand.AddParameter(key, value);
+            }
+            return apiCommand;
+        }
         public static ApiCommand AddParameters(this ApiCommand apiCommand, Dictionary<string, object> parameters)
         {
             apiCommand.Parameters ??= [];
@@ -331,7 +339,7 @@ namespace Infinity.Shared.Helpers
         {
             return apiCommand.Command(CommandStrings.Lwrp);
         }
-        public static ApiCommand Lwrp(this ApiCommand apiCommand, string ipAddress, int? port)
+        public static ApiCommand Lwrp(this ApiCommand apiCommand, string ipAddress, int? port = null)
         {
             return apiCommand.Command(CommandStrings.Lwrp).ID(ipAddress).AddParameter("Port", port);
         }
@@ -400,7 +408,7 @@ namespace Infinity.Shared.Helpers
         {
             return apiCommand.Operator(CommandOperators.Remove).AddParameter("SCENEID", sceneId);
         }
-        public static ApiCommand IsTransactionCommand(this ApiCommand apiCommand, bool isTransaction)
+        public static ApiCommand IsTransactionCommand(this ApiCommand apiCommand, bool isTransaction = true)
         {
             apiCommand.IsTransactionCommand = isTransaction;
             return apiCommand;

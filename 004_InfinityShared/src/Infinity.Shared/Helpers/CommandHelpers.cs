@@ -2,19 +2,19 @@ using System;
 
 namespace Infinity.Shared.Helpers
 {
-    public class CommandHelpers
+    public static class CommandHelpers
     {
-        public static string CommandStringToString(CommandStrings commandString)
+        public static string CommandStringToString(this CommandStrings commandString)
         {
             return commandString.ToString().ToUpper();
         }
 
-        public static CommandStrings StringToCommandString(string command)
+        public static CommandStrings StringToCommandString(this string command)
         {
             return (CommandStrings)Enum.Parse(typeof(CommandStrings), command, true);
         }
 
-        public static string OperatorToString(CommandOperators commandOperator)
+        public static string OperatorToString(this CommandOperators commandOperator)
         {
             return commandOperator switch
             {
@@ -31,7 +31,7 @@ namespace Infinity.Shared.Helpers
             };
         }
 
-        public static CommandOperators StringToCommandOperators(string commandOperator)
+        public static CommandOperators StringToCommandOperators(this string commandOperator)
         {
             return commandOperator switch
             {

@@ -189,6 +189,14 @@ namespace Infinity.Shared.DockerInfo
         public RuntimeConfig Runc { get; set; } = new RuntimeConfig();
     }
     
+    public class Commit
+    {
+        [JsonPropertyName("id")]
+        public string Id { get; set; }
+        [JsonPropertyName("expected")]
+        public string Expected { get; set; }
+    }
+
     public class Swarm
     {
         [JsonPropertyName("nodeID")]

@@ -1,4 +1,3 @@
-using Infinity.Shared.Dtos.Converters;
 using Infinity.Shared.Tools;
 using Serilog;
 using Serilog.Events;

@@ -19,12 +19,12 @@ namespace Infinity.Shared.Dtos
         /// <param name="id">The id.</param>
         /// <param name="scene">The scene.</param>
         /// <returns>Source.</returns>
-        public Source? GetSource(string id, string scene)
+        public Source? GetSource(string id, string scene = null)
         {
             return this.FirstOrDefault(x => x.Id == id && x.SceneId == scene);
         }
 
-        public Source? MatchSource(int? channelNumber, string name, string sceneId)
+        public Source? MatchSource(int? channelNumber, string name, string sceneId = null)
         {
             return this.FirstOrDefault(x => x.Channel == channelNumber && x.Name == name && x.SceneId == sceneId);
         }
@@ -34,12 +34,12 @@ namespace Infinity.Shared.Dtos
             return this.FirstOrDefault(x => x.Node == nodeId && x.Index == index && x.SceneId == sceneId);
         }
 
-        public Source? MatchSourceByChannelOnly(int? channelNumber, string sceneId)
+        public Source? MatchSourceByChannelOnly(int? channelNumber, string sceneId = null)
         {
             return this.FirstOrDefault(x => x.Channel == channelNumber  && x.SceneId == sceneId);
         }
 
-        public Source? MatchSourceByMulticastAddressOnly(string multicastAddress, string sceneId)
+        public Source? MatchSourceByMulticastAddressOnly(string multicastAddress, string sceneId = null)
         {
             return this.FirstOrDefault(x => x.MulticastAddress == multicastAddress && x.SceneId == sceneId);
         }
@@ -49,7 +49,7 @@ namespace Infinity.Shared.Dtos
             return this.FirstOrDefault(x => x.Channel == channelNumber && x.IsTemp && string.IsNullOrEmpty(x.SceneId));
         }
 
-        public Source? MatchTempSourceByMulticastAddressOnly(string multicastAddress, string sceneId)
+        public Source? MatchTempSourceByMulticastAddressOnly(string multicastAddress, string sceneId = null)
         {
             return this.FirstOrDefault(x => x.IsTemp && x.MulticastAddress == multicastAddress && x.SceneId == sceneId);
         }

@@ -18,7 +18,7 @@ namespace Infinity.Shared.Dtos
         /// </summary>
         /// <param name="id">The identifier.</param>
         /// <returns>VirtualPort.</returns>
-        public VirtualPort? GetVirtualPort(string id, string scene)
+        public VirtualPort? GetVirtualPort(string id, string scene = null)
         {
             return this.FirstOrDefault(x => x.Id == id && x.SceneId == scene);
         }
