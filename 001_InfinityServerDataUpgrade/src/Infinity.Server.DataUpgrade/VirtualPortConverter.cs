@@ -1,5 +1,4 @@
 using Infinity.Shared.Dtos;
-using Infinity.Shared.SharedModels;
 using Infinity.Shared.Virtual;
 using Serilog;
 using System;

@@ -14,8 +14,8 @@ namespace Infinity.Server.DataUpgrade
             returnKey.ForegroundColour = key.ForegroundColour;
             returnKey.IsManual = key.IsManual.StringToBoolean();
             returnKey.SceneId = DataMigrator.Nullify(key.Scene);
-            returnKey.T = key.T == null ? RoleTL.Passive : (RoleTL)Enum.Parse(typeof(RoleTL), key.T);
-            returnKey.L = key.L == null ? RoleTL.Passive : (RoleTL)Enum.Parse(typeof(RoleTL), key.L);
+            returnKey.T = key.T == null ? RoleTL.Disabled : (RoleTL)Enum.Parse(typeof(RoleTL), key.T);
+            returnKey.L = key.L == null ? RoleTL.Disabled : (RoleTL)Enum.Parse(typeof(RoleTL), key.L);
             returnKey.LastSceneAction = key.LastSceneAction;
             returnKey.ActiveIso = key.ActiveISO.StringToBoolean();
             returnKey.AssignmentId = key.AssignmentID;
@@ -39,10 +39,10 @@ namespace Infinity.Server.DataUpgrade
                     keyType = KeyTypes.Group;
                     break;
                 case "PARTY":
-                    keyType = KeyTypes.Partyline;
+                    keyType = KeyTypes.PartyLine;
                     break;
                 case "IFB":
-                    keyType = KeyTypes.IFB;
+                    keyType = KeyTypes.Ifb;
                     break;
                 case "INTERCOM":
                     keyType = KeyTypes.Intercom;

@@ -18,8 +18,8 @@ namespace Infinity.Server.DataUpgrade
             returnPartyLine.Intercoms = CalculateIntercoms(partyLine);
             returnPartyLine.IsManual = partyLine.IsManual.StringToBoolean();
             returnPartyLine.SceneId = DataMigrator.Nullify(partyLine.Scene);
-            returnPartyLine.T = RoleTL.Passive;
-            returnPartyLine.L = RoleTL.Passive;
+            returnPartyLine.T = RoleTL.Disabled;
+            returnPartyLine.L = RoleTL.Disabled;
             returnPartyLine.LastSceneAction = partyLine.LastSceneAction;
             returnPartyLine.Name = partyLine.Name;
             returnPartyLine.Sources = partyLine.Sources;

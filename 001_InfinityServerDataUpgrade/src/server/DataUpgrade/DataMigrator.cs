@@ -1,5 +1,3 @@
-using Infinity.Server.DataUpgrade.Converters;
-using Infinity.Server.DataUpgrade.Readers;
 using Infinity.Shared;
 using Infinity.Shared.Dtos;
 using OldDto = Infinity.Server.DataUpgrade.Dtos;
@@ -119,26 +117,26 @@ namespace Infinity.Server.DataUpgrade
                     IsManual = false
                 };
 
-                newZone.Members.AddRange(ConvertToZoneMembers(CommandStrings.SetDestinationZone, zone.Destinations));
-                newZone.Members.AddRange(ConvertToZoneMembers(CommandStrings.SetExpansionZone, zone.Expansions));
-                newZone.Members.AddRange(ConvertToZoneMembers(CommandStrings.SetGPIOrphan, zone.GPIs));
-                newZone.Members.AddRange(ConvertToZoneMembers(CommandStrings.SetGPOOrphan, zone.GPOs));
-                newZone.Members.AddRange(ConvertToZoneMembers(CommandStrings.SetGroupZone, zone.Groups));
-                newZone.Members.AddRange(ConvertToZoneMembers(CommandStrings.SetIfbZone, zone.IFBs));
-                newZone.Members.AddRange(ConvertToZoneMembers(CommandStrings.SetIntercomZone, zone.Intercoms));
-                newZone.Members.AddRange(ConvertToZoneMembers(CommandStrings.SetNodeZone, zone.Nodes));
-                newZone.Members.AddRange(ConvertToZoneMembers(CommandStrings.SetPartyZone, zone.PartyLines));
-                newZone.Members.AddRange(ConvertToZoneMembers(CommandStrings.SetSceneZone, zone.Scenes));
-                newZone.Members.AddRange(ConvertToZoneMembers(CommandStrings.SetSourceZone, zone.Sources));
-                newZone.Members.AddRange(ConvertToZoneMembers(CommandStrings.SetVirtualPortZone, zone.VirtualPorts));
-                newZone.Members.AddRange(ConvertToZoneMembers(CommandStrings.SetZoneInZone, zone.Zones));
+                newZone.Members.AddRange(ConvertToZoneMembers(CommandStrings.Destination, zone.Destinations));
+                newZone.Members.AddRange(ConvertToZoneMembers(CommandStrings.ExpansionPanel, zone.Expansions));
+                newZone.Members.AddRange(ConvertToZoneMembers(CommandStrings.GpiPort, zone.GPIs));
+                newZone.Members.AddRange(ConvertToZoneMembers(CommandStrings.GpoPort, zone.GPOs));
+                newZone.Members.AddRange(ConvertToZoneMembers(CommandStrings.Group, zone.Groups));
+                newZone.Members.AddRange(ConvertToZoneMembers(CommandStrings.Ifb, zone.IFBs));
+                newZone.Members.AddRange(ConvertToZoneMembers(CommandStrings.Intercom, zone.Intercoms));
+                newZone.Members.AddRange(ConvertToZoneMembers(CommandStrings.Node, zone.Nodes));
+                newZone.Members.AddRange(ConvertToZoneMembers(CommandStrings.PartyLine, zone.PartyLines));
+                newZone.Members.AddRange(ConvertToZoneMembers(CommandStrings.Scene, zone.Scenes));
+                newZone.Members.AddRange(ConvertToZoneMembers(CommandStrings.Source, zone.Sources));
+                newZone.Members.AddRange(ConvertToZoneMembers(CommandStrings.VirtualPort, zone.VirtualPorts));
+                newZone.Members.AddRange(ConvertToZoneMembers(CommandStrings.Zone, zone.Zones));
                 zone.Users?.ForEach(user =>
                 {
                     if (user.MemberType == "USER" && user.Permission == "1" && newDatabase.Users.GetUser(user.ID) != null)
                     {
                         newZone.Members.Add(new Shared.Dtos.ZoneMember()
                         {
-                            CommandString = CommandStrings.SetUserInZone,
+                            CommandString = CommandStrings.User,
                             MemberId = user.ID
                         });
                     }

@@ -55,7 +55,7 @@ public enum RoleTL
     Manual = 1,
     Auto = 2,
     Force = 3,
-
+    Listen = 4,
 }
 
 public enum DeviceStatus

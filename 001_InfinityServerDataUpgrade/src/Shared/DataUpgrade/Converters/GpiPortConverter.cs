@@ -33,7 +33,7 @@ public static class GpiPortConverter
         {
             "H" => GpiPinStates.High,
             "L" => GpiPinStates.Low,
-            _ => GpiPinStates.Off
+            _ => GpiPinStates.Unknown
         };
     }
 }

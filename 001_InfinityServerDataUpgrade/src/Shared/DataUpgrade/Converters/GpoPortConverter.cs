@@ -32,7 +32,7 @@ public static class GpoPortConverter
         {
             "H" => GpoPinStates.High,
             "L" => GpoPinStates.Low,
-            _ => GpoPinStates.Off
+            _ => GpoPinStates.Unknown
         };
     }
 }
