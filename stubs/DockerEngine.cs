@@ -1,0 +1,3 @@
+// placeholder
+namespace Infinity.Stubs;
+public static class DockerEngine { public static Task RunAsync(Options o, CancellationToken s) => Task.CompletedTask; }
