@@ -1,5 +1,6 @@
 // Plain stand-ins for hosts that can't be had here (a Livewire device, a Docker Engine, an identity provider).
 // One verb per host; see README.md "Stand-ins" for the command lines.
+using System.Runtime.InteropServices;
 using Infinity.Stubs;
 
 if (args.Length == 0 || args[0] is not ("panel" or "node" or "docker" or "idp"))
@@ -10,7 +11,8 @@ if (args.Length == 0 || args[0] is not ("panel" or "node" or "docker" or "idp"))
 
 var options = Options.Parse(args.Skip(1));
 using var stop = new CancellationTokenSource();
-Console.CancelKeyPress += (_, e) => { e.Cancel = true; stop.Cancel(); };
+using var interrupt = PosixSignalRegistration.Create(PosixSignal.SIGINT, signal => { signal.Cancel = true; stop.Cancel(); });
+using var terminate = PosixSignalRegistration.Create(PosixSignal.SIGTERM, signal => { signal.Cancel = true; stop.Cancel(); });
 
 switch (args[0])
 {
