@@ -26,15 +26,17 @@ public static class PanelApi
 
 		app.Use(async (context, next) =>
 		{
-			state.Write($"HTTP {context.Request.Method} {context.Request.Path}");
 			if (context.Request.Headers.Authorization.ToString() != "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes($"{user}:{state.Password}")))
 			{
 				context.Response.StatusCode = StatusCodes.Status401Unauthorized;
 				context.Response.Headers.WWWAuthenticate = "Basic realm=\"panel\"";
-				return;
+			}
+			else
+			{
+				await next(context);
 			}
 
-			await next(context);
+			state.Write($"HTTP {context.Request.Method} {context.Request.Path} -> {context.Response.StatusCode}");
 		});
 
 		app.MapGet("/api/s", () => Json(state, () => state.Api.ToJsonString()));
