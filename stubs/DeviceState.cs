@@ -87,6 +87,18 @@ public class DeviceState
 		Label = Api["main"]?["label"]?.GetValue<string>() ?? Label;
 	}
 
+	/// <summary>Takes the id and label LWRP's SET gives; a panel's API carries them in main.</summary>
+	public void Rename(string id, string label)
+	{
+		Id = id;
+		Label = label;
+		if (Api["main"] is JsonObject main)
+		{
+			main["id"] = id;
+			main["label"] = label;
+		}
+	}
+
 	public void Write(string line)
 	{
 		string entry = $"{DateTime.UtcNow:O} {line}";

@@ -134,8 +134,7 @@ public partial class LwrpServer(DeviceState state)
 						break;
 					}
 
-					state.Id = values.GetValueOrDefault("ID", state.Id);
-					state.Label = values.GetValueOrDefault("LABEL", state.Label);
+					state.Rename(values.GetValueOrDefault("ID", state.Id), values.GetValueOrDefault("LABEL", state.Label));
 					answers.Add(($"SET ID:{state.Id} LABEL:\"{state.Label}\"", values.Count > 0));
 					break;
 				case "IP":
