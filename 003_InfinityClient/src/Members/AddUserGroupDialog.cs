@@ -1,11 +1,9 @@
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Forms;
-using Infinity.Client.Components.Toolbar;
 using Infinity.Client.Components.Buttons;
 using Infinity.Client.Services;
 using Infinity.Shared;
 using Infinity.Shared.Dtos;
-using Infinity.Shared.Dtos.Settings;
 using Infinity.Shared.Helpers;
 using Infinity.Client.ResourceFiles;
 using Microsoft.Extensions.Localization;
@@ -19,7 +17,7 @@ public class AddUserGroupDialog : ComponentBase
     [Inject] StateService stateService { get; set; }
     [Inject] IStringLocalizer<Resource> localizer { get; set; }  
     [Inject] ApiService apiService { get; set; }
-    private UserGroup UserGroup = new UserGroup() { Id = Data.GenerateId(), IsManual = true};
+    private Shared.Dtos.UserGroup UserGroup = new Shared.Dtos.UserGroup() { Id = Data.GenerateId(), IsManual = true};
 
     protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)
     {

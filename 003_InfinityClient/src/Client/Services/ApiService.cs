@@ -327,7 +327,7 @@ namespace Infinity.Client.Services
                         await HubConnection.SendAsync("PerformCommand", command, 0);
                         StateChanged();
 
-                        if (stateService.FilterSelectedZone is not null && command.CommandOperator == CommandOperators.Normal)
+                        if (stateService.FilterSelectedZone is not null && command.CommandOperator == CommandOperators.Add)
                             foreach (var item in stateService.FilterSelectedZone.OfType<Zone>())
                                 await SendCommandAsync(ApiCommand.Create().Zone(item.Id).Adopt(command.CommandString.ToString(), command.Id));
                     }

@@ -1,7 +1,5 @@
 using Microsoft.JSInterop;
 using Infinity.Client.Components;
-using static Infinity.Shared.CommandStrings;
-using static Infinity.Shared.CommandOperators;
 using Infinity.Shared.Dtos;
 using Infinity.Shared.Helpers;
 using Infinity.Shared;
@@ -69,7 +67,7 @@ namespace Infinity.Client.Services
             }       
         }
 
-        public async Task Dropped(IDataObject? dropZone)
+        public async Task Dropped(IDataObject? dropZone = null)
         {
             if (!this.IsHandled)
             {
@@ -126,7 +124,7 @@ namespace Infinity.Client.Services
 
         private async Task SystemTabDropItemOnBackground(CommandStrings commandString, string cuId, string itemName, string itemId)
         {
-            if (userService.CheckAccess(commandString, Delete ) == true)
+            if (userService.CheckAccess(commandString, CommandOperators.Remove ) == true)
             {
                 await apiService.SendCommandAsync(ApiCommandHelpers.ID(ApiCommandHelpers.CommandString(ApiCommand.Create(), commandString), cuId) 
                     .Release(itemName, itemId));
@@ -325,7 +323,7 @@ namespace Infinity.Client.Services
                         break;
                     case KeyTypes.TalkListen:
                         newKey.L = RoleTL.Talk;
-                        newKey.T = RoleTL.None;
+                        newKey.T = RoleTL.Disabled;
                         break;
                     case KeyTypes.Listen:
                         newKey.L = RoleTL.Talk;

@@ -21,14 +21,14 @@ namespace Infinity.Client.Components.Destinations
         [Inject] private IStringLocalizer<Resource> localizer { get; set; } = default!;
 
         [Parameter] 
-        public Destination? Data { get; set; }
+        public Shared.Dtos.Destination? Data { get; set; }
 
         [Parameter]
         public IDataObject? SelectedSapSource { get; set; }
 
         protected override void OnInitialized()
         {
-            Data = new Destination()
+            Data = new Shared.Dtos.Destination()
             {
                 Id = Infinity.Shared.Dtos.Data.GenerateId(),
                 Enabled = true,

@@ -18,7 +18,7 @@ namespace Infinity.Client.Components.Destinations
         private IStringLocalizer<ResourceFiles.Resource> localizer { get; set; }
 
         [Parameter]
-        public Destination Data { get; set; }
+        public Shared.Dtos.Destination Data { get; set; }
 
         private const string C_IN_STRING = "c=IN IP4";
 

@@ -18,7 +18,7 @@ public partial class ContainerAdvancedDialog : IDisposable
 	[Inject] private DialogService dialogService { get; set; } = default!;
 	[Inject] private HttpClient Http { get; set; } = default!;
 
-	[Parameter] public Intercom? Data { get; set; }
+	[Parameter] public Shared.Dtos.Intercom? Data { get; set; }
 	[Parameter] public IDataObject? SelectedImage { get; set; }
 	[Parameter] public int? SelectedCPU { get; set; } = -1;
 	[Parameter] public string HostId { get; set; } = default!;
@@ -29,10 +29,10 @@ public partial class ContainerAdvancedDialog : IDisposable
 	private JsonDocument? infoDocument;
 	private DockerInfo? dockerInfo;
 
-	private List<DockerImage> images = new List<DockerImage>();
+	private List<Shared.Dtos.DockerImage> images = new List<Shared.Dtos.DockerImage>();
 
 	private Dictionary<string, DockerIntercomCoreList?>? intercomCoreList;
-	private Dictionary<int, List<Intercom>> intercomsByCore = new Dictionary<int, List<Intercom>>();
+	private Dictionary<int, List<Shared.Dtos.Intercom>> intercomsByCore = new Dictionary<int, List<Shared.Dtos.Intercom>>();
 	private Dictionary<int, int> containersByCore = new Dictionary<int, int>();
 
 	private bool isFirstRun = true;
@@ -46,7 +46,7 @@ public partial class ContainerAdvancedDialog : IDisposable
 	{
 		if (!IsEdit)
 		{
-			if (SelectedImage is DockerImage di)
+			if (SelectedImage is Shared.Dtos.DockerImage di)
 			{
 				ContainerSelectionState.SelectedDockerImageId = di.ImageID;
 			}
@@ -106,7 +106,7 @@ public partial class ContainerAdvancedDialog : IDisposable
 			intercomsByCore.Clear();
 			for (int i = -1; i < dockerInfo.Ncpu; i++)
 			{
-				intercomsByCore.Add(i, new List<Intercom>());
+				intercomsByCore.Add(i, new List<Shared.Dtos.Intercom>());
 				containersByCore.Add(i, 0);
 			}
 		}
@@ -139,7 +139,7 @@ public partial class ContainerAdvancedDialog : IDisposable
 						}
 					}
 
-					Intercom newIntercom = new Intercom
+					Shared.Dtos.Intercom newIntercom = new Shared.Dtos.Intercom
 					{
 						Id = intercomId,
 						Name = item.Value.IntercomName ?? item.Value.ContainerName,
@@ -198,7 +198,7 @@ public partial class ContainerAdvancedDialog : IDisposable
 
 		if (response.IsSuccessStatusCode)
 		{
-			images = (await response.Content.ReadFromJsonAsync<List<DockerImage>>())?
+			images = (await response.Content.ReadFromJsonAsync<List<Shared.Dtos.DockerImage>>())?
 				.Where(x => x.Repository is not null
 				            && x.Repository.Split('/').LastOrDefault()?.Equals("intercom",
 					            StringComparison.OrdinalIgnoreCase) == true)

@@ -6,14 +6,13 @@ using Microsoft.AspNetCore.Components;
 using Infinity.Shared;
 using Infinity.Shared.Dtos;
 using Infinity.Shared.Helpers;
-using Infinity.Client.Helpers;
 
 namespace Infinity.Client.Components.Devices;
 
 public partial class EditIntercomDialog
 {
     [Parameter]
-    public Intercom Data { get; set; }
+    public Shared.Dtos.Intercom Data { get; set; }
 
     private void OnCancelClick()
     {
@@ -29,7 +28,7 @@ public partial class EditIntercomDialog
     {
         if (Data != null)
         {
-            Intercom originalIntercom = dataService.Data.Intercoms.GetIntercom(Data.Id, Data.SceneId);
+            Shared.Dtos.Intercom originalIntercom = dataService.Data.Intercoms.GetIntercom(Data.Id, Data.SceneId);
             if (originalIntercom != null)
             {
                 IEnumerable<string> removedExpansions = originalIntercom.ExpansionPanels.Where(x => !Data.ExpansionPanels.Contains(x));
@@ -48,7 +47,7 @@ public partial class EditIntercomDialog
                 {
                     foreach (string newExpansion in newExpansionPanels)
                     {
-                        ExpansionPanel expansionPanel = dataService.Data.ExpansionPanels.GetExpansionPanel(newExpansion);
+                        Shared.Dtos.ExpansionPanel expansionPanel = dataService.Data.ExpansionPanels.GetExpansionPanel(newExpansion);
                         if (expansionPanel != null)
                         {
                             bool isAbove = expansionPanel.IsAbove;
@@ -67,7 +66,7 @@ public partial class EditIntercomDialog
                 }
                 foreach (string id in Data.ExpansionPanels)
                 {
-                    ExpansionPanel expansionPanel = dataService.Data.ExpansionPanels.GetExpansionPanel(id);
+                    Shared.Dtos.ExpansionPanel expansionPanel = dataService.Data.ExpansionPanels.GetExpansionPanel(id);
                     if (expansionPanel != null)
                     {
                         await apiService.SendCommandAsync(
@@ -94,7 +93,7 @@ public partial class EditIntercomDialog
                     }
                 }
                 await apiService.SendCommandAsync(command);
-                Firmware firmware = stateService.SelectedFirmware as Firmware;
+                Shared.Dtos.Firmware firmware = stateService.SelectedFirmware as Shared.Dtos.Firmware;
                 if (Data.Firmware != firmware?.Version)
                 {
                     await apiService.SendCommandAsync(

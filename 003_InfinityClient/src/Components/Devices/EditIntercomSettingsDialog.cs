@@ -18,7 +18,7 @@ public class EditIntercomSettingsDialog : ComponentBase
     private const string InputClass = "w-full text-dashboard-input";
 
     [Parameter]
-    public Intercom Data { get; set; }
+    public Shared.Dtos.Intercom Data { get; set; }
 
     [Parameter]
     public string backgroundColour { get; set; }

@@ -15,7 +15,7 @@ namespace Infinity.Client.Components.Devices;
 public class EditNodeDialog : ComponentBase
 {
     [Parameter]
-    public Node Data { get; set; } = null!;
+    public Shared.Dtos.Node Data { get; set; } = null!;
 
     [Inject]
     private ApiService apiService { get; set; } = null!;

@@ -166,7 +166,7 @@ namespace Infinity.Client.Components.GpoPorts
                             DataId = "gpoPortsAssign",
                             Action = (IDataObject x) =>
                             {
-                                dialogService.ShowDialog(typeof(Components.GpoPorts.AssignDialog), "Data", stateService.SelectedGpoPin!);
+                                dialogService.ShowDialog(typeof(Components.AssignDialog), "Data", stateService.SelectedGpoPin!);
                             }
                         },
                         new() {
@@ -221,7 +221,7 @@ namespace Infinity.Client.Components.GpoPorts
                     address = expansionPanel.IpAddress ?? string.Empty;
                     port = expansionPanel.WebPort;
                 }
-                else if (device is WebLink webLink)
+                else if (device is Shared.Dtos.WebLink webLink)
                 {
                     address = webLink.Address;
                 }

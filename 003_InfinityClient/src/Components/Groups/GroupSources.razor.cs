@@ -35,7 +35,7 @@ namespace Infinity.Client.Components.Groups
 
         protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
-            var group = (Group)Data;
+            var group = (Shared.Dtos.Group)Data;
             builder.OpenElement(0, "div");
             builder.AddAttribute(1, "data-type", "groupSources");
             builder.AddAttribute(2, "data-id", group?.Id);

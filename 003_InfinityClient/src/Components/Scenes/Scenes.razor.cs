@@ -24,7 +24,7 @@ namespace Infinity.Client.Components.Scenes
         [Parameter]
         public bool ShowGlobalButtons { get; set; } = true;
         [Parameter]
-        public EventCallback<IDataObject> SelectedItemChanged { get; set; } = null!;
+        public EventCallback<IDataObject> SelectedItemChanged { get; set; }
 
         private async Task OnSelectedSceneChanged(IDataObject item)
         {

@@ -46,7 +46,7 @@ namespace Infinity.Client.Components.Scenes
 
         private async Task SelectSceneClick()
         {
-            if (SelectedScene is Scene scene)
+            if (SelectedScene is Shared.Dtos.Scene scene)
             {
                 await apiService.SetScene(scene);
             }

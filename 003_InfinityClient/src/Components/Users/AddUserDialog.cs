@@ -126,7 +126,7 @@ if(!IsNewUser() && this.User.IsLockedOut) {
         }
 
         [Inject] Microsoft.Extensions.Localization.IStringLocalizer<Resource> localizer { get; set; }
-        [Parameter] public User User { get; set; } = new Infinity.Shared.Dtos.User();
+        [Parameter] public Shared.Dtos.User User { get; set; } = new Infinity.Shared.Dtos.User();
         [Inject] ApiService apiService { get; set; }
         
         private bool isUserBlocked { get; set; }

@@ -1,13 +1,9 @@
 using System;
 using System.Linq.Expressions;
 using Infinity.Client.Components.Dialogs;
-using Infinity.Client.Components.Items;
-using Infinity.Client.Components.Navigation;
 using Infinity.Client.Services;
-using Infinity.Client.Toolbars;
 using Infinity.Shared;
 using Infinity.Shared.Dtos;
-using Infinity.Shared.Geometry;
 using Infinity.Shared.Helpers;
 using Microsoft.AspNetCore.Components;
 

@@ -7,7 +7,6 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.Extensions.Localization;
 using System.ComponentModel.DataAnnotations;
-using static Infinity.Client.Components.Dialogs.OptionsDialog;
 
 namespace Infinity.Client.Components.Zones
 {
@@ -104,7 +103,7 @@ namespace Infinity.Client.Components.Zones
             builder.CloseElement();
 
             // options for the selected zone
-            var selectedZones = SelectedItems?.OfType<Zone>().ToList();
+            var selectedZones = SelectedItems?.OfType<Shared.Dtos.Zone>().ToList();
             if (selectedZones != null && selectedZones.Count == 1 && selectedZones[0].Id != "ALL")
             {
                 var (used, total) = GetZoneRendererCapacity();
@@ -189,7 +188,7 @@ namespace Infinity.Client.Components.Zones
 
         private async Task BindRenderersButtonClick()
         {
-            var zone = SelectedItems?.OfType<Zone>().FirstOrDefault();
+            var zone = SelectedItems?.OfType<Shared.Dtos.Zone>().FirstOrDefault();
             if (zone != null)
             {
                 await apiService.SendCommandAsync(ApiCommandHelpers.Zone(ApiCommand.Create(), zone.Id).Update().AddParameter("BindsRenderers", !zone.BindsRenderers));
@@ -205,7 +204,7 @@ namespace Infinity.Client.Components.Zones
             }
 
             var
-                zoneDevices = zone.Members.Where(x => x.CommandString == CommandStrings.mod || x.CommandString == CommandStrings.exp);
+                zoneDevices = zone.Members.Where(x => x.CommandString == CommandStrings.Intercom || x.CommandString == CommandStrings.ExpansionPanel);
             if (zoneDevices is null || !zoneDevices.Any()) return null; // Exit early if zone devices are empty
 
 
@@ -236,7 +235,7 @@ namespace Infinity.Client.Components.Zones
         {
             int total = 0;
             int max = 0;
-            var zones = SelectedItems?.OfType<Zone>().ToList();
+            var zones = SelectedItems?.OfType<Shared.Dtos.Zone>().ToList();
             if (zones is not null) if (zones.Count == 1)
             {
                 var renderables = GetRenderableDevices(zones.First().Id);
@@ -270,7 +269,7 @@ namespace Infinity.Client.Components.Zones
         {
             if (SelectedItems is not null) if (SelectedItems.Count == 1)
                 {
-                    if (SelectedItems.First() is Zone zone)
+                    if (SelectedItems.First() is Shared.Dtos.Zone zone)
                     {
                         await apiService.SendCommandAsync(ApiCommandHelpers.Zone(ApiCommand.Create()).Update(zone));
                     }
@@ -326,7 +325,7 @@ namespace Infinity.Client.Components.Zones
             contextButtons = new Dictionary<Type, List<ContextButton>>()
             {
                 {
-                    typeof(Zone),
+                    typeof(Shared.Dtos.Zone),
                     [
                         editButton,
                         new ContextButton()
@@ -360,7 +359,7 @@ namespace Infinity.Client.Components.Zones
                             },
                             Action = x =>
                             {
-                                var zone = SelectedItems?.OfType<Zone>().FirstOrDefault();
+                                var zone = SelectedItems?.OfType<Shared.Dtos.Zone>().FirstOrDefault();
                                 if (zone is not null)
                                 {
                                     if (zone.Id == "ALL")
@@ -377,7 +376,7 @@ namespace Infinity.Client.Components.Zones
                         new ContextButton()
                         {
                             Text = "FIRMWARE",
-                            Action = x => this.dialogService.ShowDialog(typeof(ZoneFirmwareDialog), "Data", SelectedItems?.OfType<Zone>().FirstOrDefault()),
+                            Action = x => this.dialogService.ShowDialog(typeof(ZoneFirmwareDialog), "Data", SelectedItems?.OfType<Shared.Dtos.Zone>().FirstOrDefault()),
                             UpdateState = (ContextButton button, IDataObject item) =>
                             {
                                 button.IsEnabled = apiService.IsAdmin();
@@ -390,7 +389,7 @@ namespace Infinity.Client.Components.Zones
 
         private void SetZone(IDataObject zone)
         {
-            List<Zone>? zones = SelectedItems?.OfType<Zone>().ToList();
+            List<Shared.Dtos.Zone>? zones = SelectedItems?.OfType<Shared.Dtos.Zone>().ToList();
 
             this.stateService.FilterSelectedZone = zones is not null && zones.Any() ? zones.Cast<IDataObject>().ToList() : null;
             this.stateService.CurrentApplicationTab = ApplicationTabs.System;
@@ -398,7 +397,7 @@ namespace Infinity.Client.Components.Zones
 
         private void DeleteZones()
         {
-            List<Zone>? zonesToDelete = SelectedItems?.OfType<Zone>().ToList();
+            List<Shared.Dtos.Zone>? zonesToDelete = SelectedItems?.OfType<Shared.Dtos.Zone>().ToList();
 
             if (zonesToDelete is not null)
             {
@@ -412,14 +411,14 @@ namespace Infinity.Client.Components.Zones
 
                     if (zonesToDelete.Count == 1)
                     {
-                        Zone zone = zonesToDelete.First();
+                        Shared.Dtos.Zone zone = zonesToDelete.First();
                         this.dialogService.ShowAreYouSure("Delete " + zone.Name + "?", async () =>
                         {
                             await apiService.SendCommandAsync(ApiCommandHelpers.Zone(ApiCommand.Create(), zone.Id).Remove());
 
                             if (stateService.FilterSelectedZone != null)
                             {
-                                if (stateService.FilterSelectedZone is not null) if (stateService.FilterSelectedZone.OfType<Zone>().Any(z => zonesToDelete.Any(x => x.Id == ((Zone)z).Id)))
+                                if (stateService.FilterSelectedZone is not null) if (stateService.FilterSelectedZone.OfType<Shared.Dtos.Zone>().Any(z => zonesToDelete.Any(x => x.Id == ((Shared.Dtos.Zone)z).Id)))
                                         stateService.FilterSelectedZone = null;
                             }
 
@@ -441,7 +440,7 @@ namespace Infinity.Client.Components.Zones
 
                             if (stateService.FilterSelectedZone != null)
                             {
-                                if (stateService.FilterSelectedZone is not null) if (stateService.FilterSelectedZone.OfType<Zone>().Any(z => zonesToDelete.Select(x => x.Id).Contains(((Zone)z).Id)))
+                                if (stateService.FilterSelectedZone is not null) if (stateService.FilterSelectedZone.OfType<Shared.Dtos.Zone>().Any(z => zonesToDelete.Select(x => x.Id).Contains(((Shared.Dtos.Zone)z).Id)))
                                         stateService.FilterSelectedZone = null;
                             }
 

@@ -1,7 +1,6 @@
 using Infinity.Client.Js;
 using Infinity.Client.Services;
 using Infinity.Shared.Dtos;
-using Infinity.Shared.Extensions;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;

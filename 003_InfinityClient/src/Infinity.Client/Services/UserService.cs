@@ -41,13 +41,13 @@ public class UserService
                     case CommandStrings.Group:
                         result = CheckGroupPermissions(op, result);
                         break;
-                    case CommandStrings.Partyline:
+                    case CommandStrings.PartyLine:
                         result = CheckPartyLinePermissions(op, result);
                         break;
-                    case CommandStrings.Ifbs:
+                    case CommandStrings.Ifb:
                         result = CheckIfbPermissions(op, result);
                         break;
-                    case CommandStrings.VirtualPorts:
+                    case CommandStrings.VirtualPort:
                         result = CheckVirtualPortPermissions(op, result);
                         break;
                     case CommandStrings.Scene:
@@ -133,10 +133,10 @@ public class UserService
         {
             switch (target.CommandString)
             {
-                case CommandStrings.Ifb:
+                case CommandStrings.Intercom:
                     result = _dataService.Data.UserGroups.Any(x => x.Intercoms.Any(y => y == targetObject.Id));
                     break;
-                case CommandStrings.IP:
+                case CommandStrings.Node:
                     result = _dataService.Data.UserGroups.Any(x => x.Nodes.Any(y => y == targetObject.Id));
                     break;
                 case CommandStrings.Scene:
@@ -148,13 +148,13 @@ public class UserService
                 case CommandStrings.Group:
                     result = _dataService.Data.UserGroups.Any(x => x.Groups.Any(y => y == targetObject.Id));
                     break;
-                case CommandStrings.Ifbs:
+                case CommandStrings.Ifb:
                     result = _dataService.Data.UserGroups.Any(x => x.Ifbs.Any(y => y == targetObject.Id));
                     break;
-                case CommandStrings.Partyline:
+                case CommandStrings.PartyLine:
                     result = _dataService.Data.UserGroups.Any(x => x.Partylines.Any(y => y == targetObject.Id));
                     break;
-                case CommandStrings.VirtualPorts:
+                case CommandStrings.VirtualPort:
                     result = _dataService.Data.UserGroups.Any(x => x.VirtualPorts.Any(y => y == targetObject.Id));
                     break;
                 case CommandStrings.Source:
@@ -163,10 +163,10 @@ public class UserService
                 case CommandStrings.Destination:
                     result = _dataService.Data.UserGroups.Any(x => x.Destinations.Any(y => y == targetObject.Id));
                     break;
-                case CommandStrings.GPI:
+                case CommandStrings.GpiPort:
                     result = _dataService.Data.UserGroups.Any(x => x.GpiPorts.Any(y => y == targetObject.Id));
                     break;
-                case CommandStrings.GPO:
+                case CommandStrings.GpoPort:
                     result = _dataService.Data.UserGroups.Any(x => x.GpoPorts.Any(y => y == targetObject.Id));
                     break;
                 default:
@@ -183,10 +183,10 @@ public class UserService
             case CommandOperators.Add:
                 result = _dataService.Data.UserGroups.Any(x => x.CanAddIfbs == true);
                 break;
-            case CommandOperators.Edit:
+            case CommandOperators.Update:
                 result = _dataService.Data.UserGroups.Any(x => x.CanEditIfbs == true);
                 break;
-            case CommandOperators.Delete:
+            case CommandOperators.Remove:
                 result = _dataService.Data.UserGroups.Any(x => x.CanDeleteIfbs == true);
                 break;
             default:
@@ -201,10 +201,10 @@ public class UserService
             case CommandOperators.Add:
                 result = _dataService.Data.UserGroups.Any(x => x.CanAddVirtualPorts == true);
                 break;
-            case CommandOperators.Edit:
+            case CommandOperators.Update:
                 result = _dataService.Data.UserGroups.Any(x => x.CanEditVirtualPorts == true);
                 break;
-            case CommandOperators.Delete:
+            case CommandOperators.Remove:
                 result = _dataService.Data.UserGroups.Any(x => x.CanDeleteVirtualPorts == true);
                 break;
             default:
@@ -219,10 +219,10 @@ public class UserService
             case CommandOperators.Add:
                 result = _dataService.Data.UserGroups.Any(x => x.CanAddPartylines == true);
                 break;
-            case CommandOperators.Edit:
+            case CommandOperators.Update:
                 result = _dataService.Data.UserGroups.Any(x => x.CanEditPartylines == true);
                 break;
-            case CommandOperators.Delete:
+            case CommandOperators.Remove:
                 result = _dataService.Data.UserGroups.Any(x => x.CanDeletePartylines == true);
                 break;
             default:
@@ -237,10 +237,10 @@ public class UserService
             case CommandOperators.Add:
                 result = _dataService.Data.UserGroups.Any(x => x.CanAddGroups == true);
                 break;
-            case CommandOperators.Edit:
+            case CommandOperators.Update:
                 result = _dataService.Data.UserGroups.Any(x => x.CanEditGroups == true);
                 break;
-            case CommandOperators.Delete:
+            case CommandOperators.Remove:
                 result = _dataService.Data.UserGroups.Any(x => x.CanDeleteGroups == true);
                 break;
             default:
@@ -255,10 +255,10 @@ public class UserService
             case CommandOperators.Add:
                 result = _dataService.Data.UserGroups.Any(x => x.CanAddZones == true);
                 break;
-            case CommandOperators.Edit:
+            case CommandOperators.Update:
                 result = _dataService.Data.UserGroups.Any(x => x.CanEditZones == true);
                 break;
-            case CommandOperators.Delete:
+            case CommandOperators.Remove:
                 result = _dataService.Data.UserGroups.Any(x => x.CanDeleteZones == true);
                 break;
             default:
@@ -273,10 +273,10 @@ public class UserService
             case CommandOperators.Add:
                 result = _dataService.Data.UserGroups.Any(x => x.CanAddScenes == true);
                 break;
-            case CommandOperators.Edit:
+            case CommandOperators.Update:
                 result = _dataService.Data.UserGroups.Any(x => x.CanEditScenes == true);
                 break;
-            case CommandOperators.Delete:
+            case CommandOperators.Remove:
                 result = _dataService.Data.UserGroups.Any(x => x.CanDeleteScenes == true);
                 break;
             default:

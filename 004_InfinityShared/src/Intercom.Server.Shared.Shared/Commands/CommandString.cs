@@ -34,7 +34,9 @@ public enum CommandStrings
     ManualAdvert,
     WebLink,
     Docker,
-    CustomColour
+    CustomColour,
+    DataService,
+    LowDataAudio
 }
 
 public enum CommandOperators

@@ -14,7 +14,17 @@ public enum KeyTypes
     Ifb,
     PartyLine,
     VirtualPort,
-    OnAir
+    OnAir,
+    Talk,
+    Listen,
+    TalkListen,
+    Force,
+    Tally,
+    Direct,
+    Talkback,
+    TalkForward,
+    Program,
+    HelperFgColour
 }
 
 public enum RendererDeviceTypes
@@ -55,7 +65,12 @@ public enum RoleTL
     Manual = 1,
     Auto = 2,
     Force = 3,
-
+    Latch,
+    LatchOneWay,
+    Toggle,
+    Talk,
+    Listen,
+    Enabled
 }
 
 public enum DeviceStatus

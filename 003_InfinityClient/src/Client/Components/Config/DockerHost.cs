@@ -1,5 +1,4 @@
 using Infinity.Shared.Dtos;
-using Infinity.Shared.Extensions;
 
 namespace Infinity.Client.Components.Config
 {

@@ -25,7 +25,7 @@ namespace Infinity.Client.Components.Devices
         [Inject] ApiService apiService { get; set; }
         [Inject] IStringLocalizer<Resource> localizer { get; set; }
 
-        [Parameter] public Intercom Data { get; set; }
+        [Parameter] public Shared.Dtos.Intercom Data { get; set; }
         [Parameter] public IDataObject SelectedItem { get; set; }
         private string Name { get; set; }
         private string Id { get; set; }
@@ -66,7 +66,7 @@ namespace Infinity.Client.Components.Devices
                 "OkClick", new Action<object>((sender) => {
                     if (sender is ContainerAdvancedDialog dialog)
                     {
-                        if (dialog.SelectedImage is DockerImage container)
+                        if (dialog.SelectedImage is Shared.Dtos.DockerImage container)
                         {
                             dockerImage = container;
                             selectedCpuCore = dialog.SelectedCPU;
@@ -75,7 +75,7 @@ namespace Infinity.Client.Components.Devices
                 }));
         }
 
-        private DockerImage dockerImage;
+        private Shared.Dtos.DockerImage dockerImage;
         private int? selectedCpuCore = null;
 
         private List<DockerServer> dockerServers;
@@ -92,7 +92,7 @@ namespace Infinity.Client.Components.Devices
                 {
                     "IC", new()
                     {
-                        new Intercom
+                        new Shared.Dtos.Intercom
                         {
                             Name = "MP 16",
                             Id = "Intercom",
@@ -105,7 +105,7 @@ namespace Infinity.Client.Components.Devices
                             HasReplyKey = true,
                             Meta = "Infinity 16-Key Master Panel"
                         },
-                        new Intercom
+                        new Shared.Dtos.Intercom
                         {
                             Name = "DS 16",
                             Id = "DesktopIntercom",
@@ -123,7 +123,7 @@ namespace Infinity.Client.Components.Devices
                 {
                     "EXP", new()
                     {
-                        new ExpansionPanel
+                        new Shared.Dtos.ExpansionPanel
                         {
                             Name = "MXP 20",
                             Id = "ExpansionPanel",
@@ -139,7 +139,7 @@ namespace Infinity.Client.Components.Devices
                 {
                     "BP", new()
                     {
-                        new Intercom
+                        new Shared.Dtos.Intercom
                         {
                             Name = "BP 2",
                             Id = "Beltpack",
@@ -151,7 +151,7 @@ namespace Infinity.Client.Components.Devices
                             KeyCount = 2,
                             Meta = "Infinity 2 Channel Wired Beltpack"
                         },
-                        new Intercom
+                        new Shared.Dtos.Intercom
                         {
                             Name = "BP 4",
                             Id = "Beltpack",
@@ -168,7 +168,7 @@ namespace Infinity.Client.Components.Devices
                 {
                     "VIP", new()
                     {
-                        new Intercom
+                        new Shared.Dtos.Intercom
                         {
                             Name = "VIP 4",
                             Id = "Intercom",
@@ -181,7 +181,7 @@ namespace Infinity.Client.Components.Devices
                             HasReplyKey = true,
                             Meta = "Infinity Virtual Intercom Platform 4 Key Panel"
                         },
-                        new Intercom
+                        new Shared.Dtos.Intercom
                         {
                             Name = "VIP 8",
                             Id = "Intercom",
@@ -194,7 +194,7 @@ namespace Infinity.Client.Components.Devices
                             HasReplyKey = true,
                             Meta = "Infinity Virtual Intercom Platform 8 Key Panel"
                         },
-                        new Intercom
+                        new Shared.Dtos.Intercom
                         {
                             Name = "VIP 16",
                             Id = "Intercom",
@@ -207,7 +207,7 @@ namespace Infinity.Client.Components.Devices
                             HasReplyKey = true,
                             Meta = "Infinity Virtual Intercom Platform 16 Key Panel"
                         },
-                        new Intercom
+                        new Shared.Dtos.Intercom
                         {
                             Name = "VIP 36",
                             Id = "Intercom",
@@ -220,7 +220,7 @@ namespace Infinity.Client.Components.Devices
                             HasReplyKey = true,
                             Meta = "Infinity Virtual Intercom Platform 36 Key Panel"
                         },
-                        new Intercom
+                        new Shared.Dtos.Intercom
                         {
                             Name = "VCP 4",
                             Id = "Commentary",
@@ -232,7 +232,7 @@ namespace Infinity.Client.Components.Devices
                             KeyCount = 4,
                             Meta = "Infinity Virtual Intercom Platform 4 Key Commentator Panel"
                         },
-                        new Intercom
+                        new Shared.Dtos.Intercom
                         {
                             Name = "VCP 8",
                             Id = "Commentary",
@@ -244,7 +244,7 @@ namespace Infinity.Client.Components.Devices
                             KeyCount = 8,
                             Meta = "Infinity Virtual Intercom Platform 8 Key Commentator Panel"
                         },
-                        new Intercom
+                        new Shared.Dtos.Intercom
                         {
                             Name = "VCP 12",
                             Id = "Commentary",
@@ -261,7 +261,7 @@ namespace Infinity.Client.Components.Devices
                 {
                     "Node", new()
                     {
-                        new Node
+                        new Shared.Dtos.Node
                         {
                             Name = "Node",
                             Id = "Node",
@@ -284,7 +284,7 @@ namespace Infinity.Client.Components.Devices
                 {
                     "*", new()
                     {
-                        new Node
+                        new Shared.Dtos.Node
                         {
                             Name = "LWRP",
                             Id = "ip",
@@ -293,7 +293,7 @@ namespace Infinity.Client.Components.Devices
                             LwrpPassword = "",
                             Meta = "A device that understands the LWRP protocol but isn't on the local subnet."
                         },
-                        new WebLink
+                        new Shared.Dtos.WebLink
                         {
                             Name = "www",
                             Id = "web",
@@ -394,14 +394,14 @@ namespace Infinity.Client.Components.Devices
                 ApiCommand command = new ApiCommand { CommandOperator = CommandOperators.Add, CommandString = mappable.CommandString };
                 SelectedItem?.To(command);
 
-                if (SelectedItem is Intercom intercom)
+                if (SelectedItem is Shared.Dtos.Intercom intercom)
                 {
                     command.AddParameter("IsManual", true);
                     string expandedName = ExpandNameMacro(Name ?? string.Empty);
                     command.AddParameter("Name", expandedName);
                 }
 
-                if (SelectedItem is ExpansionPanel exp)
+                if (SelectedItem is Shared.Dtos.ExpansionPanel exp)
                 {
                     command.AddParameter("IsManual", true);
                     command.AddParameter("Name", Name);
@@ -413,7 +413,7 @@ namespace Infinity.Client.Components.Devices
                     command.AddParameter("Name", Name);
                 }
 
-                if (SelectedItem is Node node)
+                if (SelectedItem is Shared.Dtos.Node node)
                 {
                     command.AddParameter("IsManual", true);
                     command.AddParameter("Name", Name);
@@ -421,7 +421,7 @@ namespace Infinity.Client.Components.Devices
                     if (!string.IsNullOrEmpty(IpAddress) && IPAddress.TryParse(IpAddress, out _))
                     {
                         command.AddParameter("IpAddress", IpAddress);
-                        command.CommandString = CommandStrings.AddNodeWithIpAddress;
+                        command.CommandString = CommandStrings.Node;
                     }
 
                     if (!string.IsNullOrEmpty(IpAddress) && !IPAddress.TryParse(IpAddress, out _))
@@ -435,7 +435,7 @@ namespace Infinity.Client.Components.Devices
                     }
                 }
 
-                if (SelectedItem is WebLink webLink)
+                if (SelectedItem is Shared.Dtos.WebLink webLink)
                 {
                     command.AddParameter("Name", Name);
                     command.AddParameter("Address", IpAddress);
@@ -555,7 +555,7 @@ namespace Infinity.Client.Components.Devices
             builder.AddContent(48, SelectedItem?.Meta);
             builder.CloseElement();
 
-            if (SelectedItem is Intercom virtualIntercom && (virtualIntercom.Type == 6 || virtualIntercom.Type == 7)
+            if (SelectedItem is Shared.Dtos.Intercom virtualIntercom && (virtualIntercom.Type == 6 || virtualIntercom.Type == 7)
                 && dockerServers != null && dockerServers.Count > 0)
             {
                 builder.AddMarkupContent(49, "<h2>Provision on container</h2>\n                    ");
@@ -568,7 +568,7 @@ namespace Infinity.Client.Components.Devices
                 builder.CloseElement();
             }
 
-            if (SelectedItem is WebLink)
+            if (SelectedItem is Shared.Dtos.WebLink)
             {
                 builder.OpenComponent<InputField>(77);
                 builder.AddComponentParameter(78, "Label", localizer[Resource.name].Value);
@@ -596,7 +596,7 @@ namespace Infinity.Client.Components.Devices
                 builder.CloseComponent();
                 builder.CloseElement();
             }
-            else if (SelectedItem is Node ipNode && ipNode.Id == "ip")
+            else if (SelectedItem is Shared.Dtos.Node ipNode && ipNode.Id == "ip")
             {
                 builder.OpenComponent<InputField>(96);
                 builder.AddComponentParameter(97, "Label", "IP");
@@ -616,7 +616,7 @@ namespace Infinity.Client.Components.Devices
                 builder.AddComponentParameter(107, "ValueChanged", EventCallback.Factory.Create<string>(this, value => Name = value));
                 builder.CloseComponent();
 
-                if (SelectedItem is Node addressNode && addressNode.IpAddress != null)
+                if (SelectedItem is Shared.Dtos.Node addressNode && addressNode.IpAddress != null)
                 {
                     builder.OpenComponent<InputField>(108);
                     builder.AddComponentParameter(109, "Label", localizer[Resource.ipaddress].Value);
@@ -626,7 +626,7 @@ namespace Infinity.Client.Components.Devices
                     builder.CloseComponent();
                 }
 
-                if (SelectedItem is Node passwordNode && passwordNode.LwrpPassword != null)
+                if (SelectedItem is Shared.Dtos.Node passwordNode && passwordNode.LwrpPassword != null)
                 {
                     builder.OpenComponent<InputField>(113);
                     builder.AddComponentParameter(114, "Label", localizer[Resource.password].Value);
@@ -659,7 +659,7 @@ namespace Infinity.Client.Components.Devices
                 builder.CloseElement();
             }
 
-            if (SelectedItem is WebLink && showPreviewInKeys)
+            if (SelectedItem is Shared.Dtos.WebLink && showPreviewInKeys)
             {
                 builder.OpenElement(132, "iframe");
                 builder.AddAttribute(133, "class", "border-1 border-white h-full");
@@ -669,7 +669,7 @@ namespace Infinity.Client.Components.Devices
 
             builder.CloseElement();
 
-            if (SelectedItem is Intercom provisionedIntercom && provisionedIntercom.Type == 6 && provisionOnDocker)
+            if (SelectedItem is Shared.Dtos.Intercom provisionedIntercom && provisionedIntercom.Type == 6 && provisionOnDocker)
             {
                 builder.AddMarkupContent(135, "<span class=\"text-red-700\">Provisioning may take several minutes, the new device will be available when complete.</span>");
             }

@@ -28,7 +28,7 @@ public class DockerCpu : ItemBase
             __builder.AddMarkupContent(10, "\n            ");
             __builder.OpenElement(11, "span");
             __builder.AddContent(12, "Intercoms: ");
-            __builder.AddContent(13, Enumerable.Count(Intercoms, (Func<Intercom, bool>) (x => !string.IsNullOrEmpty(x.Id))));
+            __builder.AddContent(13, Enumerable.Count(Intercoms, (Func<Shared.Dtos.Intercom, bool>) (x => !string.IsNullOrEmpty(x.Id))));
             __builder.CloseElement();
             __builder.CloseElement();
         }
@@ -45,7 +45,7 @@ public class DockerCpu : ItemBase
     public int ContainerCount { get; set; }
 
     [Parameter]
-    public List<Intercom> Intercoms { get; set; }
+    public List<Shared.Dtos.Intercom> Intercoms { get; set; }
 
     [Parameter]
     public EventCallback<int> OnClick { get; set; }

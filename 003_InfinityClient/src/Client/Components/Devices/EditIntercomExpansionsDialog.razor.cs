@@ -14,9 +14,9 @@ public class EditIntercomExpansionsDialog : ComponentBase
     [Inject] ApiService apiService { get; set; }
     [Inject] DataService dataService { get; set; }
     [Inject] private IStringLocalizer<Resource> localizer { get; set; }
-    [Parameter] public Intercom Intercom { get; set; }
-    public ExpansionPanel SelectedAvailableExpansion { get; set; }
-    public ExpansionPanel SelectedAboveBelowExpansion { get; set; }
+    [Parameter] public Shared.Dtos.Intercom Intercom { get; set; }
+    public Shared.Dtos.ExpansionPanel SelectedAvailableExpansion { get; set; }
+    public Shared.Dtos.ExpansionPanel SelectedAboveBelowExpansion { get; set; }
 
     protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
@@ -54,7 +54,7 @@ public class EditIntercomExpansionsDialog : ComponentBase
         {
             foreach (string expansionId in availableExpansions)
             {
-                ExpansionPanel targetExpansion = dataService.Data.ExpansionPanels.GetExpansionPanel(expansionId);
+                Shared.Dtos.ExpansionPanel targetExpansion = dataService.Data.ExpansionPanels.GetExpansionPanel(expansionId);
                 if (targetExpansion != null)
                 {
                     listBuilder.OpenElement(12, "div");
@@ -71,7 +71,7 @@ public class EditIntercomExpansionsDialog : ComponentBase
         builder.CloseElement();
         builder.CloseElement();
 
-        List<ExpansionPanel> expansions = dataService.Data.ExpansionPanels
+        List<Shared.Dtos.ExpansionPanel> expansions = dataService.Data.ExpansionPanels
             .OrderBy(x => x.Order)
             .Where(x => !string.IsNullOrEmpty(x.Id) && Intercom.ExpansionPanels.Contains(x.Id))
             .ToList();
@@ -89,7 +89,7 @@ public class EditIntercomExpansionsDialog : ComponentBase
         builder.OpenComponent<FlowList>(26);
         builder.AddAttribute(27, "ChildContent", (RenderFragment)(listBuilder =>
         {
-            foreach (ExpansionPanel targetExpansion in expansions)
+            foreach (Shared.Dtos.ExpansionPanel targetExpansion in expansions)
             {
                 if (targetExpansion != null && targetExpansion.IsAbove)
                 {
@@ -118,7 +118,7 @@ public class EditIntercomExpansionsDialog : ComponentBase
         builder.OpenComponent<FlowList>(41);
         builder.AddAttribute(42, "ChildContent", (RenderFragment)(listBuilder =>
         {
-            foreach (ExpansionPanel targetExpansion in expansions)
+            foreach (Shared.Dtos.ExpansionPanel targetExpansion in expansions)
             {
                 if (targetExpansion != null && !targetExpansion.IsAbove)
                 {
@@ -149,7 +149,7 @@ public class EditIntercomExpansionsDialog : ComponentBase
 
     private void AboveZoneDropped()
     {
-        if (dragDropService.DraggedItem is ExpansionPanel draggedExpansion && !string.IsNullOrEmpty(draggedExpansion.Id) && Intercom != null)
+        if (dragDropService.DraggedItem is Shared.Dtos.ExpansionPanel draggedExpansion && !string.IsNullOrEmpty(draggedExpansion.Id) && Intercom != null)
         {
             draggedExpansion.IsAbove = true;
 
@@ -162,7 +162,7 @@ public class EditIntercomExpansionsDialog : ComponentBase
 
     private void BelowZoneDropped()
     {
-        if (dragDropService.DraggedItem is ExpansionPanel draggedExpansion && !string.IsNullOrEmpty(draggedExpansion.Id) && Intercom != null)
+        if (dragDropService.DraggedItem is Shared.Dtos.ExpansionPanel draggedExpansion && !string.IsNullOrEmpty(draggedExpansion.Id) && Intercom != null)
         {
             draggedExpansion.IsAbove = false;
 
@@ -175,13 +175,13 @@ public class EditIntercomExpansionsDialog : ComponentBase
 
     private void RemoveZoneDropped()
     {
-        if (dragDropService.DraggedItem is ExpansionPanel draggedExpansion && !string.IsNullOrEmpty(draggedExpansion.Id) && Intercom != null && Intercom.ExpansionPanels.Contains(draggedExpansion.Id))
+        if (dragDropService.DraggedItem is Shared.Dtos.ExpansionPanel draggedExpansion && !string.IsNullOrEmpty(draggedExpansion.Id) && Intercom != null && Intercom.ExpansionPanels.Contains(draggedExpansion.Id))
         {
             Intercom.ExpansionPanels.Remove(draggedExpansion.Id);
         }
     }
 
-    public void OnAvailableExpansionClick(ExpansionPanel context, MouseEventArgs e)
+    public void OnAvailableExpansionClick(Shared.Dtos.ExpansionPanel context, MouseEventArgs e)
     {
         if (e.Button == 0)
         {
@@ -189,7 +189,7 @@ public class EditIntercomExpansionsDialog : ComponentBase
         }
     }
 
-    public void OnAboveExpansionClick(ExpansionPanel context, MouseEventArgs e)
+    public void OnAboveExpansionClick(Shared.Dtos.ExpansionPanel context, MouseEventArgs e)
     {
         if (e.Button == 0)
         {
@@ -197,7 +197,7 @@ public class EditIntercomExpansionsDialog : ComponentBase
         }
     }
 
-    public void OnBelowExpansionClick(ExpansionPanel context, MouseEventArgs e)
+    public void OnBelowExpansionClick(Shared.Dtos.ExpansionPanel context, MouseEventArgs e)
     {
         if (e.Button == 0)
         {

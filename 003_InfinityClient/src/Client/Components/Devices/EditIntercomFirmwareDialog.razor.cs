@@ -1,6 +1,5 @@
 using Infinity.Client.Services;
 using Infinity.Shared.Dtos;
-using Infinity.Shared.Models;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
@@ -13,7 +12,7 @@ public class EditIntercomFirmwareDialog : ComponentBase
     [Inject] ApiService apiService { get; set; }
     [Inject] DialogService dialogService { get; set; }
     [Inject] DataService dataService { get; set; }
-    private List<Firmware> firmwares = new List<Firmware>();
+    private List<Shared.Dtos.Firmware> firmwares = new List<Shared.Dtos.Firmware>();
 
     protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
@@ -23,7 +22,7 @@ public class EditIntercomFirmwareDialog : ComponentBase
             builder.AddComponentParameter(1, "Class", "p-3");
             builder.AddAttribute(2, "ChildContent", (RenderFragment)(listBuilder =>
             {
-                foreach (Firmware firmware in firmwares)
+                foreach (Shared.Dtos.Firmware firmware in firmwares)
                 {
                     listBuilder.OpenElement(3, "div");
                     listBuilder.AddAttribute(4, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, s => FirmwareClicked(firmware, s)));
@@ -48,7 +47,7 @@ public class EditIntercomFirmwareDialog : ComponentBase
 
     protected override void OnInitialized()
     {
-        Intercom selectedPanel = stateService.SelectedDevice?.FirstOrDefault() as Intercom;
+        Shared.Dtos.Intercom selectedPanel = stateService.SelectedDevice?.FirstOrDefault() as Shared.Dtos.Intercom;
         if (selectedPanel != null)
         {
             switch (selectedPanel.Type)

@@ -29,7 +29,7 @@ namespace Infinity.Client.Components.Groups
         [Inject]
         private DataService dataService { get; set; }
 
-        private List<Group> groups = new List<Group>();
+        private List<Shared.Dtos.Group> groups = new List<Shared.Dtos.Group>();
         private List<Infinity.Client.Components.Buttons.ContextButton> globalButtons;
         private Dictionary<Type, List<Components.Buttons.ContextButton>> contextButtons;
         private Dictionary<Type, List<Components.Buttons.ContextButton>> contextButtons2;
@@ -84,7 +84,7 @@ namespace Infinity.Client.Components.Groups
                     builder.OpenElement(26, "div");
                     builder.AddAttribute(27, "class", "bg-dashboard-area-titlebar p-1");
                     builder.OpenElement(28, "p");
-                    builder.AddContent(29, ((Group)stateService.SelectedGroup).Name);
+                    builder.AddContent(29, ((Shared.Dtos.Group)stateService.SelectedGroup).Name);
                     builder.CloseElement();
                     builder.CloseElement();
 
@@ -94,10 +94,10 @@ namespace Infinity.Client.Components.Groups
                     builder.OpenElement(32, "div");
                     builder.AddAttribute(33, "class", "flex flex-col grow overflow-y-scroll overflow-x-auto m-1");
                     builder.OpenComponent<DragDropCommand>(34);
-                    builder.AddComponentParameter(35, "CommandString", CommandStrings.Groups);
-                    builder.AddComponentParameter(36, "DropInCommandOperator", CommandOperators.Assign);
+                    builder.AddComponentParameter(35, "CommandString", CommandStrings.Group);
+                    builder.AddComponentParameter(36, "DropInCommandOperator", CommandOperators.Adopt);
                     builder.AddComponentParameter(37, "DragOutCommandOperator", CommandOperators.Release);
-                    builder.AddComponentParameter(38, "AcceptableItemTypes", new List<CommandStrings>() { CommandStrings.Sources, CommandStrings.Destinations, CommandStrings.Devices, CommandStrings.Displays });
+                    builder.AddComponentParameter(38, "AcceptableItemTypes", new List<CommandStrings>() { CommandStrings.Source, CommandStrings.Destination, CommandStrings.Intercom, CommandStrings.VirtualPort });
                     builder.AddComponentParameter(39, "Parent", stateService.SelectedGroup);
                     builder.AddAttribute(40, "ChildContent", (RenderFragment)(contentBuilder =>
                     {
@@ -201,7 +201,7 @@ namespace Infinity.Client.Components.Groups
             globalButtons = new List<Components.Buttons.ContextButton>();
             contextButtons = new Dictionary<Type, List<Components.Buttons.ContextButton>>
             {
-                { typeof(Group), new List<Components.Buttons.ContextButton>()
+                { typeof(Shared.Dtos.Group), new List<Components.Buttons.ContextButton>()
                     {
                         new Buttons.ContextButton { Text = "Assign", UpdateState = (button, selectedItem) => { button.IsEnabled = !isMultiSelect; }, DataId = "groupsAssign", Action = x => dialogService.ShowDialog(typeof(AssignDialog), "Data", new IDataObject[]{stateService.SelectedGroup})},
                     }
@@ -210,42 +210,42 @@ namespace Infinity.Client.Components.Groups
 
             editButton = new Buttons.ContextButton
             {
-                UpdateState = (button, selectedItem) => button.IsEnabled = userService.CheckAccess(CommandStrings.Groups, CommandOperators.Write, selectedItem) && !isMultiSelect,
-                CommandString = CommandStrings.Groups,
-                CommandOperators = CommandOperators.Write,
+                UpdateState = (button, selectedItem) => button.IsEnabled = userService.CheckAccess(CommandStrings.Group, CommandOperators.Update, selectedItem) && !isMultiSelect,
+                CommandString = CommandStrings.Group,
+                CommandOperators = CommandOperators.Update,
                 Text = "Edit",
                 DataId = "groupsEdit",
-                Action = x => dialogService.ShowDialog(typeof(EditGroupDialog), "Group", stateService.SelectedGroup is Group group ? DeepCopyByJsonSerializer.DeepCopyByJson(group) : null),
+                Action = x => dialogService.ShowDialog(typeof(EditGroupDialog), "Group", stateService.SelectedGroup is Shared.Dtos.Group group ? DeepCopyByJsonSerializer.DeepCopyByJson(group) : null),
             };
-            if (userService.CheckAccess(CommandStrings.Groups, CommandOperators.Write)) contextButtons[typeof(Group)].Insert(0, editButton);
+            if (userService.CheckAccess(CommandStrings.Group, CommandOperators.Update)) contextButtons[typeof(Shared.Dtos.Group)].Insert(0, editButton);
 
             var addBtn = new Components.Buttons.ContextButton
             {
-                CommandString = CommandStrings.Groups,
+                CommandString = CommandStrings.Group,
                 CommandOperators = CommandOperators.Add,
                 Text = "Add",
                 DataId = "groupsAdd",
                 Action = x => dialogService.ShowDialog(typeof(AddGroupDialog)),
             };
-            if (userService.CheckAccess(CommandStrings.Groups, CommandOperators.Add)) globalButtons.Insert(0, addBtn);
+            if (userService.CheckAccess(CommandStrings.Group, CommandOperators.Add)) globalButtons.Insert(0, addBtn);
 
             var delBtn = new Components.Buttons.ContextButton
             {
-                UpdateState = (button, selectedItem) => button.IsEnabled = userService.CheckAccess(CommandStrings.Groups, CommandOperators.Delete, selectedItem),
-                CommandString = CommandStrings.Groups,
-                CommandOperators = CommandOperators.Delete,
+                UpdateState = (button, selectedItem) => button.IsEnabled = userService.CheckAccess(CommandStrings.Group, CommandOperators.Remove, selectedItem),
+                CommandString = CommandStrings.Group,
+                CommandOperators = CommandOperators.Remove,
                 Text = "Delete",
                 DataId = "groupsDelete",
                 Action = x => DeleteGroup(),
                 Colour = "dashboard-button-cancel"
             };
-            if (userService.CheckAccess(CommandStrings.Groups, CommandOperators.Delete)) contextButtons[typeof(Group)].Add(delBtn);
+            if (userService.CheckAccess(CommandStrings.Group, CommandOperators.Remove)) contextButtons[typeof(Shared.Dtos.Group)].Add(delBtn);
 
             contextButtons2 = new Dictionary<Type, List<Components.Buttons.ContextButton>>
             {
-                { typeof(Group), new List<Components.Buttons.ContextButton>()
+                { typeof(Shared.Dtos.Group), new List<Components.Buttons.ContextButton>()
                     {
-                        new Buttons.ContextButton { CommandString = CommandStrings.Groups, CommandOperators = CommandOperators.Write, Text = "Delete", DataId = "groupsDelete", UpdateState = (b, i) => { }, Action = async x => await RemoveGroupDevice(), Colour = "dashboard-button-cancel"}
+                        new Buttons.ContextButton { CommandString = CommandStrings.Group, CommandOperators = CommandOperators.Update, Text = "Delete", DataId = "groupsDelete", UpdateState = (b, i) => { }, Action = async x => await RemoveGroupDevice(), Colour = "dashboard-button-cancel"}
                     }
                 },
             };
@@ -253,7 +253,7 @@ namespace Infinity.Client.Components.Groups
 
         private void OnDoubleClick(IDataObject context)
         {
-            if (context is Group && editButton != null && editButton.Action != null && userService.CheckAccess(CommandStrings.Groups, CommandOperators.Write))
+            if (context is Shared.Dtos.Group && editButton != null && editButton.Action != null && userService.CheckAccess(CommandStrings.Group, CommandOperators.Update))
             {
                 editButton.Action(context);
             }
@@ -272,10 +272,10 @@ namespace Infinity.Client.Components.Groups
                         {
                             foreach (var selectedItem in selectedItems)
                             {
-                                var selectedZone = selectedItem as Group;
+                                var selectedZone = selectedItem as Shared.Dtos.Group;
                                 if (selectedZone != null)
                                 {
-                                    if (userService.CheckAccess(CommandStrings.Groups, CommandOperators.Delete, selectedZone))
+                                    if (userService.CheckAccess(CommandStrings.Group, CommandOperators.Remove, selectedZone))
                                     {
                                         commands.Add(ApiCommand.Create().Group(selectedZone.Id).Remove());
                                     }
@@ -296,7 +296,7 @@ namespace Infinity.Client.Components.Groups
                 {
                     dialogService.ShowAreYouSure($"{localizer[Resource.areyousuredelete].Value.Replace("{i}", localizer[Resource.group].Value.ToLower())}", async () =>
                     {
-                        if (userService.CheckAccess(CommandStrings.Groups, CommandOperators.Delete, stateService.SelectedGroup))
+                        if (userService.CheckAccess(CommandStrings.Group, CommandOperators.Remove, stateService.SelectedGroup))
                         {
                             await apiService.SendCommandAsync(ApiCommand.Create().Group(stateService.SelectedGroup.Id).Remove());
                             stateService.SelectedGroup = null;

@@ -20,7 +20,7 @@ namespace Infinity.Client.Components.PartyLines
         [Inject] ApiService apiService { get; set; }
         [Inject] DataService dataService { get; set; }
 
-        private List<PartyLine> partyLines = new();
+        private List<Shared.Dtos.PartyLine> partyLines = new();
 
         private List<ContextButton> globalButtons;
         private Dictionary<Type, List<ContextButton>> contextButtons;
@@ -70,7 +70,7 @@ namespace Infinity.Client.Components.PartyLines
                     builder.OpenElement(26, "div");
                     builder.AddAttribute(27, "class", "bg-dashboard-area-titlebar p-1");
                     builder.OpenElement(28, "p");
-                    builder.AddContent(29, ((PartyLine)stateService.SelectedPartyLine).Name);
+                    builder.AddContent(29, ((Shared.Dtos.PartyLine)stateService.SelectedPartyLine).Name);
                     builder.CloseElement();
                     builder.CloseElement();
                     builder.OpenElement(30, "div");
@@ -78,10 +78,10 @@ namespace Infinity.Client.Components.PartyLines
                     builder.OpenElement(32, "div");
                     builder.AddAttribute(33, "class", "flex flex-col grow overflow-y-scroll overflow-x-auto m-1");
                     builder.OpenComponent<DragDropCommand>(34);
-                    builder.AddComponentParameter(35, "CommandString", CommandStrings.PARTYLINE);
-                    builder.AddComponentParameter(36, "DropInCommandOperator", CommandOperators.ASSIGN);
-                    builder.AddComponentParameter(37, "DragOutCommandOperator", CommandOperators.RELEASE);
-                    builder.AddComponentParameter(38, "AcceptableItemTypes", new List<CommandStrings> { CommandStrings.INPUT, CommandStrings.OUTPUT, CommandStrings.DEVICE, CommandStrings.ROLE });
+                    builder.AddComponentParameter(35, "CommandString", CommandStrings.PartyLine);
+                    builder.AddComponentParameter(36, "DropInCommandOperator", CommandOperators.Adopt);
+                    builder.AddComponentParameter(37, "DragOutCommandOperator", CommandOperators.Release);
+                    builder.AddComponentParameter(38, "AcceptableItemTypes", new List<CommandStrings> { CommandStrings.Source, CommandStrings.Destination, CommandStrings.Intercom, CommandStrings.VirtualPort });
                     builder.AddComponentParameter(39, "Parent", stateService.SelectedPartyLine);
                     builder.AddComponentParameter(40, "OnDrag", (Action)ClearSelected);
                     builder.AddAttribute(41, "ChildContent", (RenderFragment)(dropBuilder =>
@@ -181,7 +181,7 @@ namespace Infinity.Client.Components.PartyLines
 
             contextButtons = new Dictionary<Type, List<ContextButton>>
             {
-                { typeof(PartyLine), new List<ContextButton>() {
+                { typeof(Shared.Dtos.PartyLine), new List<ContextButton>() {
                     new ContextButton() { Text = "Assign",
                         UpdateState = (button, selectedItem) =>
                         {
@@ -195,29 +195,29 @@ namespace Infinity.Client.Components.PartyLines
             {
                 UpdateState = (button, selectedItem) =>
                 {
-                    button.IsEnabled = userService.CheckAccess(CommandStrings.PARTYLINE, CommandOperators.EDIT, selectedItem) && !isMultiSelect;
+                    button.IsEnabled = userService.CheckAccess(CommandStrings.PartyLine, CommandOperators.Update, selectedItem) && !isMultiSelect;
                 },
-                CommandString = CommandStrings.PARTYLINE,
-                CommandOperators = CommandOperators.EDIT,
+                CommandString = CommandStrings.PartyLine,
+                CommandOperators = CommandOperators.Update,
                 Text = "Edit",
                 DataId = "partyEdit",
-                Action = x => dialogService.ShowDialog(typeof(EditPartylineDialog), "PartyLine", (stateService.SelectedPartyLine as PartyLine)?.DeepCopyByJson())
+                Action = x => dialogService.ShowDialog(typeof(EditPartylineDialog), "PartyLine", (stateService.SelectedPartyLine as Shared.Dtos.PartyLine)?.DeepCopyByJson())
             };
 
-            if (userService.CheckAccess(CommandStrings.PARTYLINE, CommandOperators.EDIT)) {
-                contextButtons[typeof(PartyLine)].Insert(0, editButton);
+            if (userService.CheckAccess(CommandStrings.PartyLine, CommandOperators.Update)) {
+                contextButtons[typeof(Shared.Dtos.PartyLine)].Insert(0, editButton);
             }
 
             ContextButton addPartyLine = new ContextButton
             {
-                CommandString = CommandStrings.PARTYLINE,
-                CommandOperators = CommandOperators.ADD,
+                CommandString = CommandStrings.PartyLine,
+                CommandOperators = CommandOperators.Add,
                 Text = "Add",
                 DataId = "partyLinesAdd",
                 Action = x => dialogService.ShowDialog(typeof(AddPartylineDialog))
             };
 
-            if (userService.CheckAccess(CommandStrings.PARTYLINE, CommandOperators.ADD)) {
+            if (userService.CheckAccess(CommandStrings.PartyLine, CommandOperators.Add)) {
                 globalButtons.Insert(0, addPartyLine);
             }
 
@@ -225,28 +225,28 @@ namespace Infinity.Client.Components.PartyLines
             {
                 UpdateState = (button, selectedItem) =>
                 {
-                    button.IsEnabled = userService.CheckAccess(CommandStrings.PARTYLINE, CommandOperators.DELETE, selectedItem);
+                    button.IsEnabled = userService.CheckAccess(CommandStrings.PartyLine, CommandOperators.Remove, selectedItem);
                 },
-                CommandString = CommandStrings.PARTYLINE,
-                CommandOperators = CommandOperators.DELETE,
+                CommandString = CommandStrings.PartyLine,
+                CommandOperators = CommandOperators.Remove,
                 Text = "Delete",
                 DataId = "partyDelete",
                 Action = x => DeletePartyLine(),
                 Colour = "dashboard-button-cancel"
             };
 
-            if (userService.CheckAccess(CommandStrings.PARTYLINE, CommandOperators.DELETE)) {
-                contextButtons[typeof(PartyLine)].Add(deletePartyButton);
+            if (userService.CheckAccess(CommandStrings.PartyLine, CommandOperators.Remove)) {
+                contextButtons[typeof(Shared.Dtos.PartyLine)].Add(deletePartyButton);
             }
 
             contextButtons2 = new Dictionary<Type, List<ContextButton>>
             {
                 {
-                    typeof(PartyLine), new List<ContextButton>() {
+                    typeof(Shared.Dtos.PartyLine), new List<ContextButton>() {
                         new ContextButton()
                         {
-                            CommandString = CommandStrings.PARTYLINE,
-                            CommandOperators = CommandOperators.EDIT,
+                            CommandString = CommandStrings.PartyLine,
+                            CommandOperators = CommandOperators.Update,
                             Text = "Delete",
                             DataId = "partyLinesDelete",
                             UpdateState = (b, i) => { },
@@ -259,9 +259,9 @@ namespace Infinity.Client.Components.PartyLines
 
         private void OnDoubleClick(IDataObject context)
         {
-            if (context is PartyLine) {
+            if (context is Shared.Dtos.PartyLine) {
                 if (editButton != null && editButton.Action != null) {
-                    if (userService.CheckAccess(CommandStrings.PARTYLINE, CommandOperators.EDIT)) {
+                    if (userService.CheckAccess(CommandStrings.PartyLine, CommandOperators.Update)) {
                         // Invoke the edit action directly without showing a context menu
                         editButton.Action(context);
                     }
@@ -278,8 +278,8 @@ namespace Infinity.Client.Components.PartyLines
                         List<ApiCommand> commands = new();
                         if (selectedItems != null && selectedItems.Count > 0) {
                             foreach (IDataObject dataObject in selectedItems) {
-                                if (dataObject is PartyLine partyLine) {
-                                    if (userService.CheckAccess(CommandStrings.PARTYLINE, CommandOperators.DELETE, partyLine)) {
+                                if (dataObject is Shared.Dtos.PartyLine partyLine) {
+                                    if (userService.CheckAccess(CommandStrings.PartyLine, CommandOperators.Remove, partyLine)) {
                                         commands.Add(ApiCommand.Create().PartyLine(partyLine.Id).Remove());
                                     } else {
                                         dialogService.ShowMessageBox("Delete Partyline", $"You do not have permission to delete {partyLine.Name}");
@@ -296,7 +296,7 @@ namespace Infinity.Client.Components.PartyLines
                 } else {
                     dialogService.ShowAreYouSure(localizer[ResourceFiles.Resource.areyousuredelete].Value.Replace("{i}", localizer[ResourceFiles.Resource.partyline].Value.ToLower()), async () =>
                     {
-                        if (userService.CheckAccess(CommandStrings.PARTYLINE, CommandOperators.DELETE, stateService.SelectedPartyLine)) {
+                        if (userService.CheckAccess(CommandStrings.PartyLine, CommandOperators.Remove, stateService.SelectedPartyLine)) {
                             await apiService.SendCommandAsync(ApiCommand.Create().PartyLine(stateService.SelectedPartyLine.Id).Remove());
                             stateService.SelectedPartyLine = null;
                         } else {

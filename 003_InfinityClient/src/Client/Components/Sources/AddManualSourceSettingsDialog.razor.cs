@@ -91,15 +91,25 @@ namespace Infinity.Client.Components.Sources
                     __builder.OpenElement(55, "div");
                     __builder.AddAttribute(56, "class", "flex flex-row");
                     __builder.AddMarkupContent(57, "<label class=\"min-w-[180px] text-right pr-4\" for=\"password\">VOX Threshold</label>\n                    ");
-                    global::__Blazor.Infinity.Client.Components.Sources.AddManualSourceSettingsDialog.TypeInference.CreateMultiSelector_0(__builder, 58, 59, new global::System.Collections.Generic.List<int?>
-            {    new global::System.Nullable<int>(-64),    new global::System.Nullable<int>(-60),    new global::System.Nullable<int>(-54),    new global::System.Nullable<int>(-48),    new global::System.Nullable<int>(-32),    new global::System.Nullable<int>(-24)}, 60, "dB", 61, ((global::Infinity.Client.Components.Sources.SourceDialogBase)this).Data.VoxThreshold, 62, global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<int?>((object)this, global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.CreateInferredEventCallback((object)this, __value => ((global::Infinity.Client.Components.Sources.SourceDialogBase)this).Data.VoxThreshold = __value, ((global::Infinity.Client.Components.Sources.SourceDialogBase)this).Data.VoxThreshold)));
+                    __builder.OpenComponent<global::Infinity.Client.Components.MultiSelector<int?>>(58);
+                    __builder.AddComponentParameter(59, "Values", new global::System.Collections.Generic.List<int?>
+            {    new global::System.Nullable<int>(-64),    new global::System.Nullable<int>(-60),    new global::System.Nullable<int>(-54),    new global::System.Nullable<int>(-48),    new global::System.Nullable<int>(-32),    new global::System.Nullable<int>(-24)});
+                    __builder.AddComponentParameter(60, "ValueSuffix", "dB");
+                    __builder.AddComponentParameter(61, "Value", ((global::Infinity.Client.Components.Sources.SourceDialogBase)this).Data.VoxThreshold);
+                    __builder.AddComponentParameter(62, "ValueChanged", global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<int?>((object)this, __value => ((global::Infinity.Client.Components.Sources.SourceDialogBase)this).Data.VoxThreshold = __value));
+                    __builder.CloseComponent();
                     __builder.CloseElement();
                     __builder.AddMarkupContent(63, "\n                ");
                     __builder.OpenElement(64, "div");
                     __builder.AddAttribute(65, "class", "flex flex-row");
                     __builder.AddMarkupContent(66, "<label class=\"min-w-[180px] text-right pr-4\" for=\"password\">VOX Delay</label>\n                    ");
-                    global::__Blazor.Infinity.Client.Components.Sources.AddManualSourceSettingsDialog.TypeInference.CreateMultiSelector_1(__builder, 67, 68, new global::System.Collections.Generic.List<float?>
-            {    new global::System.Nullable<float>(0.25f),    new global::System.Nullable<float>(0.50f),    new global::System.Nullable<float>(1.0f),    new global::System.Nullable<float>(1.50f),    new global::System.Nullable<float>(2.0f)}, 69, "s", 70, ((global::Infinity.Client.Components.Sources.SourceDialogBase)this).Data.VoxDelay, 71, global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<float?>((object)this, global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.CreateInferredEventCallback((object)this, __value => ((global::Infinity.Client.Components.Sources.SourceDialogBase)this).Data.VoxDelay = __value, ((global::Infinity.Client.Components.Sources.SourceDialogBase)this).Data.VoxDelay)));
+                    __builder.OpenComponent<global::Infinity.Client.Components.MultiSelector<float?>>(67);
+                    __builder.AddComponentParameter(68, "Values", new global::System.Collections.Generic.List<float?>
+            {    new global::System.Nullable<float>(0.25f),    new global::System.Nullable<float>(0.50f),    new global::System.Nullable<float>(1.0f),    new global::System.Nullable<float>(1.50f),    new global::System.Nullable<float>(2.0f)});
+                    __builder.AddComponentParameter(69, "ValueSuffix", "s");
+                    __builder.AddComponentParameter(70, "Value", ((global::Infinity.Client.Components.Sources.SourceDialogBase)this).Data.VoxDelay);
+                    __builder.AddComponentParameter(71, "ValueChanged", global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<float?>((object)this, __value => ((global::Infinity.Client.Components.Sources.SourceDialogBase)this).Data.VoxDelay = __value));
+                    __builder.CloseComponent();
                     __builder.CloseElement();
                     __builder.AddMarkupContent(72, "\n                ");
                     __builder.OpenElement(73, "div");

@@ -62,7 +62,7 @@ namespace Infinity.Client.Components.Sources
                             {
                                 __builder2.OpenElement(30, "div");
                                 __builder2.AddAttribute(31, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, new Action<MouseEventArgs>((e) => ((global::Infinity.Client.Components.Sources.AddSapSourceSettingsDialog)this).OnClick(sapSource))));
-                                __builder2.OpenComponent<global::Infinity.Client.Components.Sources.DtoVisualizer>(32);
+                                __builder2.OpenComponent<global::Infinity.Client.Components.DtoVisualizer>(32);
                                 __builder2.AddComponentParameter(33, "Data", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::Infinity.Shared.Dtos.IDataObject>(sapSource));
                                 __builder2.AddComponentParameter(34, "IsSelected", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Boolean>(((global::Infinity.Client.Components.Sources.AddSapSourceSettingsDialog)this).SelectedItem == sapSource));
                                 __builder2.CloseComponent();
@@ -80,7 +80,7 @@ namespace Infinity.Client.Components.Sources
         }
         #pragma warning restore 1998
 
-        [Parameter] public Source? Data { get; set; }
+        [Parameter] public Shared.Dtos.Source? Data { get; set; }
 
         [Parameter] public IDataObject? SelectedItem { get; set; }
 
@@ -100,7 +100,7 @@ namespace Infinity.Client.Components.Sources
 
         private void OnClick(IDataObject selectedSource)
         {
-            if (selectedSource is SapSource sapSource && Data != null)
+            if (selectedSource is Shared.Dtos.SapSource sapSource && Data != null)
             {
                 SelectedItem = selectedSource;
                 Data.Name = sapSource.Name;

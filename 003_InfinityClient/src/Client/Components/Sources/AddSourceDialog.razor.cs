@@ -1,5 +1,4 @@
 using Infinity.Client.Components.Dialogs;
-using Infinity.Client.Models;
 using Infinity.Client.ResourceFiles;
 using Infinity.Client.Services;
 using Infinity.Shared;
@@ -55,13 +54,13 @@ namespace Infinity.Client.Components.Sources
         }
         #pragma warning restore 1998
 
-        [Parameter] public Source? Data { get; set; }
+        [Parameter] public Shared.Dtos.Source? Data { get; set; }
 
         [Parameter] public IDataObject? SelectedSapSource { get; set; }
 
         protected override void OnInitialized()
         {
-            Data = new Source
+            Data = new Shared.Dtos.Source
             {
                 Id = global::Infinity.Shared.Dtos.Data.GenerateId(),
                 Enabled = true,
@@ -87,7 +86,7 @@ namespace Infinity.Client.Components.Sources
                 {
                     await apiService.SendCommandAsync(ApiCommandHelpers.Add(ApiCommandHelpers.Source(ApiCommand.Create(), Data.Id), Data));
                 }
-                else if (SelectedSapSource is SapSource sapSource)
+                else if (SelectedSapSource is Shared.Dtos.SapSource sapSource)
                 {
                     Data.MulticastAddress = sapSource.MulticastAddress;
                     Data.Id = sapSource.Id;

@@ -104,8 +104,8 @@ namespace Infinity.Client.Components.Sources
                     builder.AddAttribute(57, "class", "flex flex-row");
                     builder.AddMarkupContent(58, "<label class=\"min-w-[180px] text-right pr-4\" for=\"password\">VOX Threshold</label>\n                    ");
                     builder.OpenComponent<MultiSelector<int?>>(59);
-                    builder.AddComponentParameter(60, "Items", new List<int?> { -64, -60, -54, -48, -32, -24 });
-                    builder.AddComponentParameter(61, "Unit", "dB");
+                    builder.AddComponentParameter(60, "Values", new List<int?> { -64, -60, -54, -48, -32, -24 });
+                    builder.AddComponentParameter(61, "ValueSuffix", "dB");
                     builder.AddComponentParameter(62, "Value", Data.VoxThreshold);
                     builder.AddComponentParameter(63, "ValueChanged", EventCallback.Factory.Create<int?>(this, value => Data.VoxThreshold = value));
                     builder.CloseComponent();
@@ -116,8 +116,8 @@ namespace Infinity.Client.Components.Sources
                     builder.AddAttribute(66, "class", "flex flex-row");
                     builder.AddMarkupContent(67, "<label class=\"min-w-[180px] text-right pr-4\" for=\"password\">VOX Delay</label>\n                    ");
                     builder.OpenComponent<MultiSelector<float?>>(68);
-                    builder.AddComponentParameter(69, "Items", new List<float?> { 0.25f, 0.5f, 1f, 1.5f, 2f });
-                    builder.AddComponentParameter(70, "Unit", "s");
+                    builder.AddComponentParameter(69, "Values", new List<float?> { 0.25f, 0.5f, 1f, 1.5f, 2f });
+                    builder.AddComponentParameter(70, "ValueSuffix", "s");
                     builder.AddComponentParameter(71, "Value", Data.VoxDelay);
                     builder.AddComponentParameter(72, "ValueChanged", EventCallback.Factory.Create<float?>(this, value => Data.VoxDelay = value));
                     builder.CloseComponent();

@@ -1,6 +1,5 @@
 using Infinity.Client.Components.Dialogs;
 using Infinity.Client.Services;
-using Infinity.Client.State;
 using Infinity.Shared;
 using Infinity.Shared.Dtos;
 using Infinity.Shared.Helpers;

@@ -1,5 +1,4 @@
 using System.Net.Http.Json;
-using Infinity.Client.Components.Dialogs.Choose;
 using Infinity.Client.Services;
 using Infinity.Shared;
 using Infinity.Shared.Dtos;
@@ -85,7 +84,7 @@ public class EditZoneContainerImageDialog : ComponentBase
     protected override async void OnInitialized()
     {
         await GetImages();
-        if (stateService.SelectedZone?.OfType<Zone>().ToList() is List<Zone> zones && zones.Any())
+        if (stateService.SelectedZone?.OfType<Shared.Dtos.Zone>().ToList() is List<Shared.Dtos.Zone> zones && zones.Any())
         {
             if (zones.Any(z => z.Id == "ALL"))
             {

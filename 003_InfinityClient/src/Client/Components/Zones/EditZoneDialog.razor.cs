@@ -15,7 +15,7 @@ public class EditZoneDialog : ComponentBase
 {
     protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
-        var selectedZone = stateService.SelectedZone?.OfType<Zone>().ToList() is List<Zone> { Count: 1 } zones
+        var selectedZone = stateService.SelectedZone?.OfType<Shared.Dtos.Zone>().ToList() is List<Shared.Dtos.Zone> { Count: 1 } zones
             ? zones.First()
             : null;
         if (selectedZone is null)
@@ -70,8 +70,8 @@ public class EditZoneDialog : ComponentBase
 
     private async Task Add()
     {
-        if (stateService.SelectedZone?.OfType<Zone>().ToList() is List<Zone> { Count: 1 } zones &&
-            zones.First() is Zone zone)
+        if (stateService.SelectedZone?.OfType<Shared.Dtos.Zone>().ToList() is List<Shared.Dtos.Zone> { Count: 1 } zones &&
+            zones.First() is Shared.Dtos.Zone zone)
         {
             await apiService.SendCommandAsync(
                 ApiCommand.Create()

@@ -63,7 +63,7 @@ namespace Infinity.Client.Components.Devices.DeviceGpoKeys
 
                 foreach (var device in combinedPanelExpansions)
                 {
-                    if (device is Intercom)
+                    if (device is Shared.Dtos.Intercom)
                     {
                         __builder.OpenComponent<GpoKeysPanel>(4);
                         __builder.AddComponentParameter(5, "Device", device);
@@ -81,7 +81,7 @@ namespace Infinity.Client.Components.Devices.DeviceGpoKeys
 
                         if (device is IHasKeys deviceKeys)
                         {
-                            expansionOffset += (device is Intercom) ? intercomKeyCount : deviceKeys.KeyCount;
+                            expansionOffset += (device is Shared.Dtos.Intercom) ? intercomKeyCount : deviceKeys.KeyCount;
                         }
                     }
                 }
@@ -107,7 +107,7 @@ namespace Infinity.Client.Components.Devices.DeviceGpoKeys
         protected override void OnParametersSet()
         {
             combinedPanelExpansions.Clear();
-            if (Intercom != null && Intercom is Intercom intercom)
+            if (Intercom != null && Intercom is Shared.Dtos.Intercom intercom)
             {
                 var liveIntercom = dataService.Data.Intercoms.GetIntercom(intercom.Id);
                 if (intercom.Meta != null)
@@ -155,7 +155,7 @@ namespace Infinity.Client.Components.Devices.DeviceGpoKeys
 
         private void DeleteKey()
         {
-            if (stateService.SelectedGpoKey != null && Intercom is Intercom intercom)
+            if (stateService.SelectedGpoKey != null && Intercom is Shared.Dtos.Intercom intercom)
             {
                 dialogService.ShowAreYouSure(localizer[Resource.areyousuredelete].Value.Replace("{i}", localizer[Resource.key].Value.ToLower()), async void () =>
                 {

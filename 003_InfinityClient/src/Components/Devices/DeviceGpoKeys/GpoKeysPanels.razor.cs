@@ -1,4 +1,3 @@
-using Infinity.Client.Enums;
 using Infinity.Client.Services;
 using Infinity.Shared;
 using Infinity.Shared.Dtos;

@@ -19,7 +19,7 @@ namespace Infinity.Client.Components.ApplicationBar
 
         private async Task SceneSelectClicked()
         {
-            if (stateService.VisualSelectedScene is Scene scene && stateService.SelectedScene == null)
+            if (stateService.VisualSelectedScene is Shared.Dtos.Scene scene && stateService.SelectedScene == null)
             {
                 // A scene has been selected so we can go into scene mode
                 await apiService.SetScene(scene);

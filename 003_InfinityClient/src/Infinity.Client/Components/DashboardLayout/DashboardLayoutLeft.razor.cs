@@ -2,9 +2,8 @@ using Infinity.Client.ResourceFiles;
 using Infinity.Client.Services;
 using Infinity.Shared;
 using Infinity.Shared.Dtos;
+using Infinity.Shared.Enums;
 using Infinity.Shared.Helpers;
-using Infinity.Shared.Models;
-using Infinity.Shared.Models.Errors;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.Extensions.Localization;
@@ -120,7 +119,7 @@ namespace Infinity.Client.Components.DashboardLayout
                     builder.CloseComponent();
                 }
 
-                if (device is WebLink webLink)
+                if (device is Shared.Dtos.WebLink webLink)
                 {
                     RenderWebLink(builder, webLink);
                 }
@@ -263,7 +262,7 @@ namespace Infinity.Client.Components.DashboardLayout
         /// <summary>
         /// Web preview tab, either embedding the site or asking the user to navigate
         /// </summary>
-        private void RenderWebLink(RenderTreeBuilder builder, WebLink webLink)
+        private void RenderWebLink(RenderTreeBuilder builder, Shared.Dtos.WebLink webLink)
         {
             if (webLink.ShowPreviewInKeys)
             {

@@ -37,7 +37,7 @@ namespace Infinity.Client.Components.DashboardLayout
                 tabs.OpenComponent<TabPage>(8);
                 tabs.AddComponentParameter(9, "TabName", "right");
                 tabs.AddComponentParameter(10, "Title", localizer[Resource.inputs].Value);
-                tabs.AddComponentParameter(11, "CommandString", CommandStrings.Sources);
+                tabs.AddComponentParameter(11, "CommandString", CommandStrings.Source);
                 tabs.AddAttribute(12, "ChildContent", (RenderFragment)(page =>
                 {
                     page.OpenComponent<Sources.Sources>(13);

@@ -1,7 +1,5 @@
 using Infinity.Client.Components.Buttons;
 using Infinity.Client.Components.Json;
-using Infinity.Client.Components.Managers;
-using Infinity.Client.Components.Managers.Common;
 using Infinity.Client.Components.ManualAdverts;
 using Infinity.Client.Services;
 using Infinity.Shared;

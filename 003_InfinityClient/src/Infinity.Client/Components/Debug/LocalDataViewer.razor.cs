@@ -14,7 +14,7 @@ public partial class LocalDataViewer : ComponentBase
     {
         __builder.OpenElement(0, "div");
         __builder.AddAttribute(1, "class", "p-2 overflow-auto h-[calc(100%_-_30px)]");
-        __builder.OpenComponent<Infinity.Client.Components.Debug.TabControl>(2);
+        __builder.OpenComponent<Infinity.Client.Components.TabControl>(2);
         __builder.AddAttribute(3, "TabBoxItem", (Microsoft.AspNetCore.Components.RenderFragment)((__builder2) => {
             __builder2.OpenElement(4, "div");
             __builder2.AddAttribute(5, "class", "flex flex-row gap-1");

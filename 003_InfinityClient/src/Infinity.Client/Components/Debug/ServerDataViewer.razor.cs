@@ -6,7 +6,6 @@ using System.Net.Http.Json;
 using System.Text.Json;
 using Infinity.Client.Components.Buttons;
 using Infinity.Client.Components.Json;
-using Infinity.Client.Components.Utility;
 using Infinity.Shared;
 using Infinity.Shared.Helpers;
 
@@ -33,11 +32,11 @@ namespace Infinity.Client.Components.Debug
         
         JsonDocument jsonDocument; 
         
-        int MainPanels => dataService.Data.Intercoms.Count(x => !x.IsManual && string.IsNullOrEmpty(x.SceneId) && x.Type ==  Shared.Enums.IntercomTypes.MainPanel);
-        int VirtualPanels => dataService.Data.Intercoms.Count(x => !x.IsManual && string.IsNullOrEmpty(x.SceneId) && (x.Type == Shared.Enums.IntercomTypes.BeltpackVirtual || x.Type == Shared.Enums.IntercomTypes.MainPanelVirtual));
-        int Beltpacks => dataService.Data.Intercoms.Count(x => !x.IsManual && string.IsNullOrEmpty(x.SceneId) && x.Type == Shared.Enums.IntercomTypes.Beltpack);
-        int ExpansionPanels => dataService.Data.ExpansionPanels.Count(x => !x.IsManual && x.Type == Shared.Enums.ExpansionPanelTypes.Launch3D);
-        int DesktopPanels => dataService.Data.Intercoms.Count(x => !x.IsManual && string.IsNullOrEmpty(x.SceneId) && x.Type == Shared.Enums.IntercomTypes.DesktopPanel);
+        int MainPanels => dataService.Data.Intercoms.Count(x => !x.IsManual && string.IsNullOrEmpty(x.SceneId) && x.Type ==  Shared.Dtos.IntercomTypes.Panel);
+        int VirtualPanels => dataService.Data.Intercoms.Count(x => !x.IsManual && string.IsNullOrEmpty(x.SceneId) && (x.Type == Shared.Dtos.IntercomTypes.CommentaryPanel || x.Type == Shared.Dtos.IntercomTypes.VirtualPanel));
+        int Beltpacks => dataService.Data.Intercoms.Count(x => !x.IsManual && string.IsNullOrEmpty(x.SceneId) && x.Type == Shared.Dtos.IntercomTypes.Beltpack);
+        int ExpansionPanels => dataService.Data.ExpansionPanels.Count(x => !x.IsManual && x.Type == Shared.Dtos.IntercomTypes.ExpansionPanel);
+        int DesktopPanels => dataService.Data.Intercoms.Count(x => !x.IsManual && string.IsNullOrEmpty(x.SceneId) && x.Type == Shared.Dtos.IntercomTypes.DesktopPanel);
         int GroupsCount => dataService.Data.Groups.Count(x => string.IsNullOrEmpty(x.SceneId));
         int IfbsCount => dataService.Data.Ifbs.Count(x => string.IsNullOrEmpty(x.SceneId));
         int PartyLinesCount => dataService.Data.PartyLines.Count(x => string.IsNullOrEmpty(x.SceneId));

@@ -41,7 +41,7 @@ namespace Infinity.Client.Components.Destinations
 
         #endregion
 
-        List<Destination> sortedDestinations = new();
+        List<Shared.Dtos.Destination> sortedDestinations = new();
         private enum Sorts
         {
             Name,
@@ -240,7 +240,7 @@ namespace Infinity.Client.Components.Destinations
             contextButtons = new Dictionary<Type, List<ContextButton>>
             {
                 {
-                    typeof(Destination),
+                    typeof(Shared.Dtos.Destination),
                     new List<ContextButton>
                     {
                         new ContextButton{
@@ -272,7 +272,7 @@ namespace Infinity.Client.Components.Destinations
             };
         }
 
-        private void ShowEditDestination() => dialogService.ShowDialog(typeof(EditDestinationDialog), "Data", (stateService.SelectedDestination as Destination)?.DeepCopyByJson());
+        private void ShowEditDestination() => dialogService.ShowDialog(typeof(EditDestinationDialog), "Data", (stateService.SelectedDestination as Shared.Dtos.Destination)?.DeepCopyByJson());
 
         private void DeleteDestination()
         {
@@ -286,9 +286,9 @@ namespace Infinity.Client.Components.Destinations
                     {
                         foreach (var item in selectedItems)
                         {
-                            if (item is Destination destination)
+                            if (item is Shared.Dtos.Destination destination)
                             {
-                                if (userService.CheckAccess(CommandStrings.Destination, CommandOperators.remove, destination))
+                                if (userService.CheckAccess(CommandStrings.Destination, CommandOperators.Remove, destination))
                                 {
                                     commands.Add(ApiCommand.Create().Destination(destination.Id).Remove());
                                 }
@@ -309,7 +309,7 @@ namespace Infinity.Client.Components.Destinations
             {
                 dialogService.ShowAreYouSure(localizer[Resource.areyousuredelete].Value.Replace("{i}", localizer[Resource.destination].Value.ToLower()), async () =>
                 {
-                    if (userService.CheckAccess(CommandStrings.Destination, CommandOperators.remove, stateService.SelectedDestination))
+                    if (userService.CheckAccess(CommandStrings.Destination, CommandOperators.Remove, stateService.SelectedDestination))
                     {
                         await apiService.SendCommandAsync(ApiCommand.Create().Destination(stateService.SelectedDestination.Id).Remove());
                         stateService.SelectedDestination = null;
@@ -334,7 +334,7 @@ namespace Infinity.Client.Components.Destinations
 
             string ipAddr = string.Empty;
             int? webPort = null;
-            if (stateService.SelectedDestination is Destination d && !string.IsNullOrEmpty(d.Node))
+            if (stateService.SelectedDestination is Shared.Dtos.Destination d && !string.IsNullOrEmpty(d.Node))
             {
                 var device = dataService.Data.GetDeviceByIdScene(d.Node, d.SceneId);
                 if (device is Intercom intercom)
@@ -351,7 +351,7 @@ namespace Infinity.Client.Components.Destinations
                     ipAddr = ep.IpAddress ?? string.Empty;
                     webPort = ep.WebPort;
                 }
-                else if (device is WebLink webLink)
+                else if (device is Shared.Dtos.WebLink webLink)
                 {
                     ipAddr = webLink.Address;
                 }

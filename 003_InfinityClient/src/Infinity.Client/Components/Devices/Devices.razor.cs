@@ -245,12 +245,12 @@ public class Devices : ComponentBase, IDisposable
     {
         if (!stateService.ShowDeviceIntercoms)
         {
-            concatinatedDevices.RemoveAll(x => x is Intercom && (((Intercom)x).Type == 1 || ((Intercom)x).Type == 4 || ((Intercom)x).IsLink));
+            concatinatedDevices.RemoveAll(x => x is Shared.Dtos.Intercom && (((Shared.Dtos.Intercom)x).Type == 1 || ((Shared.Dtos.Intercom)x).Type == 4 || ((Shared.Dtos.Intercom)x).IsLink));
         }
 
         if (!stateService.ShowDeviceBeltpacks)
         {
-            concatinatedDevices.RemoveAll(x => x is Intercom && ((Intercom)x).Type == 2);
+            concatinatedDevices.RemoveAll(x => x is Shared.Dtos.Intercom && ((Shared.Dtos.Intercom)x).Type == 2);
         }
 
         if (!stateService.ShowDeviceVirtualPorts)
@@ -260,23 +260,23 @@ public class Devices : ComponentBase, IDisposable
 
         if (!stateService.ShowDeviceXNodes)
         {
-            concatinatedDevices.RemoveAll(x => x is Node);
+            concatinatedDevices.RemoveAll(x => x is Shared.Dtos.Node);
         }
 
         if (!stateService.ShowVirtualPanels)
         {
-            concatinatedDevices.RemoveAll(x => x is Intercom intercom && intercom.Type == 6);
-            concatinatedDevices.RemoveAll(x => x is Intercom intercom && intercom.Type == 7);
+            concatinatedDevices.RemoveAll(x => x is Shared.Dtos.Intercom intercom && intercom.Type == 6);
+            concatinatedDevices.RemoveAll(x => x is Shared.Dtos.Intercom intercom && intercom.Type == 7);
         }
 
         if (!stateService.ShowExpansionPanels)
         {
-            concatinatedDevices.RemoveAll(x => x is ExpansionPanel);
+            concatinatedDevices.RemoveAll(x => x is Shared.Dtos.ExpansionPanel);
         }
 
         if (!stateService.ShowMisc)
         {
-            concatinatedDevices.RemoveAll(x => x is WebLink);
+            concatinatedDevices.RemoveAll(x => x is Shared.Dtos.WebLink);
             concatinatedDevices.RemoveAll(x => x is ManualAdvert);
         }
     }
@@ -509,14 +509,14 @@ public class Devices : ComponentBase, IDisposable
             Text = "Edit",
             Action = _ =>
             {
-                var node = stateService.SelectedDevice?.FirstOrDefault() as Node;
+                var node = stateService.SelectedDevice?.FirstOrDefault() as Shared.Dtos.Node;
                 dialogService.ShowDialog(typeof(EditNodeDialog), "Data",
                     node is null ? null : DeepCopyByJsonSerializer.DeepCopyByJson(node));
             },
             UpdateState = (button, items) =>
             {
                 button.IsEnabled = stateService.SelectedDevice?.Count == 1 &&
-                                   stateService.SelectedDevice?.FirstOrDefault() is Node;
+                                   stateService.SelectedDevice?.FirstOrDefault() is Shared.Dtos.Node;
             }
         };
 
@@ -526,14 +526,14 @@ public class Devices : ComponentBase, IDisposable
             Text = "Edit",
             Action = _ =>
             {
-                var intercom = stateService.SelectedDevice?.FirstOrDefault() as Intercom;
+                var intercom = stateService.SelectedDevice?.FirstOrDefault() as Shared.Dtos.Intercom;
                 dialogService.ShowDialog(typeof(EditIntercomDialog), "Data",
                     intercom is null ? null : DeepCopyByJsonSerializer.DeepCopyByJson(intercom));
             },
             UpdateState = (button, items) =>
             {
                 button.IsEnabled = stateService.SelectedDevice?.Count == 1 &&
-                                   stateService.SelectedDevice?.FirstOrDefault() is Intercom;
+                                   stateService.SelectedDevice?.FirstOrDefault() is Shared.Dtos.Intercom;
             }
         };
 
@@ -543,14 +543,14 @@ public class Devices : ComponentBase, IDisposable
             Text = "Edit",
             Action = _ =>
             {
-                var panel = stateService.SelectedDevice?.FirstOrDefault() as ExpansionPanel;
+                var panel = stateService.SelectedDevice?.FirstOrDefault() as Shared.Dtos.ExpansionPanel;
                 dialogService.ShowDialog(typeof(EditExpansionPanelDialog), "Data",
                     panel is null ? null : DeepCopyByJsonSerializer.DeepCopyByJson(panel));
             },
             UpdateState = (button, items) =>
             {
                 button.IsEnabled = stateService.SelectedDevice?.Count == 1 &&
-                                   stateService.SelectedDevice?.FirstOrDefault() is ExpansionPanel;
+                                   stateService.SelectedDevice?.FirstOrDefault() is Shared.Dtos.ExpansionPanel;
             }
         };
 
@@ -578,21 +578,21 @@ public class Devices : ComponentBase, IDisposable
             Text = "Edit",
             Action = _ =>
             {
-                var selectedWebLink = stateService.SelectedDevice?.FirstOrDefault() as WebLink;
+                var selectedWebLink = stateService.SelectedDevice?.FirstOrDefault() as Shared.Dtos.WebLink;
                 dialogService.ShowDialog(typeof(Components.WebLink.EditWebLinkDialog), "Data",
                     selectedWebLink is null ? null : DeepCopyByJsonSerializer.DeepCopyByJson(selectedWebLink));
             },
             UpdateState = (button, items) =>
             {
                 button.IsEnabled = stateService.SelectedDevice?.Count == 1 &&
-                                   stateService.SelectedDevice?.FirstOrDefault() is WebLink;
+                                   stateService.SelectedDevice?.FirstOrDefault() is Shared.Dtos.WebLink;
 
                 // All selected need to have WasConfigCreated set to false
                 if (stateService.SelectedDevice is not null)
                 {
                     foreach (var item in stateService.SelectedDevice)
                     {
-                        if (item is WebLink webLink)
+                        if (item is Shared.Dtos.WebLink webLink)
                         {
                             button.IsEnabled = button.IsEnabled && !webLink.WasConfigCreated;
                         }
@@ -604,14 +604,14 @@ public class Devices : ComponentBase, IDisposable
 
         contextButtons = new()
         {
-            { typeof(Intercom), new()
+            { typeof(Shared.Dtos.Intercom), new()
                 {
                     editIntercomButton,
                     new ContextButton()
                     {
                         Text = "Manage",
                         DataId = "devicesManage",
-                        Action = async x => await js.InvokeVoidAsync("blazorOpen", GetManagerUrl(x as Intercom), "_blank"),
+                        Action = async x => await js.InvokeVoidAsync("blazorOpen", GetManagerUrl(x as Shared.Dtos.Intercom), "_blank"),
                         UpdateState = (button, items) => button.IsEnabled = stateService.SelectedDevice?.Count == 1
                     },
                     new ContextButton()
@@ -625,10 +625,10 @@ public class Devices : ComponentBase, IDisposable
                     {
                         Text = "Remote",
                         DataId = "devicesRemote",
-                        Action = x => ShowRemote(x as Intercom),
+                        Action = x => ShowRemote(x as Shared.Dtos.Intercom),
                         UpdateState = (button, items) => button.IsEnabled = stateService.SelectedDevice?.Count == 1 &&
                                                                             stateService.SelectedDevice
-                                                                                ?.FirstOrDefault() is Intercom
+                                                                                ?.FirstOrDefault() is Shared.Dtos.Intercom
                     },
                     new ContextButton()
                     {
@@ -643,14 +643,14 @@ public class Devices : ComponentBase, IDisposable
                     }
                 }
             },
-            { typeof(Node), new()
+            { typeof(Shared.Dtos.Node), new()
                 {
                     editNodeButton,
                     new ContextButton()
                     {
                         Text = "Manage",
                         DataId = "devicesManage",
-                        Action = async x => await js.InvokeVoidAsync("blazorOpen", GetManagerUrl(x as Node), "_blank"),
+                        Action = async x => await js.InvokeVoidAsync("blazorOpen", GetManagerUrl(x as Shared.Dtos.Node), "_blank"),
                         UpdateState = (button, items) => button.IsEnabled = stateService.SelectedDevice?.Count == 1
                     },
                     new ContextButton()
@@ -693,14 +693,14 @@ public class Devices : ComponentBase, IDisposable
                     }
                 }
             },
-            { typeof(ExpansionPanel), new()
+            { typeof(Shared.Dtos.ExpansionPanel), new()
                 {
                     editExpansionPanelButton,
                     new ContextButton()
                     {
                         Text = "Manage",
                         DataId = "devicesManage",
-                        Action = async x => await js.InvokeVoidAsync("blazorOpen", GetManagerUrl(x as ExpansionPanel), "_blank"),
+                        Action = async x => await js.InvokeVoidAsync("blazorOpen", GetManagerUrl(x as Shared.Dtos.ExpansionPanel), "_blank"),
                         UpdateState = (button, items) => button.IsEnabled = stateService.SelectedDevice?.Count == 1
                     },
                     new ContextButton()
@@ -716,14 +716,14 @@ public class Devices : ComponentBase, IDisposable
                     }
                 }
             },
-            { typeof(WebLink), new()
+            { typeof(Shared.Dtos.WebLink), new()
                 {
                     editWebLinkButton,
                     new ContextButton()
                     {
                         Text = "Navigate",
                         DataId = "webLinkManage",
-                        Action = async x => await js.InvokeVoidAsync("blazorOpen", GetWebLinkManagerUrl(x as WebLink), "_blank"),
+                        Action = async x => await js.InvokeVoidAsync("blazorOpen", GetWebLinkManagerUrl(x as Shared.Dtos.WebLink), "_blank"),
                         UpdateState = (button, items) => button.IsEnabled = stateService.SelectedDevice?.Count == 1
                     },
                     new ContextButton()
@@ -741,7 +741,7 @@ public class Devices : ComponentBase, IDisposable
                             {
                                 foreach (var item in stateService.SelectedDevice)
                                 {
-                                    if (item is WebLink webLink)
+                                    if (item is Shared.Dtos.WebLink webLink)
                                     {
                                         button.IsEnabled = button.IsEnabled && !webLink.WasConfigCreated;
                                     }
@@ -786,7 +786,7 @@ public class Devices : ComponentBase, IDisposable
                             continue;
                         }
 
-                        if (userService.CheckAccess(commandMappable.CommandString, CommandOperators.Require, device))
+                        if (userService.CheckAccess(commandMappable.CommandString, CommandOperators.Remove, device))
                         {
                             sendCommands.Add(ApiCommandHelpers.Remove(ApiCommandHelpers.ID(
                                 ApiCommandHelpers.CommandString(ApiCommand.Create(), commandMappable.CommandString),
@@ -817,7 +817,7 @@ public class Devices : ComponentBase, IDisposable
                         var singleDeviceToDelete = selectedItems.First();
                         if (singleDeviceToDelete is ICommandStringMappable commandMappable)
                         {
-                            if (userService.CheckAccess(commandMappable.CommandString, CommandOperators.Require, singleDeviceToDelete))
+                            if (userService.CheckAccess(commandMappable.CommandString, CommandOperators.Remove, singleDeviceToDelete))
                             {
                                 await apiService.SendCommandAsync(ApiCommandHelpers.Remove(ApiCommandHelpers.ID(
                                     ApiCommandHelpers.CommandString(ApiCommand.Create(), commandMappable.CommandString),
@@ -840,7 +840,7 @@ public class Devices : ComponentBase, IDisposable
         stateService.SelectedDevice?.Clear();
     }
 
-    private void ShowRemote(Intercom intercom)
+    private void ShowRemote(Shared.Dtos.Intercom intercom)
     {
         var managerUrl = GetManagerUrl(intercom)?.Replace("/system", string.Empty);
 
@@ -889,21 +889,21 @@ public class Devices : ComponentBase, IDisposable
 
     private void OnDoubleClick(IDataObject context)
     {
-        if (context is Node)
+        if (context is Shared.Dtos.Node)
         {
             if (editNodeButton is not null && editNodeButton.Action is not null)
             {
                 editNodeButton.Action(context);
             }
         }
-        else if (context is Intercom)
+        else if (context is Shared.Dtos.Intercom)
         {
             if (editIntercomButton is not null && editIntercomButton.Action is not null)
             {
                 editIntercomButton.Action(context);
             }
         }
-        else if (context is ExpansionPanel)
+        else if (context is Shared.Dtos.ExpansionPanel)
         {
             if (editExpansionPanelButton is not null && editExpansionPanelButton.Action is not null)
             {
@@ -917,7 +917,7 @@ public class Devices : ComponentBase, IDisposable
                 editVirtualPortButton.Action(context);
             }
         }
-        else if (context is WebLink)
+        else if (context is Shared.Dtos.WebLink)
         {
             if (editWebLinkButton is not null && editWebLinkButton.Action is not null)
             {
@@ -932,7 +932,7 @@ public class Devices : ComponentBase, IDisposable
         Update();
     }
 
-    private string GetWebLinkManagerUrl(WebLink? device)
+    private string GetWebLinkManagerUrl(Shared.Dtos.WebLink? device)
     {
         if (device is null)
         {
@@ -986,19 +986,19 @@ public class Devices : ComponentBase, IDisposable
 
         switch (device)
         {
-            case Intercom intercom:
+            case Shared.Dtos.Intercom intercom:
                 id = intercom.Id;
                 ending = "/system";
                 break;
-            case Node node:
+            case Shared.Dtos.Node node:
                 id = node.Id;
                 ending = "/";
                 break;
-            case ExpansionPanel panel:
+            case Shared.Dtos.ExpansionPanel panel:
                 id = panel.Id;
                 ending = "/system";
                 break;
-            case WebLink webLink:
+            case Shared.Dtos.WebLink webLink:
                 return webLink.Address;
         }
 
@@ -1024,20 +1024,20 @@ public class Devices : ComponentBase, IDisposable
 
         switch (stateService.SelectedDevice?.FirstOrDefault())
         {
-            case Intercom intercom:
+            case Shared.Dtos.Intercom intercom:
                 ip = intercom.IpAddress ?? string.Empty;
                 webPort = intercom.WebPort;
                 break;
 
-            case Node node:
+            case Shared.Dtos.Node node:
                 ip = node.IpAddress ?? string.Empty;
                 break;
 
-            case ExpansionPanel panel:
+            case Shared.Dtos.ExpansionPanel panel:
                 ip = panel.IpAddress ?? string.Empty;
                 webPort = panel.WebPort;
                 break;
-            case WebLink webLink:
+            case Shared.Dtos.WebLink webLink:
                 ip = webLink.Address;
                 break;
         }

@@ -11,7 +11,7 @@ namespace Infinity.Client.Components.Devices
     public class EditExpansionPanelSettingsDialog : ComponentBase
     {
         [Parameter]
-        public ExpansionPanel? Data { get; set; }
+        public Shared.Dtos.ExpansionPanel? Data { get; set; }
 
         [Inject]
         private IStringLocalizer<Resource> localizer { get; set; }

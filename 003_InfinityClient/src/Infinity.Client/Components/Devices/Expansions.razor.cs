@@ -10,7 +10,7 @@ namespace Infinity.Client.Components.Devices
     public partial class Expansions : ComponentBase
     {
         [Parameter]
-        public List<ExpansionPanel> Data { get; set; }
+        public List<Shared.Dtos.ExpansionPanel> Data { get; set; }
 
         public IDataObject SelectedItem { get; set; } = null;
 

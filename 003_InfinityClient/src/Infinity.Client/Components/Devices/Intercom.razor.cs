@@ -1,7 +1,6 @@
 using Infinity.Client.Services;
 using Infinity.Shared;
 using Infinity.Shared.Dtos;
-using Infinity.Shared.Extensions;
 using Infinity.Shared.Helpers;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
@@ -215,7 +214,7 @@ namespace Infinity.Client.Components.Devices
                     }
                 }
             }
-            else if (Data != null && dragDropService.DraggedItem as ExpansionPanel is ExpansionPanel expPanel)
+            else if (Data != null && dragDropService.DraggedItem as Shared.Dtos.ExpansionPanel is Shared.Dtos.ExpansionPanel expPanel)
             {
 
                 Shared.Dtos.Intercom intercom = (Shared.Dtos.Intercom)Data;

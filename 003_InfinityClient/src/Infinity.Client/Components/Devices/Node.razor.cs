@@ -1,5 +1,4 @@
 using Infinity.Shared.Dtos;
-using Infinity.Shared.Extensions;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 

@@ -1,4 +1,3 @@
-using Infinity.Client.Helpers;
 using Infinity.Client.Services;
 using Infinity.Shared.Dtos;
 using Microsoft.AspNetCore.Components;

@@ -3,13 +3,13 @@ using System.Collections.Generic;
 using System.Linq;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
+using Infinity.Shared;
 using Infinity.Shared.Dtos;
 using Infinity.Client.Components.Buttons;
 using Microsoft.JSInterop;
 using Microsoft.Extensions.Localization;
 using Infinity.Client.ResourceFiles;
 using Infinity.Client.Services;
-using Infinity.Client.Services.Data;
 using Infinity.Shared.Helpers;
 
 namespace Infinity.Client.Components.GpiPorts
@@ -270,7 +270,7 @@ namespace Infinity.Client.Components.GpiPorts
                         urlOrIP = expansionPanel.IpAddress ?? String.Empty;
                         port = expansionPanel.WebPort;
                         break;
-                    case WebLink webLink:
+                    case Shared.Dtos.WebLink webLink:
                         urlOrIP = webLink.Address;
                         break;
                 }

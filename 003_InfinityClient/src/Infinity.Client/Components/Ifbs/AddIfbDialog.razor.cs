@@ -1,7 +1,6 @@
 using System.Linq.Expressions;
 
 using Infinity.Client.Components.Dialogs;
-using Infinity.Client.Components.Shared;
 using Infinity.Client.ResourceFiles;
 using Infinity.Client.Services;
 using Infinity.Shared;
@@ -35,7 +34,7 @@ public class AddIfbDialog : ComponentBase
     public int? Proirity4Dim { get; set; } = DataConfig.Ifb_Proirity4Dim_Default;
 
     private bool IsInputFieldValid { get; set; } = false;
-    private Ifb? Ifb;
+    private Shared.Dtos.Ifb? Ifb;
 
     protected override void BuildRenderTree(RenderTreeBuilder builder)
     {

@@ -1,4 +1,3 @@
-using Infinity.Client.Components.Shared;
 
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;

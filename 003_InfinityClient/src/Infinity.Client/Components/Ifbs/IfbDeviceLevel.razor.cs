@@ -1,8 +1,6 @@
-using Infinity.Client.Models;
 using Infinity.Client.Services;
 using Infinity.Shared;
 using Infinity.Shared.Dtos;
-using Infinity.Shared.ExtensionMethods;
 using Infinity.Shared.Helpers;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
@@ -27,12 +25,12 @@ public class IfbDeviceLevel : ComponentBase
 
     protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
-        var ifb = (Ifb)Data;
+        var ifb = (Shared.Dtos.Ifb)Data;
         builder.OpenComponent<DragDropCommand>(0);
-        builder.AddComponentParameter(1, "CommandString", CommandStrings.EditIfbs);
+        builder.AddComponentParameter(1, "CommandString", CommandStrings.Ifb);
         builder.AddComponentParameter(2, "DropInCommandOperator", CommandOperators.Add);
         builder.AddComponentParameter(3, "DragOutCommandOperator", CommandOperators.Remove);
-        builder.AddComponentParameter(4, "AcceptableItemTypes", new List<CommandStrings> { CommandStrings.EditIntercoms });
+        builder.AddComponentParameter(4, "AcceptableItemTypes", new List<CommandStrings> { CommandStrings.Intercom });
         builder.AddComponentParameter(5, "Parent", (IDataObject)stateService.SelectedIfb);
         builder.AddComponentParameter(6, "ExtraParameters", new Dictionary<string, object> { { "PRIORITY", Level } });
         builder.AddComponentParameter(7, "GroupKey", "ifblevel");

@@ -1,7 +1,6 @@
 using Infinity.Client.Services;
 using Infinity.Shared;
 using Infinity.Shared.Dtos;
-using Infinity.Shared.ExtensionMethods;
 using Infinity.Shared.Helpers;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
@@ -25,14 +24,14 @@ public class IfbProgramSources : ComponentBase, IDisposable
 
     protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
-        var ifb = (Ifb)Data;
+        var ifb = (Shared.Dtos.Ifb)Data;
         builder.OpenElement(0, "div");
         builder.AddAttribute(1, "class", "flex flex-row gap-1 p-1");
         builder.OpenComponent<DragDropCommand>(2);
-        builder.AddComponentParameter(3, "CommandString", CommandStrings.EditIfbs);
+        builder.AddComponentParameter(3, "CommandString", CommandStrings.Ifb);
         builder.AddComponentParameter(4, "DropInCommandOperator", CommandOperators.Add);
         builder.AddComponentParameter(5, "DragOutCommandOperator", CommandOperators.Remove);
-        builder.AddComponentParameter(6, "AcceptableItemTypes", new List<CommandStrings> { CommandStrings.EditSources });
+        builder.AddComponentParameter(6, "AcceptableItemTypes", new List<CommandStrings> { CommandStrings.Source });
         builder.AddComponentParameter(7, "Parent", (IDataObject)stateService.SelectedIfb);
         builder.AddComponentParameter(8, "ItemNameOverride", "ProgramSource");
         builder.AddAttribute(9, "ChildContent", (RenderFragment)(childBuilder =>

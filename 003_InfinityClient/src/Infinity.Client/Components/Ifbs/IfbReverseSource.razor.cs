@@ -1,7 +1,6 @@
 using Infinity.Client.Services;
 using Infinity.Shared;
 using Infinity.Shared.Dtos;
-using Infinity.Shared.ExtensionMethods;
 using Infinity.Shared.Helpers;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
@@ -25,7 +24,7 @@ public class IfbReverseSource : ComponentBase, IDisposable
 
     protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
-        var ifb = (Ifb)Data;
+        var ifb = (Shared.Dtos.Ifb)Data;
         builder.OpenElement(0, "div");
         builder.AddAttribute(1, "class", "flex flex-row gap-1 p-1");
         if (Data != null && ifb != null)
@@ -107,7 +106,7 @@ public class IfbReverseSource : ComponentBase, IDisposable
         private async Task OnDropReverseSource(DragEventArgs e)
     {
         dragDropService.Handled();
-        if (userService.CheckAccess(CommandStrings.EditIfbs, CommandOperators.Adopt))
+        if (userService.CheckAccess(CommandStrings.Ifb, CommandOperators.Adopt))
         {
             if (Data != null)
             {

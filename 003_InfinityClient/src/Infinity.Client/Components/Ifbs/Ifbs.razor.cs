@@ -8,8 +8,6 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.Localization;
 using Microsoft.AspNetCore.Components.Web;
 using System.Xml.Serialization;
-using Infinity.Client.Components.Layers;
-using Infinity.Client.Modals.Ifb;
 using Infinity.Shared.Tools;
 using Microsoft.AspNetCore.Components.Rendering;
 
@@ -28,7 +26,7 @@ public class Ifbs : ComponentBase, IDisposable
     private Dictionary<Type, List<ContextButton>> contextButtons;
     private Dictionary<Type, List<ContextButton>> contextButtons2;
 
-    private List<Ifb> ifbs = new();
+    private List<Shared.Dtos.Ifb> ifbs = new();
     private List<IDataObject> selectedItems;
     private ContextButton editButton;
     private bool isMultiSelect = false;
@@ -92,7 +90,7 @@ public class Ifbs : ComponentBase, IDisposable
                 __builder.OpenElement(26, "div");
                 __builder.AddAttribute(27, "class", "bg-dashboard-area-titlebar h-[30px] grow-0 p-1");
                 __builder.OpenElement(28, "p");
-                __builder.AddContent(29, ((Ifb)stateService.SelectedIfb).Name);
+                __builder.AddContent(29, ((Shared.Dtos.Ifb)stateService.SelectedIfb).Name);
                 __builder.CloseElement();
                 __builder.CloseElement();
 
@@ -263,7 +261,7 @@ public class Ifbs : ComponentBase, IDisposable
         contextButtons = new Dictionary<Type, List<ContextButton>>
         {
             // Ifb context buttons
-            [typeof(Ifb)] = new()
+            [typeof(Shared.Dtos.Ifb)] = new()
             {
                 new()
                 {
@@ -289,24 +287,24 @@ public class Ifbs : ComponentBase, IDisposable
             CommandOperators = CommandOperators.Update,
             Text = "Edit",
             DataId = "ifbsEdit",
-            Action = x => dialogService.ShowDialog(typeof(EditIfbDialog), "Ifb", (stateService.SelectedIfb as Ifb)?.DeepCopyByJson())
+            Action = x => dialogService.ShowDialog(typeof(EditIfbDialog), "Ifb", (stateService.SelectedIfb as Shared.Dtos.Ifb)?.DeepCopyByJson())
         };
 
         if (userService.CheckAccess(CommandStrings.Ifb, CommandOperators.Update))
         {
-            contextButtons[typeof(Ifb)].Insert(0, editButton);
+            contextButtons[typeof(Shared.Dtos.Ifb)].Insert(0, editButton);
         }
 
         var addButton = new ContextButton
         {
             CommandString = CommandStrings.Ifb,
-            CommandOperators = CommandOperators.Create,
+            CommandOperators = CommandOperators.Add,
             Text = "Add",
             DataId = "ifbsAdd",
             Action = x => dialogService.ShowDialog(typeof(AddIfbDialog))
         };
 
-        if (userService.CheckAccess(CommandStrings.Ifb, CommandOperators.Create))
+        if (userService.CheckAccess(CommandStrings.Ifb, CommandOperators.Add))
         {
             globalButtons.Insert(0, addButton);
         }
@@ -315,25 +313,25 @@ public class Ifbs : ComponentBase, IDisposable
         {
             UpdateState = new Action<ContextButton, IDataObject>((button, selectedItem) =>
             {
-                button.IsEnabled = userService.CheckAccess(CommandStrings.Ifb, CommandOperators.Delete,
+                button.IsEnabled = userService.CheckAccess(CommandStrings.Ifb, CommandOperators.Remove,
                     selectedItem);
             }),
             CommandString = CommandStrings.Ifb,
-            CommandOperators = CommandOperators.Delete,
+            CommandOperators = CommandOperators.Remove,
             Text = "Delete",
             DataId = "ifbsDelete",
             Action = x => { DeleteIfb(); },
             Colour = "dashboard-button-cancel"
         };
 
-        if (userService.CheckAccess(CommandStrings.Ifb, CommandOperators.Delete))
+        if (userService.CheckAccess(CommandStrings.Ifb, CommandOperators.Remove))
         {
-            contextButtons[typeof(Ifb)].Add(deleteButton);
+            contextButtons[typeof(Shared.Dtos.Ifb)].Add(deleteButton);
         }
 
         contextButtons2 = new Dictionary<Type, List<ContextButton>>
         {
-            [typeof(Ifb)] = new()
+            [typeof(Shared.Dtos.Ifb)] = new()
             {
                 new ContextButton
                 {
@@ -353,7 +351,7 @@ public class Ifbs : ComponentBase, IDisposable
 
     private void OnDoubleClick(IDataObject context)
     {
-        if (context is Ifb && editButton != null && editButton.Action != null && userService.CheckAccess(CommandStrings.Ifb, CommandOperators.Update))
+        if (context is Shared.Dtos.Ifb && editButton != null && editButton.Action != null && userService.CheckAccess(CommandStrings.Ifb, CommandOperators.Update))
         {
             editButton.Action(context);
         }
@@ -372,9 +370,9 @@ public class Ifbs : ComponentBase, IDisposable
                     {
                         foreach (var item in selectedItems)
                         {
-                            if (item is Ifb ifb)
+                            if (item is Shared.Dtos.Ifb ifb)
                             {
-                                if (userService.CheckAccess(CommandStrings.Ifb, CommandOperators.Delete, ifb))
+                                if (userService.CheckAccess(CommandStrings.Ifb, CommandOperators.Remove, ifb))
                                 {
                                     commands.Add(ApiCommandHelpers.Ifb(ApiCommand.Create(), ifb.Id)
                                         .Remove());
@@ -400,7 +398,7 @@ public class Ifbs : ComponentBase, IDisposable
                     localizer[Resource.areyousuredelete].Value.Replace("{i}", localizer[Resource.ifb].Value.ToLower()),
                     async () =>
                     {
-                        if (userService.CheckAccess(CommandStrings.Ifb, CommandOperators.Delete,
+                        if (userService.CheckAccess(CommandStrings.Ifb, CommandOperators.Remove,
                                 stateService.SelectedIfb))
                         {
                             await apiService.SendCommandAsync(

@@ -1,8 +1,6 @@
 using Infinity.Client.Components.Renderers;
-using Infinity.Client.Helpers;
 using Infinity.Client.ResourceFiles;
 using Infinity.Client.Services;
-using Infinity.Client.Tools;
 using Infinity.Shared;
 using Infinity.Shared.Dtos;
 using Infinity.Shared.Helpers;

@@ -1,5 +1,4 @@
 using Infinity.Client.Components.Dialogs;
-using Infinity.Client.Models;
 using Infinity.Client.ResourceFiles;
 using Infinity.Client.Services;
 using Infinity.Shared;

@@ -5,7 +5,6 @@ using Infinity.Shared.Helpers;
 using Infinity.Shared;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
-using Text = Infinity.Shared.Dtos.Text;
 
 namespace Infinity.Client.Components.PartyLines;
 

@@ -23,7 +23,7 @@ namespace Infinity.Client.Components.PartyLines
 
 		protected override void BuildRenderTree(RenderTreeBuilder builder)
 		{
-			var partyLine = (PartyLine)Data;
+			var partyLine = (Shared.Dtos.PartyLine)Data;
 
 			builder.OpenElement(0, "div");
 			builder.AddAttribute(1, "class", "flex flex-row gap-1 p-1 w-full");

@@ -8,7 +8,7 @@ namespace Infinity.Client.Components.Sources
 {
     public abstract class SourceDialogBase : ComponentBase
     {
-        [Parameter] public Source? Data { get; set; }
+        [Parameter] public Shared.Dtos.Source? Data { get; set; }
 
         protected int? channelInput;
         protected string? multicastAddress;

@@ -26,7 +26,7 @@ namespace Infinity.Client.Components.Sources
         [Inject] StateService stateService { get; set; } = default!;
         [Inject] DataService dataService { get; set; } = default!;
 
-        List<Source> sortedSources = new();
+        List<Shared.Dtos.Source> sortedSources = new();
         List<ContextButton> globalButtons = default!;
         Dictionary<Type, List<ContextButton>> contextButtons = default!;
         ContextButton sortNameButton = default!;
@@ -59,9 +59,9 @@ namespace Infinity.Client.Components.Sources
                         {
                             foreach (IDataObject item in selectedItems)
                             {
-                                if (item is Source source)
+                                if (item is Shared.Dtos.Source source)
                                 {
-                                    if (userService.CheckAccess(CommandStrings.SOURCE, CommandOperators.REMOVE, source))
+                                    if (userService.CheckAccess(CommandStrings.Source, CommandOperators.Remove, source))
                                     {
                                         commands.Add(ApiCommandHelpers.Remove(ApiCommandHelpers.Source(ApiCommand.Create(), source.Id)));
                                     }
@@ -84,7 +84,7 @@ namespace Infinity.Client.Components.Sources
                     dialogService.ShowAreYouSure(localizer[Resource.areyousuredelete].Value.Replace("{i}", localizer[Resource.source].Value.ToLower()),
                         async () =>
                         {
-                            if (userService.CheckAccess(CommandStrings.SOURCE, CommandOperators.REMOVE, stateService.SelectedSource))
+                            if (userService.CheckAccess(CommandStrings.Source, CommandOperators.Remove, stateService.SelectedSource))
                             {
                                 await apiService.SendCommandAsync(ApiCommandHelpers.Remove(ApiCommandHelpers.Source(ApiCommand.Create(), stateService.SelectedSource.Id)));
                                 stateService.SelectedSource = null;
@@ -299,7 +299,7 @@ namespace Infinity.Client.Components.Sources
             contextButtons = new Dictionary<Type, List<ContextButton>>()
             {
                 {
-                    typeof(Source),
+                    typeof(Shared.Dtos.Source),
                     new()
                     {
                         playButton,
@@ -347,12 +347,12 @@ namespace Infinity.Client.Components.Sources
 
         void ShowEditSource()
         {
-            dialogService.ShowDialog(typeof(EditSourceDialog), "Data", stateService.SelectedSource as Source is null ? null : (stateService.SelectedSource as Source)!.DeepCopyByJson());
+            dialogService.ShowDialog(typeof(EditSourceDialog), "Data", stateService.SelectedSource as Shared.Dtos.Source is null ? null : (stateService.SelectedSource as Shared.Dtos.Source)!.DeepCopyByJson());
         }
 
         async Task PlaySource()
         {
-            if (stateService.SelectedSource is Source source)
+            if (stateService.SelectedSource is Shared.Dtos.Source source)
             {
                 if (source.Channel is not null && audioService is not null)
                     await audioService.PlayAudio(source.Channel.Value);
@@ -378,7 +378,7 @@ namespace Infinity.Client.Components.Sources
             var ipAddress = string.Empty;
             int? port = null;
 
-            if (stateService.SelectedSource is Source source)
+            if (stateService.SelectedSource is Shared.Dtos.Source source)
             {
                 if (!string.IsNullOrEmpty(source.Node))
                 {
@@ -397,7 +397,7 @@ namespace Infinity.Client.Components.Sources
                             ipAddress = expansionPanel.IpAddress ?? string.Empty;
                             port = expansionPanel.WebPort;
                             break;
-                        case WebLink webLink:
+                        case Shared.Dtos.WebLink webLink:
                             ipAddress = webLink.Address;
                             break;
                     }

@@ -17,7 +17,7 @@ namespace Infinity.Client.Components.Users
         private const string NarrowLabelClass = "min-w-[50px] text-left pr-4";
         private const string RowClass = "flex flex-row p-1";
 
-        [Parameter] public UserGroup? UserGroup { get; set; }
+        [Parameter] public Shared.Dtos.UserGroup? UserGroup { get; set; }
 
         [Inject] private DialogService dialogService { get; set; } = null!;
         [Inject] private ApiService? apiService { get; set; }
@@ -107,7 +107,7 @@ namespace Infinity.Client.Components.Users
             return localizer![key].Value;
         }
 
-        private Func<Task> Toggle(Action<UserGroup> change)
+        private Func<Task> Toggle(Action<Shared.Dtos.UserGroup> change)
         {
             return async () =>
             {
@@ -155,7 +155,7 @@ namespace Infinity.Client.Components.Users
 
         private async Task IsAdminClick()
         {
-            UserGroup? value = stateService!.SelectedUserGroup as UserGroup;
+            Shared.Dtos.UserGroup? value = stateService!.SelectedUserGroup as Shared.Dtos.UserGroup;
 
             if (value != null)
             {
@@ -175,7 +175,7 @@ namespace Infinity.Client.Components.Users
 
         private async Task IsSuperUserClick()
         {
-            UserGroup? value = stateService!.SelectedUserGroup as UserGroup;
+            Shared.Dtos.UserGroup? value = stateService!.SelectedUserGroup as Shared.Dtos.UserGroup;
 
             if (value != null)
             {
@@ -197,7 +197,7 @@ namespace Infinity.Client.Components.Users
         {
             if (UserGroup != null)
             {
-                await apiService!.SendCommandAsync(ApiCommandHelpers.Update(ApiCommandHelpers.UserGroup(ApiCommand.Create(), UserGroup.Id), UserGroup as UserGroup));
+                await apiService!.SendCommandAsync(ApiCommandHelpers.Update(ApiCommandHelpers.UserGroup(ApiCommand.Create(), UserGroup.Id), UserGroup as Shared.Dtos.UserGroup));
             }
         }
     }

@@ -1,4 +1,3 @@
-using Infinity.Client.Common;
 using Infinity.Client.Components.Buttons;
 using Infinity.Client.ResourceFiles;
 using Infinity.Client.Services;
@@ -50,7 +49,7 @@ namespace Infinity.Client.Components.Zones
         }
         private async Task RemoveZoneMembers()
         {
-            var selectedZones = stateService.SelectedZone?.OfType<Zone>().ToList();
+            var selectedZones = stateService.SelectedZone?.OfType<Shared.Dtos.Zone>().ToList();
             if (SelectedItems is not null && SelectedItems.Count > 0 && selectedZones is not null && selectedZones.Count > 0)
             {
                 var commands = new List<ApiCommand>();

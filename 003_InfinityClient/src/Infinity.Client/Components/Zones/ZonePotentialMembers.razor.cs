@@ -86,9 +86,9 @@ namespace Infinity.Client.Components.Zones
 
         private void BuildTabPages(RenderTreeBuilder builder)
         {
-            BuildTabPage(builder, 0, localizer[Resource.scenes], CommandStrings.Scenes, scenes);
-            BuildTabPage(builder, 1, localizer[Resource.inputs], CommandStrings.Sources, sources);
-            BuildTabPage(builder, 2, localizer[Resource.outputs], CommandStrings.Destinations, destinations);
+            BuildTabPage(builder, 0, localizer[Resource.scenes], CommandStrings.Scene, scenes);
+            BuildTabPage(builder, 1, localizer[Resource.inputs], CommandStrings.Source, sources);
+            BuildTabPage(builder, 2, localizer[Resource.outputs], CommandStrings.Destination, destinations);
             BuildTabPage(builder, 3, localizer[Resource.gpi], null, gpiPorts);
             BuildTabPage(builder, 4, localizer[Resource.gpo], null, gpoPorts);
             BuildTabPage(builder, 5, localizer[Resource.group], null, groups);

@@ -20,7 +20,7 @@ public class CommandPipelineService
     private IServiceProvider serviceProvider;
     private IServiceScopeFactory serviceScopeFactory;
     private NavigationManager navigationManager;
-    private readonly List<CommandStrings> ignoreCommands = new List<CommandStrings> { CommandStrings.DATASERVICE };
+    private readonly List<CommandStrings> ignoreCommands = new List<CommandStrings> { CommandStrings.DataService };
 
     public List<ICommand> CommandHistory { get; private set; }
     public bool Authorized { get; set; } = false;
@@ -52,7 +52,7 @@ public class CommandPipelineService
             dialogService.ShowMessageBox("Api Error", errorMessage);
 
             // If this is LOGIN error, there is nothing more to do - send user to login page
-            if (command.CommandString == CommandStrings.LOGIN)
+            if (command.CommandString == CommandStrings.Security)
             {
                 navigationManager.NavigateTo("./login", true);
             }
@@ -61,88 +61,88 @@ public class CommandPipelineService
         {
             switch (command.CommandString)
             {
-                case CommandStrings.INTERCOM:
+                case CommandStrings.Intercom:
                     HandleOperator(command, dataService.Data.Intercoms);
                     break;
-                case CommandStrings.GPIPORT:
+                case CommandStrings.GpiPort:
                     HandleOperator(command, dataService.Data.GpiPorts);
                     break;
-                case CommandStrings.GPOPORT:
+                case CommandStrings.GpoPort:
                     HandleOperator(command, dataService.Data.GpoPorts);
                     break;
-                case CommandStrings.GPIFUNCTION:
+                case CommandStrings.GpiFunction:
                     HandleOperator(command, dataService.Data.GpiFunctions);
                     break;
-                case CommandStrings.GPOFUNCTION:
+                case CommandStrings.GpoFunction:
                     HandleOperator(command, dataService.Data.GpoFunctions);
                     break;
-                case CommandStrings.GROUP:
+                case CommandStrings.Group:
                     HandleOperator(command, dataService.Data.Groups);
                     break;
-                case CommandStrings.IFB:
+                case CommandStrings.Ifb:
                     HandleOperator(command, dataService.Data.Ifbs);
                     break;
-                case CommandStrings.PARTYLINE:
+                case CommandStrings.PartyLine:
                     HandleOperator(command, dataService.Data.PartyLines);
                     break;
-                case CommandStrings.VIRTUALPORT:
+                case CommandStrings.VirtualPort:
                     HandleOperator(command, dataService.Data.VirtualPorts);
                     break;
-                case CommandStrings.KEY:
+                case CommandStrings.Key:
                     HandleOperator(command, dataService.Data.Keys);
                     break;
-                case CommandStrings.SOURCE:
+                case CommandStrings.Source:
                     HandleOperator(command, dataService.Data.Sources);
                     break;
-                case CommandStrings.DESTINATION:
+                case CommandStrings.Destination:
                     HandleOperator(command, dataService.Data.Destinations);
                     break;
-                case CommandStrings.EXCOM:
+                case CommandStrings.ExpansionPanel:
                     HandleOperatorWithoutScene(command, dataService.Data.ExpansionPanels);
                     break;
-                case CommandStrings.ZONE:
+                case CommandStrings.Zone:
                     HandleOperatorWithoutScene(command, dataService.Data.Zones);
                     break;
-                case CommandStrings.SCENE:
+                case CommandStrings.Scene:
                     await HandleScene(command);
                     break;
-                case CommandStrings.NODE:
+                case CommandStrings.Node:
                     HandleOperatorWithoutScene(command, dataService.Data.Nodes);
                     break;
-                case CommandStrings.RENDERER:
+                case CommandStrings.Renderer:
                     HandleOperatorWithoutScene(command, dataService.Data.Renderers);
                     break;
-                case CommandStrings.GPIFIXEDFUNCTION:
+                case CommandStrings.GpiFixedFunction:
                     HandleOperatorWithoutScene(command, dataService.Data.GpiFixedFunctions);
                     break;
-                case CommandStrings.GPOFIXEDFUNCTION:
+                case CommandStrings.GpoFixedFunction:
                     HandleOperatorWithoutScene(command, dataService.Data.GpoFixedFunctions);
                     break;
-                case CommandStrings.SYSTEM:
+                case CommandStrings.System:
                     HandleSystemMessage(command);
                     break;
-                case CommandStrings.SAPSOURCE:
+                case CommandStrings.SapSource:
                     HandleOperatorWithoutScene(command, dataService.Data.SapSources);
                     break;
-                case CommandStrings.FIRMWARE:
+                case CommandStrings.Firmware:
                     HandleOperatorWithoutScene(command, dataService.Data.Firmwares);
                     break;
-                case CommandStrings.USERS:
+                case CommandStrings.User:
                     HandleOperatorWithoutScene(command, dataService.Data.Users);
                     break;
-                case CommandStrings.USERGROUPS:
+                case CommandStrings.UserGroup:
                     HandleUserGroup(dataService, command);
                     break;
-                case CommandStrings.LOGIN:
+                case CommandStrings.Security:
                     await HandleSecurity(command);
                     break;
-                case CommandStrings.MANUALADVERTS:
+                case CommandStrings.ManualAdvert:
                     HandleOperatorWithoutScene(command, dataService.Data.ManualAdverts);
                     break;
-                case CommandStrings.WEBLINKS:
+                case CommandStrings.WebLink:
                     HandleOperatorWithoutScene(command, dataService.Data.WebLinks);
                     break;
-                case CommandStrings.CUSTOMCOLOURS:
+                case CommandStrings.CustomColour:
                     HandleOperatorWithoutScene(command, dataService.Data.CustomColours);
                     break;
             }
@@ -198,15 +198,15 @@ public class CommandPipelineService
 
             }
         }
-        if (command.CommandOperator == CommandOperators.DELETE)
+        if (command.CommandOperator == CommandOperators.Remove)
         {
             ApiService.RemoveSceneData(dataService.Data, command.Id);
         }
-        if (command.CommandOperator == CommandOperators.ADOPT || command.CommandOperator == CommandOperators.RELEASE)
+        if (command.CommandOperator == CommandOperators.Adopt || command.CommandOperator == CommandOperators.Release)
         {
             dataService.SceneAdoptReleased();
         }
-        if (command.CommandOperator == CommandOperators.ADD)
+        if (command.CommandOperator == CommandOperators.Add)
         {
             var scene = dataService.Data.Scenes.GetScene(command.Id);
             if (scene != null)
@@ -220,7 +220,7 @@ public class CommandPipelineService
     private async Task HandleSecurity(ApiCommand command)
     {
         // if this is the login command
-        if (!string.IsNullOrEmpty(command.Id) && command.Id.ToLower() == CommandStrings.LOGIN.ToString().ToLower() && !command.HasError)
+        if (!string.IsNullOrEmpty(command.Id) && command.Id.ToLower() == "login" && !command.HasError)
         {
             // User has logged in
             var apiService = this.serviceProvider.GetRequiredService<ApiService>();
@@ -338,20 +338,20 @@ public class CommandPipelineService
     {
         switch (command.CommandOperator)
         {
-            case CommandOperators.ADD:
-            case CommandOperators.AUTOADD:
+            case CommandOperators.Add:
+            case CommandOperators.AddUpdate:
                 AddWithoutScene(command, collection);
                 break;
-            case CommandOperators.DELETE:
+            case CommandOperators.Remove:
                 RemoveWithoutScene(command, collection);
                 break;
-            case CommandOperators.ADOPT:
+            case CommandOperators.Adopt:
                 AdoptWithoutScene(command, collection);
                 break;
-            case CommandOperators.RELEASE:
+            case CommandOperators.Release:
                 ReleaseWithoutScene(command, collection);
                 break;
-            case CommandOperators.UPDATE:
+            case CommandOperators.Update:
                 UpdateWithoutScene(command, collection);
                 break;
         }
@@ -379,7 +379,7 @@ public class CommandPipelineService
                 }
             }
 
-            if (command.CommandString == CommandStrings.RENDERER)
+            if (command.CommandString == CommandStrings.Renderer)
             {
                 if (!string.IsNullOrEmpty(command.Id))
                 {
@@ -418,7 +418,7 @@ public class CommandPipelineService
 
     private void RemoveGpiPins<T>(ApiCommand command, T item) where T : IDataObject
     {
-        if (command.CommandString == CommandStrings.GPIPORT)
+        if (command.CommandString == CommandStrings.GpiPort)
         {
             var port = item as GpiPort;
             if (port != null)
@@ -500,7 +500,7 @@ public class CommandPipelineService
                 {
                     AdoptUserWithoutScene(adoptee, command);
                 }
-                if (command.CommandString == CommandStrings.ZONE)
+                if (command.CommandString == CommandStrings.Zone)
                 {
                     dataService.ProcessGlobalStateChange();
                 }
@@ -540,9 +540,9 @@ public class CommandPipelineService
             else if (item is Zone zone)
             {
                 zone.Members ??= new List<ZoneMember>();
-                if (zone.Members.FirstOrDefault(x => x.CommandString == CommandStrings.SCENE && x.MemberId == sceneId) == null)
+                if (zone.Members.FirstOrDefault(x => x.CommandString == CommandStrings.Scene && x.MemberId == sceneId) == null)
                 {
-                    zone.Members.Add(new ZoneMember() { CommandString = CommandStrings.SCENE, MemberId = sceneId });
+                    zone.Members.Add(new ZoneMember() { CommandString = CommandStrings.Scene, MemberId = sceneId });
                 }
             }
         }
@@ -556,9 +556,9 @@ public class CommandPipelineService
             if (item is Zone zone)
             {
                 zone.Members ??= new List<ZoneMember>();
-                if (zone.Members.FirstOrDefault(x => x.CommandString == CommandStrings.ZONE && x.MemberId == zoneId) == null)
+                if (zone.Members.FirstOrDefault(x => x.CommandString == CommandStrings.Zone && x.MemberId == zoneId) == null)
                 {
-                    zone.Members.Add(new ZoneMember() { CommandString = CommandStrings.ZONE, MemberId = zoneId });
+                    zone.Members.Add(new ZoneMember() { CommandString = CommandStrings.Zone, MemberId = zoneId });
                 }
             }
             else if (item is UserGroup group)
@@ -580,9 +580,9 @@ public class CommandPipelineService
             if (item is Zone zone)
             {
                 zone.Members ??= new List<ZoneMember>();
-                if (zone.Members.FirstOrDefault(x => x.CommandString == CommandStrings.INTERCOM && x.MemberId == intercomId) == null)
+                if (zone.Members.FirstOrDefault(x => x.CommandString == CommandStrings.Intercom && x.MemberId == intercomId) == null)
                 {
-                    zone.Members.Add(new ZoneMember() { CommandString = CommandStrings.INTERCOM, MemberId = intercomId });
+                    zone.Members.Add(new ZoneMember() { CommandString = CommandStrings.Intercom, MemberId = intercomId });
                 }
             }
             else if (item is Scene scene)
@@ -625,9 +625,9 @@ public class CommandPipelineService
             if (item is Zone zone)
             {
                 zone.Members ??= new List<ZoneMember>();
-                if (zone.Members.FirstOrDefault(x => x.CommandString == CommandStrings.NODE && x.MemberId == nodeId) == null)
+                if (zone.Members.FirstOrDefault(x => x.CommandString == CommandStrings.Node && x.MemberId == nodeId) == null)
                 {
-                    zone.Members.Add(new ZoneMember() { CommandString = CommandStrings.NODE, MemberId = nodeId });
+                    zone.Members.Add(new ZoneMember() { CommandString = CommandStrings.Node, MemberId = nodeId });
                 }
             }
             else if (item is UserGroup group)
@@ -649,9 +649,9 @@ public class CommandPipelineService
             if (item is Zone zone)
             {
                 zone.Members ??= new List<ZoneMember>();
-                if (zone.Members.FirstOrDefault(x => x.CommandString == CommandStrings.GPIPORT && x.MemberId == gpiPortId) == null)
+                if (zone.Members.FirstOrDefault(x => x.CommandString == CommandStrings.GpiPort && x.MemberId == gpiPortId) == null)
                 {
-                    zone.Members.Add(new ZoneMember() { CommandString = CommandStrings.GPIPORT, MemberId = gpiPortId });
+                    zone.Members.Add(new ZoneMember() { CommandString = CommandStrings.GpiPort, MemberId = gpiPortId });
                 }
             }
             else if (item is Scene scene)
@@ -689,9 +689,9 @@ public class CommandPipelineService
             if (item is Zone zone)
             {
                 zone.Members ??= new List<ZoneMember>();
-                if (zone.Members.FirstOrDefault(x => x.CommandString == CommandStrings.GPOPORT && x.MemberId == gpoPortId) == null)
+                if (zone.Members.FirstOrDefault(x => x.CommandString == CommandStrings.GpoPort && x.MemberId == gpoPortId) == null)
                 {
-                    zone.Members.Add(new ZoneMember() { CommandString = CommandStrings.GPOPORT, MemberId = gpoPortId });
+                    zone.Members.Add(new ZoneMember() { CommandString = CommandStrings.GpoPort, MemberId = gpoPortId });
                 }
             }
             else if (item is Scene scene)
@@ -729,9 +729,9 @@ public class CommandPipelineService
             if (item is Zone zone)
             {
                 zone.Members ??= new List<ZoneMember>();
-                if (zone.Members.FirstOrDefault(x => x.CommandString == CommandStrings.EXCOM && x.MemberId == expansionPanelId) == null)
+                if (zone.Members.FirstOrDefault(x => x.CommandString == CommandStrings.ExpansionPanel && x.MemberId == expansionPanelId) == null)
                 {
-                    zone.Members.Add(new ZoneMember() { CommandString = CommandStrings.EXCOM, MemberId = expansionPanelId });
+                    zone.Members.Add(new ZoneMember() { CommandString = CommandStrings.ExpansionPanel, MemberId = expansionPanelId });
                 }
             }
         }
@@ -747,9 +747,9 @@ public class CommandPipelineService
             if (item is Zone zone)
             {
                 zone.Members ??= new List<ZoneMember>();
-                if (zone.Members.FirstOrDefault(x => x.CommandString == CommandStrings.GROUP && x.MemberId == groupId) == null)
+                if (zone.Members.FirstOrDefault(x => x.CommandString == CommandStrings.Group && x.MemberId == groupId) == null)
                 {
-                    zone.Members.Add(new ZoneMember() { CommandString = CommandStrings.GROUP, MemberId = groupId });
+                    zone.Members.Add(new ZoneMember() { CommandString = CommandStrings.Group, MemberId = groupId });
                 }
             }
             else if (item is Scene scene)
@@ -792,9 +792,9 @@ public class CommandPipelineService
             if (item is Zone zone)
             {
                 zone.Members ??= new List<ZoneMember>();
-                if (zone.Members.FirstOrDefault(x => x.CommandString == CommandStrings.PARTYLINE && x.MemberId == partyLineId) == null)
+                if (zone.Members.FirstOrDefault(x => x.CommandString == CommandStrings.PartyLine && x.MemberId == partyLineId) == null)
                 {
-                    zone.Members.Add(new ZoneMember() { CommandString = CommandStrings.PARTYLINE, MemberId = partyLineId });
+                    zone.Members.Add(new ZoneMember() { CommandString = CommandStrings.PartyLine, MemberId = partyLineId });
                 }
             }
             else if (item is Scene scene)
@@ -837,9 +837,9 @@ public class CommandPipelineService
             if (item is Zone zone)
             {
                 zone.Members ??= new List<ZoneMember>();
-                if (zone.Members.FirstOrDefault(x => x.CommandString == CommandStrings.IFB && x.MemberId == ifbId) == null)
+                if (zone.Members.FirstOrDefault(x => x.CommandString == CommandStrings.Ifb && x.MemberId == ifbId) == null)
                 {
-                    zone.Members.Add(new ZoneMember() { CommandString = CommandStrings.IFB, MemberId = ifbId });
+                    zone.Members.Add(new ZoneMember() { CommandString = CommandStrings.Ifb, MemberId = ifbId });
                 }
             }
             else if (item is Scene scene)
@@ -882,9 +882,9 @@ public class CommandPipelineService
             if (item is Zone zone)
             {
                 zone.Members ??= new List<ZoneMember>();
-                if (zone.Members.FirstOrDefault(x => x.CommandString == CommandStrings.VIRTUALPORT && x.MemberId == virtualPortId) == null)
+                if (zone.Members.FirstOrDefault(x => x.CommandString == CommandStrings.VirtualPort && x.MemberId == virtualPortId) == null)
                 {
-                    zone.Members.Add(new ZoneMember() { CommandString = CommandStrings.VIRTUALPORT, MemberId = virtualPortId });
+                    zone.Members.Add(new ZoneMember() { CommandString = CommandStrings.VirtualPort, MemberId = virtualPortId });
                 }
             }
             else if (item is Scene scene)
@@ -956,9 +956,9 @@ public class CommandPipelineService
             else if (item is Zone zone)
             {
                 zone.Members ??= new List<ZoneMember>();
-                if (zone.Members.FirstOrDefault(x => x.CommandString == CommandStrings.DESTINATION && x.MemberId == destinationId) == null)
+                if (zone.Members.FirstOrDefault(x => x.CommandString == CommandStrings.Destination && x.MemberId == destinationId) == null)
                 {
-                    zone.Members.Add(new ZoneMember() { CommandString = CommandStrings.DESTINATION, MemberId = destinationId });
+                    zone.Members.Add(new ZoneMember() { CommandString = CommandStrings.Destination, MemberId = destinationId });
                 }
             }
             else if (item is Scene scene)
@@ -1019,9 +1019,9 @@ public class CommandPipelineService
             else if (item is Zone zone)
             {
                 zone.Members ??= new List<ZoneMember>();
-                if (zone.Members.FirstOrDefault(x => x.CommandString == CommandStrings.SOURCE && x.MemberId == sourceId) == null)
+                if (zone.Members.FirstOrDefault(x => x.CommandString == CommandStrings.Source && x.MemberId == sourceId) == null)
                 {
-                    zone.Members.Add(new ZoneMember() { CommandString = CommandStrings.SOURCE, MemberId = sourceId });
+                    zone.Members.Add(new ZoneMember() { CommandString = CommandStrings.Source, MemberId = sourceId });
                 }
             }
             else if (item is Scene scene)
@@ -1116,7 +1116,7 @@ public class CommandPipelineService
                 {
                     ReleaseUserWithoutScene(release, command);
                 }
-                if (command.CommandString == CommandStrings.ZONE)
+                if (command.CommandString == CommandStrings.Zone)
                 {
                     dataService.ProcessGlobalStateChange();
                 }
@@ -1157,7 +1157,7 @@ public class CommandPipelineService
             else if (item is Zone zone)
             {
                 zone.Members ??= new List<ZoneMember>();
-                var found = zone.Members.FirstOrDefault(x => x.CommandString == CommandStrings.SCENE && x.MemberId == sceneId);
+                var found = zone.Members.FirstOrDefault(x => x.CommandString == CommandStrings.Scene && x.MemberId == sceneId);
                 if (found != null)
                 {
                     zone.Members.Remove(found);
@@ -1174,7 +1174,7 @@ public class CommandPipelineService
             if (item is Zone zone)
             {
                 zone.Members ??= new List<ZoneMember>();
-                var found = zone.Members.FirstOrDefault(x => x.CommandString == CommandStrings.ZONE && x.MemberId == zoneId);
+                var found = zone.Members.FirstOrDefault(x => x.CommandString == CommandStrings.Zone && x.MemberId == zoneId);
                 if (found != null)
                 {
                     zone.Members.Remove(found);
@@ -1218,7 +1218,7 @@ public class CommandPipelineService
             else if (item is Zone zone)
             {
                 zone.Members ??= new List<ZoneMember>();
-                var found = zone.Members.FirstOrDefault(x => x.CommandString == CommandStrings.DESTINATION && x.MemberId == destinationId);
+                var found = zone.Members.FirstOrDefault(x => x.CommandString == CommandStrings.Destination && x.MemberId == destinationId);
                 if (found != null)
                 {
                     zone.Members.Remove(found);
@@ -1266,7 +1266,7 @@ public class CommandPipelineService
             else if (item is Zone zone)
             {
                 zone.Members ??= new List<ZoneMember>();
-                var found = zone.Members.FirstOrDefault(x => x.CommandString == CommandStrings.SOURCE && x.MemberId == sourceId);
+                var found = zone.Members.FirstOrDefault(x => x.CommandString == CommandStrings.Source && x.MemberId == sourceId);
                 if (found != null)
                 {
                     zone.Members.Remove(found);
@@ -1300,7 +1300,7 @@ public class CommandPipelineService
             if (item is Zone zone)
             {
                 zone.Members ??= new List<ZoneMember>();
-                var found = zone.Members.FirstOrDefault(x => x.CommandString == CommandStrings.INTERCOM && x.MemberId == intercomId);
+                var found = zone.Members.FirstOrDefault(x => x.CommandString == CommandStrings.Intercom && x.MemberId == intercomId);
                 if (found != null)
                 {
                     zone.Members.Remove(found);
@@ -1337,7 +1337,7 @@ public class CommandPipelineService
             if (item is Zone zone)
             {
                 zone.Members ??= new List<ZoneMember>();
-                var found = zone.Members.FirstOrDefault(x => x.CommandString == CommandStrings.NODE && x.MemberId == nodeId);
+                var found = zone.Members.FirstOrDefault(x => x.CommandString == CommandStrings.Node && x.MemberId == nodeId);
                 if (found != null)
                 {
                     zone.Members.Remove(found);
@@ -1359,7 +1359,7 @@ public class CommandPipelineService
             if (item is Zone zone)
             {
                 zone.Members ??= new List<ZoneMember>();
-                var found = zone.Members.FirstOrDefault(x => x.CommandString == CommandStrings.GPIPORT && x.MemberId == gpiPortId);
+                var found = zone.Members.FirstOrDefault(x => x.CommandString == CommandStrings.GpiPort && x.MemberId == gpiPortId);
                 if (found != null)
                 {
                     zone.Members.Remove(found);
@@ -1392,7 +1392,7 @@ public class CommandPipelineService
             if (item is Zone zone)
             {
                 zone.Members ??= new List<ZoneMember>();
-                var found = zone.Members.FirstOrDefault(x => x.CommandString == CommandStrings.GPOPORT && x.MemberId == gpoPortId);
+                var found = zone.Members.FirstOrDefault(x => x.CommandString == CommandStrings.GpoPort && x.MemberId == gpoPortId);
                 if (found != null)
                 {
                     zone.Members.Remove(found);
@@ -1425,7 +1425,7 @@ public class CommandPipelineService
             if (item is Zone zone)
             {
                 zone.Members ??= new List<ZoneMember>();
-                var found = zone.Members.FirstOrDefault(x => x.CommandString == CommandStrings.EXCOM && x.MemberId == expansionPanelId);
+                var found = zone.Members.FirstOrDefault(x => x.CommandString == CommandStrings.ExpansionPanel && x.MemberId == expansionPanelId);
                 if (found != null)
                 {
                     zone.Members.Remove(found);
@@ -1444,7 +1444,7 @@ public class CommandPipelineService
             if (item is Zone zone)
             {
                 zone.Members ??= new List<ZoneMember>();
-                var found = zone.Members.FirstOrDefault(x => x.CommandString == CommandStrings.GROUP && x.MemberId == groupId);
+                var found = zone.Members.FirstOrDefault(x => x.CommandString == CommandStrings.Group && x.MemberId == groupId);
                 if (found != null)
                 {
                     zone.Members.Remove(found);
@@ -1477,7 +1477,7 @@ public class CommandPipelineService
             if (item is Zone zone)
             {
                 zone.Members ??= new List<ZoneMember>();
-                var found = zone.Members.FirstOrDefault(x => x.CommandString == CommandStrings.PARTYLINE && x.MemberId == partyLineId);
+                var found = zone.Members.FirstOrDefault(x => x.CommandString == CommandStrings.PartyLine && x.MemberId == partyLineId);
                 if (found != null)
                 {
                     zone.Members.Remove(found);
@@ -1511,7 +1511,7 @@ public class CommandPipelineService
             if (item is Zone zone)
             {
                 zone.Members ??= new List<ZoneMember>();
-                var found = zone.Members.FirstOrDefault(x => x.CommandString == CommandStrings.IFB && x.MemberId == ifbId);
+                var found = zone.Members.FirstOrDefault(x => x.CommandString == CommandStrings.Ifb && x.MemberId == ifbId);
                 if (found != null)
                 {
                     zone.Members.Remove(found);
@@ -1545,7 +1545,7 @@ public class CommandPipelineService
             if (item is Zone zone)
             {
                 zone.Members ??= new List<ZoneMember>();
-                var found = zone.Members.FirstOrDefault(x => x.CommandString == CommandStrings.VIRTUALPORT && x.MemberId == virtualPortId);
+                var found = zone.Members.FirstOrDefault(x => x.CommandString == CommandStrings.VirtualPort && x.MemberId == virtualPortId);
                 if (found != null)
                 {
                     zone.Members.Remove(found);
@@ -1575,20 +1575,20 @@ public class CommandPipelineService
     {
         switch (command.CommandOperator)
         {
-            case CommandOperators.ADD:
-            case CommandOperators.AUTOADD:
+            case CommandOperators.Add:
+            case CommandOperators.AddUpdate:
                 Add(command, collection);
                 break;
-            case CommandOperators.DELETE:
+            case CommandOperators.Remove:
                 Remove(command, collection);
                 break;
-            case CommandOperators.ADOPT:
+            case CommandOperators.Adopt:
                 Adopt(command, collection);
                 break;
-            case CommandOperators.RELEASE:
+            case CommandOperators.Release:
                 Release(command, collection);
                 break;
-            case CommandOperators.UPDATE:
+            case CommandOperators.Update:
                 Update(command, collection, this.dataService);
                 break;
         }
@@ -1679,7 +1679,7 @@ public class CommandPipelineService
         var sceneId = command.GetParameter<string>("SCENEID");
         if (!string.IsNullOrEmpty(id))
         {
-            var found = collection.FirstOrDefault(x => x.Id == command.Id && x.SceneId == sceneId);
+            var found = collection.FirstOrDefault(x => ((IDataObject)x).Id == command.Id && x.SceneId == sceneId);
             if (found != null)
             {
                 collection.Remove(found);
@@ -1693,7 +1693,7 @@ public class CommandPipelineService
         var sceneId = command.GetParameter<string>("SCENEID");
         if (!string.IsNullOrEmpty(id))
         {
-            var found = collection.FirstOrDefault(x => x.Id == command.Id && x.SceneId == sceneId);
+            var found = collection.FirstOrDefault(x => ((IDataObject)x).Id == command.Id && x.SceneId == sceneId);
             if (found is Intercom intercom)
             {
                 if (intercom.IsOnline == command.GetParameter<bool>("IsOnline"))
@@ -1725,7 +1725,7 @@ public class CommandPipelineService
         var sceneId = command.GetParameter<string>("SCENEID");
         if (!string.IsNullOrEmpty(id))
         {
-            var adoptee = collection.FirstOrDefault(x => x.Id == command.Id && x.SceneId == sceneId);
+            var adoptee = collection.FirstOrDefault(x => ((IDataObject)x).Id == command.Id && x.SceneId == sceneId);
             if (adoptee != null)
             {
                 if (command.ContainsParameter("Source", true))
@@ -1927,7 +1927,7 @@ public class CommandPipelineService
         var scene = command.GetParameter<string>("SceneId");
         if (!string.IsNullOrEmpty(id))
         {
-            var release = collection.FirstOrDefault(x => x.Id == command.Id && x.SceneId == scene);
+            var release = collection.FirstOrDefault(x => ((IDataObject)x).Id == command.Id && x.SceneId == scene);
             if (release != null)
             {
                 if (command.ContainsParameter("Source", true))

@@ -162,7 +162,7 @@ namespace Infinity.Client.Components.Devices
             if (isMember)
             {
                 isMember = !isMember;
-                if (Device is Intercom)
+                if (Device is Shared.Dtos.Intercom)
                 {
                     await apiService.SendCommandAsync(ApiCommandHelpers.Zone(ApiCommand.Create(), zone.Id).Release("Intercom", Device.Id));
                 }
@@ -175,7 +175,7 @@ namespace Infinity.Client.Components.Devices
             else
             {
                 isMember = !isMember;
-                if (Device is Intercom)
+                if (Device is Shared.Dtos.Intercom)
                 {
                     await apiService.SendCommandAsync(ApiCommandHelpers.Zone(ApiCommand.Create(), zone.Id).Adopt("Intercom", Device.Id));
                 }
@@ -191,7 +191,7 @@ namespace Infinity.Client.Components.Devices
             if (isMember)
             {
                 isMember = !isMember;
-                if (Device is Intercom)
+                if (Device is Shared.Dtos.Intercom)
                 {
                     await apiService.SendCommandAsync(ApiCommandHelpers.Scene(ApiCommand.Create(), scene.Id).Release("Intercom", Device.Id));
                 }
@@ -203,7 +203,7 @@ namespace Infinity.Client.Components.Devices
             else
             {
                 isMember = !isMember;
-                if (Device is Intercom)
+                if (Device is Shared.Dtos.Intercom)
                 {
                     await apiService.SendCommandAsync(ApiCommandHelpers.Scene(ApiCommand.Create(), scene.Id).Adopt("Intercom", Device.Id));
                 }

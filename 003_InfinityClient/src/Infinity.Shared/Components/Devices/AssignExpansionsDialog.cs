@@ -1,3 +1,4 @@
+using Infinity.Shared;
 using Infinity.Client.ResourceFiles;
 using Infinity.Client.Services;
 using Infinity.Shared.Dtos;

@@ -1,3 +1,4 @@
+using Infinity.Shared;
 using Infinity.Client.ResourceFiles;
 using Infinity.Client.Services;
 using Infinity.Shared.Dtos;
@@ -17,11 +18,11 @@ namespace Infinity.Client.Components.Devices
         [Inject]
         private DataService dataService { get; set; }
         [Parameter]
-        public Intercom Data { get; set; }
+        public Shared.Dtos.Intercom Data { get; set; }
         [Parameter]
-        public List<ExpansionPanel> aboveExpanions { get; set; } = new ();
+        public List<Shared.Dtos.ExpansionPanel> aboveExpanions { get; set; } = new ();
         [Parameter]
-        public List<ExpansionPanel> belowExpansions { get; set; } = new();
+        public List<Shared.Dtos.ExpansionPanel> belowExpansions { get; set; } = new();
 
         protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
@@ -34,7 +35,7 @@ namespace Infinity.Client.Components.Devices
             belowExpansions.Clear();
             foreach (string panelId in Data.ExpansionPanels)
             {
-                ExpansionPanel found = dataService.Data.ExpansionPanels.GetExpansionPanel(panelId);
+                Shared.Dtos.ExpansionPanel found = dataService.Data.ExpansionPanels.GetExpansionPanel(panelId);
                 if (found is not null)
                 {
                     if (found.IsAbove)
@@ -56,7 +57,7 @@ namespace Infinity.Client.Components.Devices
             builder.AddAttribute(4, "ondragover", "event.preventDefault();");
             builder.AddAttribute(5, "ondrop", EventCallback.Factory.Create<DragEventArgs>(this, AboveZoneDropped));
             builder.AddEventStopPropagationAttribute(6, "ondrop", true);
-            foreach (ExpansionPanel above in aboveExpanions)
+            foreach (Shared.Dtos.ExpansionPanel above in aboveExpanions)
             {
                 builder.OpenComponent<DtoVisualizer>(7);
                 builder.AddComponentParameter(8, "Data", above);
@@ -77,7 +78,7 @@ namespace Infinity.Client.Components.Devices
             builder.AddAttribute(18, "ondragover", "event.preventDefault();");
             builder.AddAttribute(19, "ondrop", EventCallback.Factory.Create<DragEventArgs>(this, BelowZoneDropped));
             builder.AddEventStopPropagationAttribute(20, "ondrop", true);
-            foreach (ExpansionPanel below in belowExpansions)
+            foreach (Shared.Dtos.ExpansionPanel below in belowExpansions)
             {
                 builder.OpenComponent<DtoVisualizer>(21);
                 builder.AddComponentParameter(22, "Data", below);
@@ -97,7 +98,7 @@ namespace Infinity.Client.Components.Devices
                     if (!string.IsNullOrEmpty(dragDropService.DraggedItem.Id))
                     {
                         var item = dragDropService.DraggedItem;
-                        if (item is ExpansionPanel ExpansionPanel)
+                        if (item is Shared.Dtos.ExpansionPanel ExpansionPanel)
                         {
                             if (!string.IsNullOrEmpty(ExpansionPanel?.Id))
                             {
@@ -120,7 +121,7 @@ namespace Infinity.Client.Components.Devices
                     if (!string.IsNullOrEmpty(dragDropService.DraggedItem.Id))
                     {
                         var item = dragDropService.DraggedItem;
-                        if (item is ExpansionPanel ExpansionPanel)
+                        if (item is Shared.Dtos.ExpansionPanel ExpansionPanel)
                         {
                             if (!string.IsNullOrEmpty(ExpansionPanel?.Id))
                             {

@@ -1,7 +1,5 @@
 using Infinity.Shared.Dtos;
 using Microsoft.AspNetCore.Components;
-using Infinity.Client.Components.Basic;
-using Infinity.Client.Repositories.Basic;
 using System.Text.Json.Serialization;
 
 namespace Infinity.Client.Components.Users;

@@ -25,7 +25,7 @@ namespace Infinity.Client.Components.Security
         public EventCallback<Task> OnCloseClick { get; set; }
         protected override async Task OnInitializedAsync()
         {
-            Username = await cookie.GetValue<string>("user", string.Empty);
+            Username = await cookie.GetValue("user", string.Empty);
         }
 
         public async Task OnLogin()

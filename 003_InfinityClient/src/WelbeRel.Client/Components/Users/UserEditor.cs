@@ -75,7 +75,7 @@ public class UserEditor : ComponentBase
 
     private sealed class UserGroupView
     {
-        public UserGroup UserGroup;
+        public Shared.Dtos.UserGroup UserGroup;
         public IEnumerable<Zone> Zones;
         public IEnumerable<Intercom> Intercoms;
         public IEnumerable<Node> Nodes;
@@ -108,7 +108,7 @@ public class UserEditor : ComponentBase
             return;
         }
 
-        var userGroup = stateService.SelectedUserGroup as UserGroup;
+        var userGroup = stateService.SelectedUserGroup as Shared.Dtos.UserGroup;
 
         var view = new UserGroupView
         {
@@ -127,17 +127,17 @@ public class UserEditor : ComponentBase
             GpoPorts = GetAssigned(userGroup, userGroup?.GpoPorts, Database.GpoPorts)
         };
 
-        view.InheritedGroups = GetInheritecObjects(userGroup, view.Zones, Database.Groups.ToList<IDataObject>(), CommandStrings.Groups);
-        view.InheritedPartyLines = GetInheritecObjects(userGroup, view.Zones, Database.PartyLines.ToList<IDataObject>(), CommandStrings.PartyLines);
-        view.InheritedIfbs = GetInheritecObjects(userGroup, view.Zones, Database.Ifbs.ToList<IDataObject>(), CommandStrings.Ifbs);
-        view.InheritedScenes = GetInheritecObjects(userGroup, view.Zones, Database.Scenes.ToList<IDataObject>(), CommandStrings.Scenes);
-        view.InheritedIntercoms = GetInheritecObjects(userGroup, view.Zones, Database.Intercoms.ToList<IDataObject>(), CommandStrings.Intercoms);
-        view.InheritedNodes = GetInheritecObjects(userGroup, view.Zones, Database.Nodes.ToList<IDataObject>(), CommandStrings.Nodes);
-        view.InheritedVirtualPorts = GetInheritecObjects(userGroup, view.Zones, Database.VirtualPorts.ToList<IDataObject>(), CommandStrings.VirtualPorts);
-        view.InheritedSources = GetInheritecObjects(userGroup, view.Zones, Database.Sources.ToList<IDataObject>(), CommandStrings.Sources);
-        view.InheritedDestinations = GetInheritecObjects(userGroup, view.Zones, Database.Destinations.ToList<IDataObject>(), CommandStrings.Destinations);
-        view.InheritedGpiPorts = GetInheritecObjects(userGroup, view.Zones, Database.GpiPorts.ToList<IDataObject>(), CommandStrings.GpiPorts);
-        view.InheritedGpoPorts = GetInheritecObjects(userGroup, view.Zones, Database.GpoPorts.ToList<IDataObject>(), CommandStrings.GpoPorts);
+        view.InheritedGroups = GetInheritecObjects(userGroup, view.Zones, Database.Groups.ToList<IDataObject>(), CommandStrings.Group);
+        view.InheritedPartyLines = GetInheritecObjects(userGroup, view.Zones, Database.PartyLines.ToList<IDataObject>(), CommandStrings.PartyLine);
+        view.InheritedIfbs = GetInheritecObjects(userGroup, view.Zones, Database.Ifbs.ToList<IDataObject>(), CommandStrings.Ifb);
+        view.InheritedScenes = GetInheritecObjects(userGroup, view.Zones, Database.Scenes.ToList<IDataObject>(), CommandStrings.Scene);
+        view.InheritedIntercoms = GetInheritecObjects(userGroup, view.Zones, Database.Intercoms.ToList<IDataObject>(), CommandStrings.Intercom);
+        view.InheritedNodes = GetInheritecObjects(userGroup, view.Zones, Database.Nodes.ToList<IDataObject>(), CommandStrings.Node);
+        view.InheritedVirtualPorts = GetInheritecObjects(userGroup, view.Zones, Database.VirtualPorts.ToList<IDataObject>(), CommandStrings.VirtualPort);
+        view.InheritedSources = GetInheritecObjects(userGroup, view.Zones, Database.Sources.ToList<IDataObject>(), CommandStrings.Source);
+        view.InheritedDestinations = GetInheritecObjects(userGroup, view.Zones, Database.Destinations.ToList<IDataObject>(), CommandStrings.Destination);
+        view.InheritedGpiPorts = GetInheritecObjects(userGroup, view.Zones, Database.GpiPorts.ToList<IDataObject>(), CommandStrings.GpiPort);
+        view.InheritedGpoPorts = GetInheritecObjects(userGroup, view.Zones, Database.GpoPorts.ToList<IDataObject>(), CommandStrings.GpoPort);
 
         builder.OpenComponent<TabControl>(0);
         builder.AddAttribute(1, "ChildContent", (RenderFragment)(tabs =>
@@ -155,7 +155,7 @@ public class UserEditor : ComponentBase
         builder.CloseComponent();
     }
 
-    private IEnumerable<T> GetAssigned<T>(UserGroup userGroup, IEnumerable<string> ids, IEnumerable<T> all) where T : IDataObject
+    private IEnumerable<T> GetAssigned<T>(Shared.Dtos.UserGroup userGroup, IEnumerable<string> ids, IEnumerable<T> all) where T : IDataObject
     {
         if (Database == null || userGroup == null)
         {
@@ -221,14 +221,14 @@ public class UserEditor : ComponentBase
         else
         {
             builder.OpenComponent<DragDropCommand>(158);
-            builder.AddComponentParameter(159, "CommandString", CommandStrings.UserAssigns);
+            builder.AddComponentParameter(159, "CommandString", CommandStrings.UserGroup);
             builder.AddComponentParameter(160, "DropInCommandOperator", CommandOperators.Add);
             builder.AddComponentParameter(161, "DragOutCommandOperator", CommandOperators.Remove);
             builder.AddComponentParameter(162, "AcceptableItemTypes", new List<CommandStrings>
             {
-                CommandStrings.Sources, CommandStrings.Destinations, CommandStrings.GpiPorts, CommandStrings.GpoPorts,
-                CommandStrings.Groups, CommandStrings.Ifbs, CommandStrings.PartyLines, CommandStrings.VirtualPorts,
-                CommandStrings.Scenes, CommandStrings.Zones, CommandStrings.Intercoms, CommandStrings.Nodes
+                CommandStrings.Source, CommandStrings.Destination, CommandStrings.GpiPort, CommandStrings.GpoPort,
+                CommandStrings.Group, CommandStrings.Ifb, CommandStrings.PartyLine, CommandStrings.VirtualPort,
+                CommandStrings.Scene, CommandStrings.Zone, CommandStrings.Intercom, CommandStrings.Node
             });
             builder.AddComponentParameter(163, "Parent", (IDataObject)userGroup);
             builder.AddAttribute(164, "ChildContent", (RenderFragment)(content => RenderAssignedPermissions(content, view)));
@@ -519,7 +519,7 @@ public class UserEditor : ComponentBase
         builder.CloseElement();
     }
 
-    private void RenderUserGroupDropTarget(RenderTreeBuilder builder, UserGroup userGroup)
+    private void RenderUserGroupDropTarget(RenderTreeBuilder builder, Shared.Dtos.UserGroup userGroup)
     {
         builder.OpenElement(316, "div");
         builder.AddAttribute(317, "class", "flex flex-col");
@@ -542,10 +542,10 @@ public class UserEditor : ComponentBase
         var groupAssignedUsers = GetAssigned(userGroup, userGroup.Users, Database?.Users);
 
         builder.OpenComponent<DragDropCommand>(327);
-        builder.AddComponentParameter(328, "CommandString", CommandStrings.UserAssigns);
+        builder.AddComponentParameter(328, "CommandString", CommandStrings.UserGroup);
         builder.AddComponentParameter(329, "DropInCommandOperator", CommandOperators.Add);
         builder.AddComponentParameter(330, "DragOutCommandOperator", CommandOperators.Remove);
-        builder.AddComponentParameter(331, "AcceptableItemTypes", new List<CommandStrings> { CommandStrings.Users });
+        builder.AddComponentParameter(331, "AcceptableItemTypes", new List<CommandStrings> { CommandStrings.User });
         builder.AddComponentParameter(332, "Parent", (IDataObject)userGroup);
         builder.AddAttribute(333, "ChildContent", (RenderFragment)(content =>
         {
@@ -577,7 +577,7 @@ public class UserEditor : ComponentBase
         SelectedAvailableIntercom = device;
     }
 
-    private IEnumerable<IDataObject> GetInheritecObjects(UserGroup? userGroup, IEnumerable<Zone> assignedCollection, List<IDataObject> list, CommandStrings commandString)
+    private IEnumerable<IDataObject> GetInheritecObjects(Shared.Dtos.UserGroup? userGroup, IEnumerable<Zone> assignedCollection, List<IDataObject> list, CommandStrings commandString)
     {
         if (Database != null && userGroup != null)
         {
@@ -597,7 +597,7 @@ public class UserEditor : ComponentBase
         userGroupContextButtons = new()
         {
             {
-                typeof(User), new()
+                typeof(Shared.Dtos.User), new()
                 {
                     new ContextButton()
                     {
@@ -631,7 +631,7 @@ public class UserEditor : ComponentBase
         userContextButtons = new()
         {
             {
-                typeof(User), new()
+                typeof(Shared.Dtos.User), new()
                 {
                     new ContextButton()
                     {
@@ -696,7 +696,7 @@ public class UserEditor : ComponentBase
 
         if (member != null && member.Count > 0 && group != null && !string.IsNullOrEmpty(group.Id))
         {
-            var command = ApiService.BuildBatchCommands(CommandStrings.UserAssigns, group.Id,
+            var command = ApiService.BuildBatchCommands(CommandStrings.UserGroup, group.Id,
                 CommandOperators.Remove, member);
             
             await apiService.SendCommandAsync(command);
@@ -744,7 +744,7 @@ public class UserEditor : ComponentBase
     private void EditObject(IDataObject obj)
     {
         if (obj == null) return;
-        if (obj is User user)
+        if (obj is Shared.Dtos.User user)
         {
             dialogService.ShowDialog(typeof(AddUserDialog), "User", DeepCopyByJsonSerializer.DeepCopyByJson(user));
         }

@@ -1,3 +1,4 @@
+using Infinity.Shared;
 using Infinity.Client.Components.Buttons;
 using Infinity.Client.ResourceFiles;
 using Infinity.Client.Services;
@@ -43,7 +44,7 @@ namespace Infinity.Client.Components.Devices.DeviceGpiKeys
         protected override void OnParametersSet()
         {
             combinedPanelExpansions.Clear();
-            if (Intercom is Intercom intercom)
+            if (Intercom is Shared.Dtos.Intercom intercom)
             {
                 combinedPanelExpansions.AddRange(dataService.Data.ExpansionPanels.Where(x => !string.IsNullOrEmpty(x.Id) && intercom.ExpansionPanels.Contains(x.Id) && x.IsAbove));
                 combinedPanelExpansions.Add(Intercom);
@@ -90,7 +91,7 @@ namespace Infinity.Client.Components.Devices.DeviceGpiKeys
 
                     foreach (var keyDevice in combinedPanelExpansions)
                     {
-                        if (keyDevice is Intercom)
+                        if (keyDevice is Shared.Dtos.Intercom)
                         {
                             builder.OpenComponent<GpiKeysPanel>(4);
                             builder.AddComponentParameter(5, "Device", keyDevice);
@@ -108,7 +109,7 @@ namespace Infinity.Client.Components.Devices.DeviceGpiKeys
 
                             if (keyDevice is IHasKeys panel)
                             {
-                                keyOffset += (keyDevice is Intercom) ? keyCount : panel.KeyCount;
+                                keyOffset += (keyDevice is Shared.Dtos.Intercom) ? keyCount : panel.KeyCount;
                             }
                         }
                     }
@@ -141,7 +142,7 @@ namespace Infinity.Client.Components.Devices.DeviceGpiKeys
         {
             if (stateService.SelectedGpiKey != null)
             {
-                if (Intercom is Intercom)
+                if (Intercom is Shared.Dtos.Intercom)
                 {
                     dialogService.ShowAreYouSure(localizer[Resource.areyousuredelete].Value.Replace("{i}", localizer[Resource.key].Value.ToLower()), async () =>
                     {

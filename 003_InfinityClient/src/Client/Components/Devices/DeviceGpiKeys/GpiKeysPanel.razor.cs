@@ -1,5 +1,4 @@
 using Infinity.Client.Services;
-using Infinity.Shared.Attributes;
 using Infinity.Shared.Dtos;
 using Infinity.Shared.Helpers;
 using Microsoft.AspNetCore.Components;

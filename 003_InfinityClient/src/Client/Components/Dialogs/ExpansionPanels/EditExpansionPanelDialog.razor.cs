@@ -27,7 +27,7 @@ public class EditExpansionPanelDialog : ComponentBase
     private IStringLocalizer<Resource> localizer { get; set; }
 
     [Parameter]
-    public ExpansionPanel Data { get; set; }
+    public Shared.Dtos.ExpansionPanel Data { get; set; }
 
     protected override void BuildRenderTree(RenderTreeBuilder __builder)
     {
@@ -109,7 +109,7 @@ public class EditExpansionPanelDialog : ComponentBase
             await apiService.SendCommandAsync((ICommand)ApiCommandHelpers.Update(ApiCommandHelpers.ExpansionPanel(ApiCommand.Create(), Data.Id), (IDataObject)Data));
             Shared.Dtos.Firmware dataObject = stateService.SelectedFirmware as Shared.Dtos.Firmware;
             if (Data.Firmware != dataObject?.Version)
-                await apiService.SendCommandAsync((ICommand)ApiCommandHelpers.AddParameters(ApiCommandHelpers.System(ApiCommand.Create(), "SETFIRMWARE"), (object)"EXPANSIONPANEL", (object)Data.Id, (object)"VERSION", (object)dataObject?.Version));
+                await apiService.SendCommandAsync((ICommand)ApiCommandHelpers.AddParameters(ApiCommandHelpers.System(ApiCommand.Create(), "SETFIRMWARE"), "EXPANSIONPANEL", (object)Data.Id, "VERSION", (object)dataObject?.Version));
         }
     }
 }

@@ -60,7 +60,7 @@ public class EditExpansionPanelFirmwareDialog : ComponentBase
 
     protected override void OnInitialized()
     {
-        ExpansionPanel selectedPanel = stateService.SelectedDevice?.FirstOrDefault() as ExpansionPanel;
+        Shared.Dtos.ExpansionPanel selectedPanel = stateService.SelectedDevice?.FirstOrDefault() as Shared.Dtos.ExpansionPanel;
         if (selectedPanel != null)
         {
             firmwares = Enumerable.ToList(Enumerable.Where(dataService.Data.Firmwares, x => !x.IsBeltpack));

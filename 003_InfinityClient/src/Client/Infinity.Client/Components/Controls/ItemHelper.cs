@@ -1,6 +1,5 @@
 using Infinity.Client.ResourceFiles;
 using Infinity.Shared.Dtos;
-using Infinity.Shared.Dtos.Devices;
 using Infinity.Shared.Enums;
 using IColoured = Infinity.Shared.Dtos.IColoured;
 

@@ -24,7 +24,7 @@ namespace Infinity.Client.Components.Zones
         [Inject]
         private DataService dataService { get; set; } = default!;
 
-        private List<Firmware> firmwares = [];
+        private List<Shared.Dtos.Firmware> firmwares = [];
         private List<IDataObject> firmwareDevices = [];
         private List<IDataObject> vipDevices = [];
         //new list for images
@@ -75,7 +75,7 @@ namespace Infinity.Client.Components.Zones
 
         private void BuildFirmwareList(RenderTreeBuilder __builder4)
         {
-            foreach (Firmware firmware in firmwares)
+            foreach (Shared.Dtos.Firmware firmware in firmwares)
             {
                 __builder4.OpenElement(12, "div");
                 __builder4.AddAttribute(13, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, e => FirmwareClicked(firmware, e)));
@@ -89,7 +89,7 @@ namespace Infinity.Client.Components.Zones
 
         private void BuildFirmwareDevices(RenderTreeBuilder __builder4)
         {
-            if (stateService.SelectedFirmware is Firmware selectedFirmware)
+            if (stateService.SelectedFirmware is Shared.Dtos.Firmware selectedFirmware)
             {
                 int[] allowedTypes = selectedFirmware.IsBeltpack ? new[] { 2 } : new[] { 1, 3, 4, 5 };
                 foreach (IDevice device in firmwareDevices.Cast<IDevice>().Where(x => allowedTypes.Contains(x.Type)))

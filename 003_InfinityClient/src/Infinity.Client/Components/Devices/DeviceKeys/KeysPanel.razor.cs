@@ -5,6 +5,7 @@ namespace Infinity.Client.Components.Devices.DeviceKeys
     using Infinity.Client.Services;
     using Infinity.Shared;
     using Infinity.Shared.Dtos;
+    using Infinity.Shared.Enums;
     using Microsoft.AspNetCore.Components;
     using Microsoft.AspNetCore.Components.Rendering;
     using Microsoft.AspNetCore.Components.Web;
@@ -39,27 +40,27 @@ namespace Infinity.Client.Components.Devices.DeviceKeys
         public int KeyOffset { get; set; }
 
         [Parameter]
-        public Action<Key> OnDoubleClick { get; set; }
+        public Action<Shared.Dtos.Key> OnDoubleClick { get; set; }
 
         private int[,] keyLayout { get; set; } = default!;
 
         private int width = 0;
         private int height = 0;
 
-        public void OnClick(Key key)
+        public void OnClick(Shared.Dtos.Key key)
         {
             stateService.SelectedKey = key;
         }
 
         public void OnClickProgramSource()
         {
-            if (Device is Intercom intercom)
+            if (Device is Shared.Dtos.Intercom intercom)
             {
                 stateService.SelectedKey = intercom;
             }
         }
 
-        protected void OnKeyDoubleClick(Key key)
+        protected void OnKeyDoubleClick(Shared.Dtos.Key key)
         {
             OnDoubleClick?.Invoke(key);
         }
@@ -119,7 +120,7 @@ namespace Infinity.Client.Components.Devices.DeviceKeys
                             //////////////////////
                             if (idx == -10)
                             {
-                                if (KeyDevice is Intercom intercom)
+                                if (KeyDevice is Shared.Dtos.Intercom intercom)
                                 {
                                     //////////////////////
                                     // PROGRAM SOURCE
@@ -132,7 +133,7 @@ namespace Infinity.Client.Components.Devices.DeviceKeys
                                             continue;
                                         }
 
-                                        var psKey = new Key
+                                        var psKey = new Shared.Dtos.Key
                                         {
                                             Index = targetIndex,
                                             IntercomId = KeyDevice.Id,
@@ -155,7 +156,7 @@ namespace Infinity.Client.Components.Devices.DeviceKeys
                                     //////////////////////
                                     // EMPTY PROGRAM KEY
                                     //////////////////////
-                                    var emptyProgramKey = new Key
+                                    var emptyProgramKey = new Shared.Dtos.Key
                                     {
                                         Index = targetIndex,
                                         IntercomId = KeyDevice.Id,
@@ -189,7 +190,7 @@ namespace Infinity.Client.Components.Devices.DeviceKeys
                                 //////////////////////
                                 // EMPTY KEY
                                 //////////////////////
-                                var key = new Key
+                                var key = new Shared.Dtos.Key
                                 {
                                     Index = targetIndex,
                                     IntercomId = KeyDevice.Id,

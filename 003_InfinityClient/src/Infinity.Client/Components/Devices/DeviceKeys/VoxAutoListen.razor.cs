@@ -12,7 +12,7 @@ namespace Infinity.Client.Components.Devices.DeviceKeys
         /// <inheritdoc />
         protected override void BuildRenderTree(RenderTreeBuilder __builder5)
         {
-            __builder5.OpenComponent<Infinity.Client.Components.Shared.FlowList>(0);
+            __builder5.OpenComponent<Infinity.Client.Components.FlowList>(0);
             __builder5.AddComponentParameter(1, "Class", "cursor-pointer select-none text-center");
             __builder5.AddAttribute(2, "ChildContent", (RenderFragment)((__builder6) =>
             {
@@ -23,7 +23,7 @@ namespace Infinity.Client.Components.Devices.DeviceKeys
                         __builder6.OpenElement(3, "div");
                         __builder6.AddAttribute(4, "class", @"bg-dashboard-item-highlight text-dashboard-item-highlight-foreground rounded-md m-1 w-dashboard-icon-width h-[70px]");
                         __builder6.AddAttribute(5, "onclick", EventCallback.Factory.Create<global::Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, (e) => { OnClick(mode, e); }));
-                        __builder6.OpenComponent<Infinity.Client.Components.Shared.FlowList>(6);
+                        __builder6.OpenComponent<Infinity.Client.Components.FlowList>(6);
                         __builder6.AddComponentParameter(7, "class", "h-full w-full flex items-center");
                         __builder6.AddAttribute(8, "ChildContent", (RenderFragment)((__builder7) =>
                         {
@@ -42,7 +42,7 @@ namespace Infinity.Client.Components.Devices.DeviceKeys
                         __builder6.OpenElement(12, "div");
                         __builder6.AddAttribute(13, "class", @"bg-dashboard-item text-white rounded-md m-1 w-dashboard-icon-width h-[70px] justify-center");
                         __builder6.AddAttribute(14, "onclick", EventCallback.Factory.Create<global::Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, (e) => { OnClick(mode, e); }));
-                        __builder6.OpenComponent<Infinity.Client.Components.Shared.FlowList>(15);
+                        __builder6.OpenComponent<Infinity.Client.Components.FlowList>(15);
                         __builder6.AddComponentParameter(16, "class", "h-full w-full flex items-center");
                         __builder6.AddAttribute(17, "ChildContent", (RenderFragment)((__builder7) =>
                         {

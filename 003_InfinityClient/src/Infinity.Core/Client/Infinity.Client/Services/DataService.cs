@@ -79,44 +79,43 @@ namespace Infinity.Client.Services {
 
             if (command != null && !IsBatchUpdate) {
                 switch (command.CommandString) {
-                    case CommandStrings.SwapGpiPort:
-                    case CommandStrings.SwapGpoPort:
+                    case CommandStrings.GpiPort:
+                    case CommandStrings.GpoPort:
                     ProcessGlobalStateChange();
                     break;
 
-                    case CommandStrings.DeviceChange:
-                    case CommandStrings.AddDevice:
-                    case CommandStrings.DeleteDevice:
-                    case CommandStrings.UpdateDevice:
+                    case CommandStrings.Intercom:
+                    case CommandStrings.ExpansionPanel:
+                    case CommandStrings.Node:
+                    case CommandStrings.VirtualPort:
                     DevicesChanged?.Invoke();
                     break;
 
-                    case CommandStrings.UpdateKey:
+                    case CommandStrings.Key:
                     KeysChanged?.Invoke();
                     break;
 
-                    case CommandStrings.UpdateGroup:
+                    case CommandStrings.Group:
                     GroupsChanged?.Invoke();
                     break;
 
-                    case CommandStrings.UpdatePartyline:
+                    case CommandStrings.PartyLine:
                     PartylinesChanged?.Invoke();
                     break;
 
-                    case CommandStrings.UpdateIfb:
+                    case CommandStrings.Ifb:
                     IfbsChanged?.Invoke();
                     break;
 
-                    case CommandStrings.UpdateGpoFunction:
-                    case CommandStrings.DeleteGpoFunction:
+                    case CommandStrings.GpoFunction:
                     GpoPortsChanged?.Invoke();
                     break;
 
-                    case CommandStrings.UpdateSource:
+                    case CommandStrings.Source:
                     SourcesChanged?.Invoke();
                     break;
 
-                    case CommandStrings.UpdateDestination:
+                    case CommandStrings.Destination:
                     DestinationsChanged?.Invoke();
                     break;
                 }

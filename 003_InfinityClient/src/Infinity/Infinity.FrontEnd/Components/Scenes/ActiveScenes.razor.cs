@@ -1,5 +1,4 @@
 using Infinity.Client.Components.Buttons;
-using Infinity.Client.Modals;
 using Infinity.Client.ResourceFiles;
 using Infinity.Client.Services;
 using Infinity.Shared;

@@ -49,7 +49,7 @@ namespace Infinity.Client.Components.Users
                 {
                     typeof(Infinity.Shared.Dtos.UserGroup), new List<ContextButton>()
                     {
-                        new ContextButton { Text = "Edit", DataId = "groupsEdit", Action = (x) => { dialogService.ShowDialog(typeof(EditUserGroupDialog), "UserGroup", (stateService.SelectedUserGroup as UserGroup)?.DeepCopyByJson()); } },
+                        new ContextButton { Text = "Edit", DataId = "groupsEdit", Action = (x) => { dialogService.ShowDialog(typeof(EditUserGroupDialog), "UserGroup", (stateService.SelectedUserGroup as Shared.Dtos.UserGroup)?.DeepCopyByJson()); } },
                         new ContextButton { Text = "Delete", DataId = "groupsDelete", Action = (x) => { DeleteUserGroup(); }, Colour = "dashboard-button-cancel" },
                     }
                 },
@@ -60,7 +60,7 @@ namespace Infinity.Client.Components.Users
         {
             if (stateService.SelectedUserGroup != null)
             {
-                if (stateService.SelectedUserGroup is UserGroup grp && grp.IsAdmin)
+                if (stateService.SelectedUserGroup is Shared.Dtos.UserGroup grp && grp.IsAdmin)
                 {
                     if (dataService.Data.UserGroups.Count(x => x.IsAdmin) == 1)
                     {
@@ -69,7 +69,7 @@ namespace Infinity.Client.Components.Users
                     }
                 }
 
-                if (stateService.SelectedUserGroup is UserGroup grp2 && grp2.IsSuper)
+                if (stateService.SelectedUserGroup is Shared.Dtos.UserGroup grp2 && grp2.IsSuper)
                 {
                     if (dataService.Data.UserGroups.Count(x => x.IsSuper) == 1)
                     {

@@ -1,6 +1,5 @@
 using System;
 using System.Threading.Tasks;
-using Infinity.Client.Helpers;
 using Infinity.Client.Services;
 using Infinity.Shared;
 using Infinity.Shared.Dtos;

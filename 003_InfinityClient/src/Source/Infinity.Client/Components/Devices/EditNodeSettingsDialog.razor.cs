@@ -13,7 +13,7 @@ namespace Infinity.Client.Components.Devices;
 public class EditNodeSettingsDialog : ComponentBase
 {
     [Parameter]
-    public Node Data { get; set; }
+    public Shared.Dtos.Node Data { get; set; }
 
     [Parameter]
     public string backgroundColour { get; set; }

@@ -1,5 +1,4 @@
 using Infinity.Client.Components.Buttons;
-using Infinity.Client.Components.Window;
 using Infinity.Client.ResourceFiles;
 using Infinity.Client.Services;
 using Infinity.Shared;
@@ -81,9 +80,9 @@ public class ScenePotentialMembers : ComponentBase
     {
         var sceneId = stateService.SelectedScene?.Id;
 
-        AddTabPage(builder, 0, localizer[Resource.inputs], CommandStrings.Inputs,
+        AddTabPage(builder, 0, localizer[Resource.inputs], CommandStrings.Source,
             ItemList(dataService.Data.Sources.Where(x => x.SceneId == stateService.SelectedScene?.Id)));
-        AddTabPage(builder, 1, localizer[Resource.outputs], CommandStrings.Outputs,
+        AddTabPage(builder, 1, localizer[Resource.outputs], CommandStrings.Destination,
             ItemList(dataService.Data.Destinations.Where(x => x.SceneId == stateService.SelectedScene?.Id)));
         AddTabPage(builder, 2, localizer[Resource.gpi], null,
             ItemList(dataService.Data.GpiPorts.Where(x => x.SceneId == stateService.SelectedScene?.Id)));

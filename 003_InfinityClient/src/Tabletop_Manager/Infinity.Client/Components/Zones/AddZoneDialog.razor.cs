@@ -21,7 +21,7 @@ namespace Infinity.Client.Components.Zones
         [Inject]
         private ApiService apiService { get; set; }
 
-        private Zone zone = new Zone
+        private Shared.Dtos.Zone zone = new Shared.Dtos.Zone
         {
             Id = Data.GenerateId(),
             IsManual = true,

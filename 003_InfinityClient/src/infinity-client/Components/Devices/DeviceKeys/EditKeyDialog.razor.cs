@@ -29,7 +29,7 @@ public class EditKeyDialog : ComponentBase
     private IStringLocalizer<Resource> localizer { get; set; }
 
     [Parameter]
-    public Key Data { get; set; }
+    public Shared.Dtos.Key Data { get; set; }
 
     [Parameter]
     public int? KeyMode { get; set; }
@@ -46,7 +46,7 @@ public class EditKeyDialog : ComponentBase
     [Parameter]
     public int? KeyIso { get; set; }
 
-    public Key previewKey = new();
+    public Shared.Dtos.Key previewKey = new();
 
     [Parameter]
     public string backgroundColour { get; set; }
@@ -85,7 +85,7 @@ public class EditKeyDialog : ComponentBase
                     case KeyTypes.Direct:
                         keyModes = new List<int> { 0, 1, 5, 3, 4 };
                         break;
-                    case KeyTypes.IFB:
+                    case KeyTypes.Ifb:
                         keyModes = new List<int> { 0, 1, 5, 3, 4 };
                         break;
                     default:
@@ -258,7 +258,7 @@ public class EditKeyDialog : ComponentBase
                 case KeyTypes.Group:
                     assignedDataObject = dataService.Data.Groups.GetGroup(Data.AssignmentId, Data.SceneId);
                     break;
-                case KeyTypes.IFB:
+                case KeyTypes.Ifb:
                     assignedDataObject = dataService.Data.Ifbs.GetIfb(Data.AssignmentId, Data.SceneId);
                     break;
                 case KeyTypes.PartyLine:
@@ -344,10 +344,10 @@ public class EditKeyDialog : ComponentBase
         {
             switch (Data.T)
             {
-                case RoleTL.None:
+                case RoleTL.Disabled:
                     switch (Data.L)
                     {
-                        case RoleTL.None:
+                        case RoleTL.Disabled:
                             KeyMode = 0;
                             break;
                         case RoleTL.Latch:
@@ -361,7 +361,7 @@ public class EditKeyDialog : ComponentBase
                 case RoleTL.Latch:
                     switch (Data.L)
                     {
-                        case RoleTL.None:
+                        case RoleTL.Disabled:
                             KeyMode = 3;
                             break;
                         case RoleTL.Latch:
@@ -404,7 +404,7 @@ public class EditKeyDialog : ComponentBase
                 KeyLatching.Add(1);
 
             // get the intercom
-            Intercom intercom = dataService.Data.Intercoms.GetIntercom(Data.IntercomId, Data.SceneId);
+            Shared.Dtos.Intercom intercom = dataService.Data.Intercoms.GetIntercom(Data.IntercomId, Data.SceneId);
             if (intercom != null)
             {
                 if (intercom.Firmware != null)
@@ -454,8 +454,8 @@ public class EditKeyDialog : ComponentBase
             switch (KeyMode)
             {
                 case 0:
-                    Data.L = RoleTL.None;
-                    Data.T = RoleTL.None;
+                    Data.L = RoleTL.Disabled;
+                    Data.T = RoleTL.Disabled;
                     Data.VoxAuto = 0;
                     break;
                 case 1:
@@ -482,7 +482,7 @@ public class EditKeyDialog : ComponentBase
                     Data.ActiveIso = KeyIso == 1;
                     break;
                 case 3:
-                    Data.L = RoleTL.None;
+                    Data.L = RoleTL.Disabled;
                     Data.T = RoleTL.Latch;
                     Data.LatchListenDisabled = !KeyLatching?.Contains(0);
                     Data.LatchTalkDisabled = !KeyLatching?.Contains(1);
@@ -491,7 +491,7 @@ public class EditKeyDialog : ComponentBase
                     break;
                 case 4:
                     Data.L = RoleTL.Latch;
-                    Data.T = RoleTL.None;
+                    Data.T = RoleTL.Disabled;
                     Data.LatchListenDisabled = !KeyLatching?.Contains(2);
                     Data.LatchTalkDisabled = !KeyLatching?.Contains(1);
                     Data.VoxAuto = VoxAuto;

@@ -18,7 +18,7 @@ public class ZoneContainerDialog : ComponentBase
     [Inject] private ApiService apiService { get; set; } = null!;
     [Inject] IStringLocalizer<Resource> localizer { get; set; } = null!;
 
-    [Parameter] public Zone? Data { get; set; }
+    [Parameter] public Shared.Dtos.Zone? Data { get; set; }
     [Parameter] public IDataObject? SelectedImage { get; set; }
 
     protected override void BuildRenderTree(RenderTreeBuilder builder)
@@ -53,7 +53,7 @@ public class ZoneContainerDialog : ComponentBase
             {
                 var commands = new List<ApiCommand>();
 
-                foreach (var zoneMember in Data.Id == "ALL" ? dataService.Data.Intercoms.Where(x => string.IsNullOrEmpty(x.SceneId)).Select(x => new ZoneMember { CommandString = CommandStrings.INTERCOM, MemberId = x.Id }).ToList() : Data.Members.Where(x => x.CommandString == CommandStrings.INTERCOM).ToList())
+                foreach (var zoneMember in Data.Id == "ALL" ? dataService.Data.Intercoms.Where(x => string.IsNullOrEmpty(x.SceneId)).Select(x => new ZoneMember { CommandString = CommandStrings.Intercom, MemberId = x.Id }).ToList() : Data.Members.Where(x => x.CommandString == CommandStrings.Intercom).ToList())
                 {
                     var intercom = dataService.Data.Intercoms.GetIntercom(zoneMember.MemberId);
                     if (intercom is not null)

@@ -1,6 +1,7 @@
 using Infinity.Client.Components.Dialogs;
 using Infinity.Shared;
 using Infinity.Shared.Dtos;
+using Infinity.Shared.Enums;
 using Infinity.Shared.Helpers;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
@@ -18,7 +19,7 @@ public class ZoneFirmwareDialog : ComponentBase
     [Inject] private ApiService apiService { get; set; } = null!;
     [Inject] IStringLocalizer<Resource> localizer { get; set; } = null!;
 
-    [Parameter] public Zone? Data { get; set; }
+    [Parameter] public Shared.Dtos.Zone? Data { get; set; }
     [Parameter] public IDataObject? SelectedImage { get; set; }
 
     protected override void BuildRenderTree(RenderTreeBuilder builder)
@@ -65,7 +66,7 @@ public class ZoneFirmwareDialog : ComponentBase
             {
                 var commands = new List<ApiCommand>();
 
-                foreach (var zoneMember in Data.Id == "ALL" ? dataService.Data.Intercoms.Where(x => string.IsNullOrEmpty(x.SceneId)).Select(x => new ZoneMember { CommandString = CommandStrings.INTERCOM, MemberId = x.Id }).ToList() : Data.Members.Where(x => x.CommandString == CommandStrings.INTERCOM).ToList())
+                foreach (var zoneMember in Data.Id == "ALL" ? dataService.Data.Intercoms.Where(x => string.IsNullOrEmpty(x.SceneId)).Select(x => new ZoneMember { CommandString = CommandStrings.Intercom, MemberId = x.Id }).ToList() : Data.Members.Where(x => x.CommandString == CommandStrings.Intercom).ToList())
                 {
                     var intercom = dataService.Data.Intercoms.GetIntercom(zoneMember.MemberId);
                     if (intercom is not null)
@@ -89,26 +90,26 @@ public class ZoneFirmwareDialog : ComponentBase
     {
         if (Data is not null)
         {
-            if (stateService.SelectedFirmware is Firmware firmware)
+            if (stateService.SelectedFirmware is Shared.Dtos.Firmware firmware)
             {
                 var commands = new List<ApiCommand>();
 
                 var members = new List<ZoneMember>();
                 if (Data.Id == "ALL")
                 {
-                    members.AddRange(dataService.Data.Intercoms.Select(x => new ZoneMember { CommandString = CommandStrings.INTERCOM, MemberId = x.Id }));
-                    members.AddRange(dataService.Data.ExpansionPanels.Select(x => new ZoneMember { CommandString = CommandStrings.EXPANSIONPANEL, MemberId = x.Id }));
+                    members.AddRange(dataService.Data.Intercoms.Select(x => new ZoneMember { CommandString = CommandStrings.Intercom, MemberId = x.Id }));
+                    members.AddRange(dataService.Data.ExpansionPanels.Select(x => new ZoneMember { CommandString = CommandStrings.ExpansionPanel, MemberId = x.Id }));
                 }
                 else
                 {
-                    members.AddRange(Data.Members.Where(x => x.CommandString == CommandStrings.INTERCOM || x.CommandString == CommandStrings.EXPANSIONPANEL).ToList());
+                    members.AddRange(Data.Members.Where(x => x.CommandString == CommandStrings.Intercom || x.CommandString == CommandStrings.ExpansionPanel).ToList());
                 }
 
                 foreach (var zoneMember in members)
                 {
                     switch (zoneMember.CommandString)
                     {
-                        case CommandStrings.INTERCOM:
+                        case CommandStrings.Intercom:
                             var intercom = dataService.Data.Intercoms.GetIntercom(zoneMember.MemberId);
                             var allowableIntercomTypes = firmware.IsBeltpack ? new[] { (int)IntercomType.Beltstation } : new[] { (int)IntercomType.Basestation, (int)IntercomType.FZeusBasestation, (int)IntercomType.IHold };
 
@@ -118,7 +119,7 @@ public class ZoneFirmwareDialog : ComponentBase
                             }
                             break;
 
-                        case CommandStrings.EXPANSIONPANEL:
+                        case CommandStrings.ExpansionPanel:
                             var expansionPanel = dataService.Data.ExpansionPanels.GetExpansionPanel(zoneMember.MemberId);
                             var allowableExpansionPanelTypes = firmware.IsBeltpack ? new[] { (int)ExpansionPanelType.Expander } : new[] { (int)ExpansionPanelType.Remote };
 
@@ -130,7 +131,7 @@ public class ZoneFirmwareDialog : ComponentBase
                     }
                 }
 
-                (Data.Id == "ALL" ? dataService.Data.ExpansionPanels.Select(x => new ZoneMember { CommandString = CommandStrings.EXPANSIONPANEL, MemberId = x.Id }).ToList() : Data.Members.Where(x => x.CommandString == CommandStrings.EXPANSIONPANEL).ToList()).ForEach(x =>
+                (Data.Id == "ALL" ? dataService.Data.ExpansionPanels.Select(x => new ZoneMember { CommandString = CommandStrings.ExpansionPanel, MemberId = x.Id }).ToList() : Data.Members.Where(x => x.CommandString == CommandStrings.ExpansionPanel).ToList()).ForEach(x =>
                 {
                     commands.Add(ApiCommandHelpers.System(ApiCommand.Create(), "SETFIRMWARE").AddParameters("ExpansionPanel", x.MemberId, "VERSION", firmware?.Version));
                 });

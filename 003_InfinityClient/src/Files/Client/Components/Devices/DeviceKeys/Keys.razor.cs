@@ -4,9 +4,7 @@ using Infinity.Client.ResourceFiles;
 using Infinity.Client.Services;
 using Infinity.Shared;
 using Infinity.Shared.Dtos;
-using Infinity.Shared.Extensions;
 using Infinity.Shared.Helpers;
-using Infinity.Shared.Objects;
 using Infinity.Shared.Tools;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
@@ -48,13 +46,13 @@ public class Keys : ComponentBase, IDisposable
             builder.AddAttribute(3, "class", "flex flex-col gap-1 grow");
             foreach (IDevice panel in combinedPanelExpansions)
             {
-                if (panel is Intercom)
+                if (panel is Shared.Dtos.Intercom)
                 {
                     builder.OpenComponent<KeysPanel>(4);
                     builder.AddComponentParameter(5, "Device", panel);
                     builder.AddComponentParameter(6, "KeyDevice", Intercom);
                     builder.AddComponentParameter(7, "KeyOffset", intercomOffset);
-                    builder.AddComponentParameter(8, "OnDoubleClick", new Action<Key>(OnKeyDoubleClick));
+                    builder.AddComponentParameter(8, "OnDoubleClick", new Action<Shared.Dtos.Key>(OnKeyDoubleClick));
                     builder.CloseComponent();
                 }
                 else
@@ -63,7 +61,7 @@ public class Keys : ComponentBase, IDisposable
                     builder.AddComponentParameter(10, "Device", panel);
                     builder.AddComponentParameter(11, "KeyDevice", Intercom);
                     builder.AddComponentParameter(12, "KeyOffset", expansionOffset);
-                    builder.AddComponentParameter(13, "OnDoubleClick", new Action<Key>(OnKeyDoubleClick));
+                    builder.AddComponentParameter(13, "OnDoubleClick", new Action<Shared.Dtos.Key>(OnKeyDoubleClick));
                     builder.CloseComponent();
                     if (panel is IHasKeys panelKeys)
                     {
@@ -83,7 +81,7 @@ public class Keys : ComponentBase, IDisposable
         }
     }
 
-    protected void OnKeyDoubleClick(Key key)
+    protected void OnKeyDoubleClick(Shared.Dtos.Key key)
     {
         editButton?.Action?.Invoke(key);
     }
@@ -91,9 +89,9 @@ public class Keys : ComponentBase, IDisposable
     protected override void OnParametersSet()
     {
         combinedPanelExpansions.Clear();
-        if (Intercom is Intercom intDevice)
+        if (Intercom is Shared.Dtos.Intercom intDevice)
         {
-            Intercom liveIntercom = dataService.Data.Intercoms.GetIntercom(intDevice.Id);
+            Shared.Dtos.Intercom liveIntercom = dataService.Data.Intercoms.GetIntercom(intDevice.Id);
             if (intDevice.Meta != null)
             {
                 combinedPanelExpansions.Add(Intercom);
@@ -110,7 +108,7 @@ public class Keys : ComponentBase, IDisposable
         base.OnParametersSet();
     }
 
-    public void OnClick(Key key)
+    public void OnClick(Shared.Dtos.Key key)
     {
         stateService.SelectedKey = key;
     }
@@ -124,7 +122,7 @@ public class Keys : ComponentBase, IDisposable
             Text = "Edit", DataId = "keysEdit", Action = (x) =>
             {
                 dialogService.ShowDialog(typeof(EditKeyDialog), "Data",
-                    (stateService.SelectedKey as Key)?.DeepCopyByJson());
+                    (stateService.SelectedKey as Shared.Dtos.Key)?.DeepCopyByJson());
             }
         };
         globalButtons = new List<ContextButton>()
@@ -144,7 +142,7 @@ public class Keys : ComponentBase, IDisposable
     {
         if (stateService.SelectedKey != null)
         {
-            if (stateService.SelectedKey is Intercom key)
+            if (stateService.SelectedKey is Shared.Dtos.Intercom key)
             {
                 dialogService.ShowAreYouSure(localizer[Resource.areyousuredelete].Value
                         .Replace("{i}", localizer[Resource.key].Value.ToLower()), async () =>

@@ -22,7 +22,7 @@ namespace Infinity.Client.Components.Destinations
         private string? multicastAddress;
 
         [Parameter]
-        public Destination? Data { get; set; }
+        public Shared.Dtos.Destination? Data { get; set; }
 
         [Inject]
         private IJSRuntime JSRuntime { get; set; } = default!;

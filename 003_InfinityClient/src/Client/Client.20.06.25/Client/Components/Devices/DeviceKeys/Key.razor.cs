@@ -185,7 +185,7 @@ namespace Infinity.Client.Components.Devices.DeviceKeys
         {
             SetupColours();
 
-            Intercom intercom = dataService.Data.Intercoms.GetIntercom(IntercomId, Scene);
+            Shared.Dtos.Intercom intercom = dataService.Data.Intercoms.GetIntercom(IntercomId, Scene);
 
             isCommentary = (intercom != null && intercom.Type == 7);
         }
