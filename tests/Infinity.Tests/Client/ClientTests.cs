@@ -1,0 +1,51 @@
+using System.Globalization;
+using System.Reflection;
+using System.Resources;
+using Bunit;
+using Infinity.Client;
+using Infinity.Client.Pages;
+using Infinity.Client.Js;
+using Infinity.Client.ResourceFiles;
+using Infinity.Client.Services;
+using Infinity.Shared.Dtos;
+using Microsoft.Extensions.DependencyInjection;
+using Xunit;
+
+namespace Infinity.Tests.Client;
+
+public class ClientTests
+{
+    [Fact]
+    public void DashboardListsTheDevicesInputsAndGroupsOfTheData()
+    {
+        // Until ResourceFiles/Resource.resx is embedded in the client, Resource's strings are their keys.
+        if (!typeof(Resource).Assembly.GetManifestResourceNames().Contains("Infinity.Client.ResourceFiles.Resource.resources"))
+        {
+            typeof(Resource).GetField("resourceMan", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, new KeyResourceManager());
+        }
+        using var context = new BunitContext();
+        context.JSInterop.Mode = JSRuntimeMode.Loose;
+        context.JSInterop.Setup<BoundingClientRect>("getBoundingRect", _ => true).SetResult(new BoundingClientRect { Width = 800, Height = 600 });
+        context.Services.AddSingleton(new HttpClient { BaseAddress = new Uri("http://localhost/") });
+        context.Services.AddClientServices();
+        var data = new Data();
+        data.Intercoms.Add(new Intercom { Id = "i1", Name = "Studio Panel", IsOnline = true });
+        data.Sources.Add(new Source { Id = "s1", Name = "Presenter Mic" });
+        data.Groups.Add(new Group { Id = "g1", Name = "Camera Crew" });
+        context.Services.GetRequiredService<DataService>().Data = data;
+
+        var dashboard = context.Render<Dashboard>();
+
+        dashboard.WaitForAssertion(() =>
+        {
+            Assert.Contains("Studio Panel", dashboard.Find("[data-id='i1']").TextContent);
+            Assert.Contains("Presenter Mic", dashboard.Find("[data-id='s1']").TextContent);
+            Assert.Contains("Camera Crew", dashboard.Find("[data-id='g1']").TextContent);
+        });
+    }
+
+    private class KeyResourceManager : ResourceManager
+    {
+        public override string GetString(string name, CultureInfo culture) => name;
+    }
+}
