@@ -71,6 +71,7 @@ public enum RoleTL
     Talk,
     Listen,
     Enabled
+
 }
 
 public enum DeviceStatus
