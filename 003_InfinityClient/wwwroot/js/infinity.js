@@ -80,7 +80,7 @@
 
     // Clicks the Dashboard page's hidden InputFile; its OnChange raises Dashboard.OnBrowserChanged.
     window.openFileDialog = function () {
-        var input = document.querySelector("#app input[type=file]");
+        var input = document.getElementById("fileInput");
         if (input) {
             input.click();
         }

@@ -1,11 +1,7 @@
-using System.Globalization;
-using System.Reflection;
-using System.Resources;
 using Bunit;
 using Infinity.Client;
 using Infinity.Client.Pages;
 using Infinity.Client.Js;
-using Infinity.Client.ResourceFiles;
 using Infinity.Client.Services;
 using Infinity.Shared.Dtos;
 using Microsoft.Extensions.DependencyInjection;
@@ -18,11 +14,6 @@ public class ClientTests
     [Fact]
     public void DashboardListsTheDevicesInputsAndGroupsOfTheData()
     {
-        // Until ResourceFiles/Resource.resx is embedded in the client, Resource's strings are their keys.
-        if (!typeof(Resource).Assembly.GetManifestResourceNames().Contains("Infinity.Client.ResourceFiles.Resource.resources"))
-        {
-            typeof(Resource).GetField("resourceMan", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, new KeyResourceManager());
-        }
         using var context = new BunitContext();
         context.JSInterop.Mode = JSRuntimeMode.Loose;
         context.JSInterop.Setup<BoundingClientRect>("getBoundingRect", _ => true).SetResult(new BoundingClientRect { Width = 800, Height = 600 });
@@ -42,10 +33,5 @@ public class ClientTests
             Assert.Contains("Presenter Mic", dashboard.Find("[data-id='s1']").TextContent);
             Assert.Contains("Camera Crew", dashboard.Find("[data-id='g1']").TextContent);
         });
-    }
-
-    private class KeyResourceManager : ResourceManager
-    {
-        public override string GetString(string name, CultureInfo culture) => name;
     }
 }
