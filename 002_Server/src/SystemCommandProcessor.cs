@@ -1,6 +1,5 @@
 using Infinity.Server.Controllers;
 using Infinity.Server.Services.Audio;
-using Infinity.Server.Services.Data;
 using Infinity.Server.Services.Environment;
 using Infinity.Server.Services.InfinityApi;
 using Infinity.Server.Services.IntercomApi;
@@ -10,9 +9,6 @@ using Infinity.Shared;
 using Infinity.Shared.Dtos;
 using Infinity.Shared.Dtos.Attributes;
 using Infinity.Shared.Helpers;
-using Infinity.Shared.Services;
-using Infinity.Shared.Services.Infinity;
-using Infinity.Shared.Services.Intercoms;
 using Microsoft.AspNetCore.SignalR;
 using System.Collections;
 using System.Collections.Concurrent;
@@ -75,7 +71,7 @@ namespace Infinity.Server.Services.CommandPipeline.CommandProcessors
 			_livewireAdvertisementService = livewireAdvertisementService;
 			_livewireAudioService = livewireAudioService;
 
-			CommandString = CommandStrings.COMMANDSTRINGPROCESSOR;
+			CommandString = CommandStrings.System;
 		}
 		#endregion
 
@@ -356,14 +352,14 @@ namespace Infinity.Server.Services.CommandPipeline.CommandProcessors
 			Firmware? targetFirmware = null;
 			switch (intercomType)
 			{
-				case (int)Infinity.Shared.osdid.Entity.IntercomType.Intercom:
-				case (int)Infinity.Shared.osdid.Entity.IntercomType.Beltstation: 
-				case (int)Infinity.Shared.osdid.Entity.IntercomType.Wireless: 
-				case (int)Infinity.Shared.osdid.Entity.IntercomType.Keypanel: 
-				case (int)Infinity.Shared.osdid.Entity.IntercomType.Indicator: 
+				case IntercomTypes.Panel:
+				case IntercomTypes.DesktopPanel: 
+				case IntercomTypes.ExpansionPanel: 
+				case IntercomTypes.VirtualPanel: 
+				case IntercomTypes.CommentaryPanel: 
 					targetFirmware = _dataService.Data.Firmwares.Where(x => x.Version == versionNumber && !x.IsBeltpack).FirstOrDefault();
 					break;
-				case (int)Infinity.Shared.osdid.Entity.IntercomType.Beltpack:
+				case IntercomTypes.Beltpack:
 					targetFirmware = _dataService.Data.Firmwares.Where(x => x.Version == versionNumber && x.IsBeltpack).FirstOrDefault();
 					break;
 			}
@@ -617,7 +613,7 @@ namespace Infinity.Server.Services.CommandPipeline.CommandProcessors
         {
             switch (command.CommandOperator)
             {
-                case CommandOperators.UPDATE:
+                case CommandOperators.Update:
                     await HandleDataServiceUpdateAsync(command);
                     break;
             }
@@ -743,18 +739,18 @@ namespace Infinity.Server.Services.CommandPipeline.CommandProcessors
 
 				if (existingItem != null)
 				{
-					await ActionSubItemCommands(id, existingItem.Destinations, "Destination", CommandStrings.IFBDESTINATION, CommandOperators.REMOVE, zoneMembership);
+					await ActionSubItemCommands(id, existingItem.Destinations, "Destination", CommandStrings.Ifb, CommandOperators.Remove, zoneMembership);
 
-					await ActionSubIntercomsCommands(id, existingItem.Intercoms?.ToList(), CommandOperators.REMOVE);
-					await SendCommand(existingItem, updatedItem, sceneId, updatedItem.CommandString, CommandOperators.UPDATE);
+					await ActionSubIntercomsCommands(id, existingItem.Intercoms?.ToList(), CommandOperators.Remove);
+					await SendCommand(existingItem, updatedItem, sceneId, updatedItem.CommandString, CommandOperators.Update);
 				}
 				else
 				{
-					await SendCommand(existingItem, updatedItem, sceneId, updatedItem.CommandString, CommandOperators.CREATE);
+					await SendCommand(existingItem, updatedItem, sceneId, updatedItem.CommandString, CommandOperators.Add);
 				}
 
-				await ActionSubItemCommands(id, newValue.Destinations, "Destination", CommandStrings.IFBDESTINATION, CommandOperators.ADD, zoneMembership);
-				await ActionSubIntercomsCommands(id, newValue.Intercoms?.ToList(), CommandOperators.ADD);
+				await ActionSubItemCommands(id, newValue.Destinations, "Destination", CommandStrings.Ifb, CommandOperators.Add, zoneMembership);
+				await ActionSubIntercomsCommands(id, newValue.Intercoms?.ToList(), CommandOperators.Add);
 
 			}
 		}
@@ -802,11 +798,11 @@ namespace Infinity.Server.Services.CommandPipeline.CommandProcessors
 
 				if (targetItem != null)
 				{
-					await SendCommand(targetItem, itemToApply, sceneId, itemToApply.CommandString, CommandOperators.UPDATE);
+					await SendCommand(targetItem, itemToApply, sceneId, itemToApply.CommandString, CommandOperators.Update);
 				}
 				else
 				{
-					await SendCommand(targetItem, itemToApply, sceneId, itemToApply.CommandString, CommandOperators.CREATE);
+					await SendCommand(targetItem, itemToApply, sceneId, itemToApply.CommandString, CommandOperators.Add);
 				}
 
 			}
@@ -862,22 +858,22 @@ namespace Infinity.Server.Services.CommandPipeline.CommandProcessors
 
 				if (existingItem != null)
 				{
-					await ActionSubItemCommands(id, existingItem.Destinations, "Destination", CommandStrings.GROUP, CommandOperators.REMOVE, zoneMembership);
-					await ActionSubItemCommands(id, existingItem.Sources, "Source", CommandStrings.GROUP, CommandOperators.REMOVE, zoneMembership);
-					await ActionSubItemCommands(id, existingItem.VirtualPorts, "VirtualPort", CommandStrings.GROUP, CommandOperators.REMOVE, zoneMembership);
-					await ActionSubItemCommands(id, existingItem.Intercoms, "Intercom", CommandStrings.GROUP, CommandOperators.REMOVE, zoneMembership);
+					await ActionSubItemCommands(id, existingItem.Destinations, "Destination", CommandStrings.Group, CommandOperators.Remove, zoneMembership);
+					await ActionSubItemCommands(id, existingItem.Sources, "Source", CommandStrings.Group, CommandOperators.Remove, zoneMembership);
+					await ActionSubItemCommands(id, existingItem.VirtualPorts, "VirtualPort", CommandStrings.Group, CommandOperators.Remove, zoneMembership);
+					await ActionSubItemCommands(id, existingItem.Intercoms, "Intercom", CommandStrings.Group, CommandOperators.Remove, zoneMembership);
 
-					await SendCommand(existingItem, updatedItem, sceneId, updatedItem.CommandString, CommandOperators.UPDATE);
+					await SendCommand(existingItem, updatedItem, sceneId, updatedItem.CommandString, CommandOperators.Update);
 				}
 				else
 				{
-					await SendCommand(existingItem, updatedItem, sceneId, updatedItem.CommandString, CommandOperators.CREATE);
+					await SendCommand(existingItem, updatedItem, sceneId, updatedItem.CommandString, CommandOperators.Add);
 				}
 
-				await ActionSubItemCommands(id, newValue.Destinations, "Destination", CommandStrings.GROUP, CommandOperators.ADD, zoneMembership);
-				await ActionSubItemCommands(id, newValue.Sources, "Source", CommandStrings.GROUP, CommandOperators.ADD, zoneMembership);
-				await ActionSubItemCommands(id, newValue.VirtualPorts, "VirtualPort", CommandStrings.GROUP, CommandOperators.ADD, zoneMembership);
-				await ActionSubItemCommands(id, newValue.Intercoms?.ToList(), "Intercom", CommandStrings.GROUP, CommandOperators.ADD, zoneMembership);
+				await ActionSubItemCommands(id, newValue.Destinations, "Destination", CommandStrings.Group, CommandOperators.Add, zoneMembership);
+				await ActionSubItemCommands(id, newValue.Sources, "Source", CommandStrings.Group, CommandOperators.Add, zoneMembership);
+				await ActionSubItemCommands(id, newValue.VirtualPorts, "VirtualPort", CommandStrings.Group, CommandOperators.Add, zoneMembership);
+				await ActionSubItemCommands(id, newValue.Intercoms?.ToList(), "Intercom", CommandStrings.Group, CommandOperators.Add, zoneMembership);
 			}
 		}	
 		protected async Task ApplySceneToPartyLines(string sceneId, IEnumerable<Zone> zoneMembership)
@@ -923,21 +919,21 @@ namespace Infinity.Server.Services.CommandPipeline.CommandProcessors
 
 				if (existingItem != null)
 				{
-					await ActionSubItemCommands(id, existingItem.Destinations, "Destination", CommandStrings.PARTYLINE, CommandOperators.REMOVE, zoneMembership);
-					await ActionSubItemCommands(id, existingItem.Sources, "Source", CommandStrings.PARTYLINE, CommandOperators.REMOVE, zoneMembership);
-					await ActionSubItemCommands(id, existingItem.VirtualPorts, "VirtualPort", CommandStrings.PARTYLINE, CommandOperators.REMOVE, zoneMembership);
-					await ActionSubItemCommands(id, existingItem.Intercoms, "Intercom", CommandStrings.PARTYLINE, CommandOperators.REMOVE, zoneMembership);
-					await SendCommand(existingItem, updatedItem, sceneId, updatedItem.CommandString, CommandOperators.UPDATE);
+					await ActionSubItemCommands(id, existingItem.Destinations, "Destination", CommandStrings.PartyLine, CommandOperators.Remove, zoneMembership);
+					await ActionSubItemCommands(id, existingItem.Sources, "Source", CommandStrings.PartyLine, CommandOperators.Remove, zoneMembership);
+					await ActionSubItemCommands(id, existingItem.VirtualPorts, "VirtualPort", CommandStrings.PartyLine, CommandOperators.Remove, zoneMembership);
+					await ActionSubItemCommands(id, existingItem.Intercoms, "Intercom", CommandStrings.PartyLine, CommandOperators.Remove, zoneMembership);
+					await SendCommand(existingItem, updatedItem, sceneId, updatedItem.CommandString, CommandOperators.Update);
 				}
 				else
 				{
-					await SendCommand(existingItem, updatedItem, sceneId, updatedItem.CommandString, CommandOperators.CREATE);
+					await SendCommand(existingItem, updatedItem, sceneId, updatedItem.CommandString, CommandOperators.Add);
 				}
 
-				await ActionSubItemCommands(id, newValue.Destinations, "Destination", CommandStrings.PARTYLINE, CommandOperators.ADD, zoneMembership);
-				await ActionSubItemCommands(id, newValue.Sources, "Source", CommandStrings.PARTYLINE, CommandOperators.ADD, zoneMembership);
-				await ActionSubItemCommands(id, newValue.VirtualPorts, "VirtualPort", CommandStrings.PARTYLINE, CommandOperators.ADD, zoneMembership);
-				await ActionSubItemCommands(id, newValue.Intercoms?.ToList(), "Intercom", CommandStrings.PARTYLINE, CommandOperators.ADD, zoneMembership);
+				await ActionSubItemCommands(id, newValue.Destinations, "Destination", CommandStrings.PartyLine, CommandOperators.Add, zoneMembership);
+				await ActionSubItemCommands(id, newValue.Sources, "Source", CommandStrings.PartyLine, CommandOperators.Add, zoneMembership);
+				await ActionSubItemCommands(id, newValue.VirtualPorts, "VirtualPort", CommandStrings.PartyLine, CommandOperators.Add, zoneMembership);
+				await ActionSubItemCommands(id, newValue.Intercoms?.ToList(), "Intercom", CommandStrings.PartyLine, CommandOperators.Add, zoneMembership);
 			}
 		}
 
@@ -1035,7 +1031,7 @@ namespace Infinity.Server.Services.CommandPipeline.CommandProcessors
 
                     if (AreOldAndNewEqual(existingObjectWithId, newValueWithId, properties))
                     {
-                        await SendCommand(existingObjectWithId, newValueWithId, newValue.SceneId, newCommandString.CommandString, CommandOperators.UPDATE);
+                        await SendCommand(existingObjectWithId, newValueWithId, newValue.SceneId, newCommandString.CommandString, CommandOperators.Update);
                     }
 
 					if (existingObject != null)
@@ -1045,7 +1041,7 @@ namespace Infinity.Server.Services.CommandPipeline.CommandProcessors
 				}
                 else
                 {
-                    await SendCommand(existingObjectWithId, newValueWithId, newValue.SceneId, newCommandString.CommandString, CommandOperators.CREATE);
+                    await SendCommand(null, newValueWithId, newValue.SceneId, newCommandString.CommandString, CommandOperators.Add);
                 }
             }
         }

@@ -8,7 +8,6 @@ using System.Reflection;
 using Infinity.CodeGen;
 using Infinity.Shared;
 using Infinity.Shared.Helpers;
-using Infinity.Shared.Models;
 using Infinity.Shared.Dtos;
 using Newtonsoft.Json;
 
@@ -39,7 +38,7 @@ namespace Infinity.Server.Services.CommandPipeline.CommandProcessors
             CommandString = CommandStrings.ExpansionPanel;
         }
 
-        [Dtos.Attributes.Ignore]
+        [Infinity.Shared.Dtos.Attributes.Ignore]
         public CommandStrings CommandString { get; }
 
         public async Task ProcessCommandAsync(ICommand command)

@@ -5,7 +5,6 @@ using System.IO;
 using Infinity.CodeGen;
 using Infinity.Shared;
 using Infinity.Shared.Helpers;
-using Infinity.Shared.Models;
 using Infinity.Shared.Dtos;
 using Newtonsoft.Json;
 using SharpCompress.Readers;
@@ -34,7 +33,7 @@ namespace Infinity.Server.Services.CommandPipeline.CommandProcessors
             CommandString = CommandStrings.Firmware;
         }
 
-        [Dtos.Attributes.Ignore]
+        [Infinity.Shared.Dtos.Attributes.Ignore]
         public CommandStrings CommandString { get; }
 
         public async Task ProcessCommandAsync(ICommand command)
@@ -101,7 +100,7 @@ namespace Infinity.Server.Services.CommandPipeline.CommandProcessors
                             {
                                 using (Stream fileSteam = File.OpenRead(path))
                                 {
-                                    var reader = ReaderFactory.Open(fileSteam);
+                                    var reader = ReaderFactory.OpenReader(fileSteam);
                                     while (reader.MoveToNextEntry())
                                     {
                                         if (!reader.Entry.IsDirectory)

@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using Infinity.CodeGen;
 using Infinity.Shared;
 using Infinity.Shared.Helpers;
-using Infinity.Shared.Models;
 using Infinity.Shared.Dtos;
 using Newtonsoft.Json;
 
@@ -29,7 +28,7 @@ namespace Infinity.Server.Services.CommandPipeline.CommandProcessors
             CommandString = CommandStrings.GpiFixedFunction;
         }
 
-        [Dtos.Attributes.Ignore]
+        [Infinity.Shared.Dtos.Attributes.Ignore]
         public CommandStrings CommandString { get; }
 
         public async Task ProcessCommandAsync(ICommand command)

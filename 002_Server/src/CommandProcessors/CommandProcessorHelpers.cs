@@ -24,7 +24,7 @@ public static class CommandProcessorHelpers
 
     private static async Task AdoptGroupIntoUserGroups<T>(ICommand command, DataService dataService, SecurityService securityService, CommandPipelineService commandPipelineService, T newObject) where T : IDataObject, ICommandStringMappable
     {
-        var isSuperAdmin = securityService.IsAuthorized(new ApiCommand { Id = command.Id, CommandOperator = CommandOperators.Post, CommandString = command.CommandString, Origin = command.Origin, CurrentUser = command.CurrentUser, Parameters = (Dictionary<string, object>)command.Parameters, IsTransactionCommand = command.IsTransactionCommand, Meta = command.Meta, HasError = command.HasError, RequiresDataRefresh = command.RequiresDataRefresh, SupressBroadcast = command.SupressBroadcast });
+        var isSuperAdmin = securityService.IsAuthorized(new ApiCommand { Id = command.Id, CommandOperator = CommandOperators.Update, CommandString = command.CommandString, Origin = command.Origin, CurrentUser = command.CurrentUser, Parameters = (Dictionary<string, object>)command.Parameters, IsTransactionCommand = command.IsTransactionCommand, Meta = command.Meta, HasError = command.HasError, RequiresDataRefresh = command.RequiresDataRefresh, SupressBroadcast = command.SupressBroadcast });
         if (!isSuperAdmin && !string.IsNullOrEmpty(command.CurrentUser?.Id))
         {
             var existingGroups = dataService.Data.UserGroups.GetUserGroupsByUserId(command.CurrentUser.Id).ToHashSet();
@@ -119,11 +119,11 @@ public static class CommandProcessorHelpers
         return results;
     }
 
-    public static async Task<bool> PerformQueryAsync<T>(this List<T> list, string? id, string? scene, InfinityApiService apiService, string origin) where T : IDataObject, ICommandStringMappable
+    public static async Task<bool> PerformQueryAsync<T>(this List<T> list, string? id, string? sceneId, InfinityApiService apiService, string origin) where T : IDataObject, ICommandStringMappable
     {
         bool results = false;
         if (typeof(ISceneMember).IsAssignableFrom(typeof(T)))
-            results = await QuerySceneMember(list, id, scene, apiService, origin, results);
+            results = await QuerySceneMember(list, id, sceneId, apiService, origin, results);
         else
             results = await QueryNonSceneMember(list, id, apiService, origin, results);
         return results;
@@ -218,7 +218,7 @@ public static class CommandProcessorHelpers
             else
                 results = RemoveNonSceneMember(list, id);
 
-            if (command.CurrentUser != null && !string.IsNullOrEmpty(command.CurrentUser.Id) && results.Value != null && command.CommandString != CommandStrings.SetAuthorization)
+            if (command.CurrentUser != null && !string.IsNullOrEmpty(command.CurrentUser.Id) && results.Value != null && command.CommandString != CommandStrings.Security)
                 await ReleaseGroupFromUserGroups(command, dataService, securityService, commandPipelineService, results.Value);
         }
         return results.Success;
@@ -226,7 +226,7 @@ public static class CommandProcessorHelpers
 
     private static async Task ReleaseGroupFromUserGroups<T>(ICommand command, DataService dataService, SecurityService securityService, CommandPipelineService commandPipelineService, T newObject) where T : IDataObject
     {
-        var isSuperAdmin = securityService.IsAuthorized(new ApiCommand { Id = command.Id, CommandOperator = CommandOperators.Post, CommandString = command.CommandString, Origin = command.Origin, CurrentUser = command.CurrentUser, Parameters = (Dictionary<string, object>)command.Parameters, IsTransactionCommand = command.IsTransactionCommand, Meta = command.Meta, HasError = command.HasError, RequiresDataRefresh = command.RequiresDataRefresh, SupressBroadcast = command.SupressBroadcast });
+        var isSuperAdmin = securityService.IsAuthorized(new ApiCommand { Id = command.Id, CommandOperator = CommandOperators.Update, CommandString = command.CommandString, Origin = command.Origin, CurrentUser = command.CurrentUser, Parameters = (Dictionary<string, object>)command.Parameters, IsTransactionCommand = command.IsTransactionCommand, Meta = command.Meta, HasError = command.HasError, RequiresDataRefresh = command.RequiresDataRefresh, SupressBroadcast = command.SupressBroadcast });
         if (isSuperAdmin && !string.IsNullOrEmpty(command.CurrentUser?.Id))
         {
             var existingGroups = dataService.Data.UserGroups.GetUserGroupsByUserId(command.CurrentUser.Id).ToHashSet();

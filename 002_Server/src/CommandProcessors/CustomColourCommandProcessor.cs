@@ -33,7 +33,7 @@ public class CustomColourCommandProcessor : ICommandProcessor
         var scene = command.GetParameter<string>("SCENEID");
         switch (command.CommandOperator)
         {
-            case CommandOperators.Put:
+            case CommandOperators.AddUpdate:
                 var colour = command.GetParameter<string>("ColourValue");
                 if (!string.IsNullOrEmpty(colour))
                 {
@@ -55,11 +55,11 @@ public class CustomColourCommandProcessor : ICommandProcessor
                 }
                 break;
 
-            case CommandOperators.Post:
+            case CommandOperators.Update:
                 _dataService.Data.CustomColours.PerformUpdate(id, command);
                 break;
 
-            case CommandOperators.Delete:
+            case CommandOperators.Remove:
                 await _dataService.Data.CustomColours.PerformRemove(id, scene, command, _commandPipelineService, _dataService, _securityService);
                 break;
 

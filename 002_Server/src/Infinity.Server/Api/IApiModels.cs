@@ -6,13 +6,13 @@ using System.Text.Json.Serialization;
 namespace Infinity.Server.Services.IntercomApi
 {
     [GenerateEqualityMethodAttribute]
-    public class NodeRecord
+    public partial class NodeRecord
     {
         public string IpAddress { get; set; }
         public string NodeId { get; set; }
     }
     [GenerateEqualityMethodAttribute]
-    public class ApiDashboard
+    public partial class ApiDashboard
     {
         public string DahsboardVersion { get; set; } = string.Empty;
 
@@ -21,7 +21,7 @@ namespace Infinity.Server.Services.IntercomApi
 
     [DataContract]
     [GenerateEqualityMethodAttribute]
-    public class ApiExpansionPanel
+    public partial class ApiExpansionPanel
     {
         [JsonPropertyName("id")]
         public string ID { get; set; }
@@ -70,7 +70,7 @@ namespace Infinity.Server.Services.IntercomApi
 
     [DataContract]
     [GenerateEqualityMethodAttribute]
-    public class ApiFirmware
+    public partial class ApiFirmware
     {
         [JsonIgnore]
         public bool UnAuthorized { get; set; }  
@@ -93,7 +93,7 @@ namespace Infinity.Server.Services.IntercomApi
 
     [DataContract]
     [GenerateEqualityMethodAttribute]
-    public class ApiFirmwareCurrentBankOnly
+    public partial class ApiFirmwareCurrentBankOnly
     {
         [JsonPropertyName("current_bank")]
         public string CurrentBank { get; set; } = string.Empty;
@@ -101,7 +101,7 @@ namespace Infinity.Server.Services.IntercomApi
 
     [DataContract]
     [GenerateEqualityMethodAttribute]
-    public class ApiFirmwareRebootOnly
+    public partial class ApiFirmwareRebootOnly
     {
         [JsonPropertyName("reboot")]
         public int Reboot { get; set;}
@@ -109,7 +109,7 @@ namespace Infinity.Server.Services.IntercomApi
 
     [DataContract]
     [GenerateEqualityMethodAttribute]
-    public class ApiFirmwareUpload
+    public partial class ApiFirmwareUpload
     {
         [JsonPropertyName("bank0")]
         public string Bank0 { get; set; } = string.Empty;
@@ -127,7 +127,7 @@ namespace Infinity.Server.Services.IntercomApi
 
     [DataContract]
     [GenerateEqualityMethodAttribute]
-    public class ApiFp
+    public partial class ApiFp
     {
         /*
          * Send as:
@@ -174,7 +174,7 @@ namespace Infinity.Server.Services.IntercomApi
     }
 
     [GenerateEqualityMethodAttribute]
-    public class ApiGpiFunction
+    public partial class ApiGpiFunction
     {
         /*
         "path": "/gpi/function/16",
@@ -190,7 +190,7 @@ namespace Infinity.Server.Services.IntercomApi
 
     [DataContract]
     [GenerateEqualityMethodAttribute]
-    public class ApiGpioFuntion
+    public partial class ApiGpioFuntion
     {
         [JsonPropertyName("out")]
         public string Out { get; set; } = string.Empty;
@@ -207,14 +207,14 @@ namespace Infinity.Server.Services.IntercomApi
 
     [DataContract]
     [GenerateEqualityMethodAttribute]
-    public class ApiGpioFunctionList
+    public partial class ApiGpioFunctionList
     {
         [JsonPropertyName("function")]
         public List<ApiGpioFuntion> Function { get; set; } = new List<ApiGpioFuntion>();
     }
 
     [GenerateEqualityMethodAttribute]
-    public class ApiGpoFunction
+    public partial class ApiGpoFunction
     {
         public int? ID { get; set; } = null;
 
@@ -225,7 +225,7 @@ namespace Infinity.Server.Services.IntercomApi
     
     [DataContract]
     [GenerateEqualityMethodAttribute]
-    public class ApiGroup
+    public partial class ApiGroup
     {
         /*
             {
@@ -272,7 +272,7 @@ namespace Infinity.Server.Services.IntercomApi
     
     [DataContract]
     [GenerateEqualityMethodAttribute]
-    public class ApiIfb
+    public partial class ApiIfb
     {
         [JsonPropertyName("bgcolor")]
         public string BackgroundColour { get; set; } = string.Empty;
@@ -307,7 +307,7 @@ namespace Infinity.Server.Services.IntercomApi
 
     [DataContract]
     [GenerateEqualityMethodAttribute]
-    public class ApiInput
+    public partial class ApiInput
     {
         [JsonPropertyName("rtpa")]
         public string RTPA { get; set; } = string.Empty;

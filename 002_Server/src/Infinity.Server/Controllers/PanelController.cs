@@ -53,7 +53,7 @@ namespace Infinity.Server.Controllers
             var compressedBytes = Convert.FromBase64String(tgzBase64Data);
 
             using (var memoryStream = new MemoryStream(compressedBytes))
-            using (var reader = ReaderFactory.Open(memoryStream))
+            using (var reader = ReaderFactory.OpenReader(memoryStream))
             {
                 if (reader != null)
                 {
@@ -110,7 +110,7 @@ namespace Infinity.Server.Controllers
             var fileStructure = new Dictionary<string, object>();
 
             using (var memoryStream = new MemoryStream(compressedBytes))
-            using (var reader = ReaderFactory.Open(memoryStream))
+            using (var reader = ReaderFactory.OpenReader(memoryStream))
             {
                 while (reader.MoveToNextEntry())
                 {
@@ -163,7 +163,7 @@ namespace Infinity.Server.Controllers
             {
                 return NotFound($"Device with ID {id} was not found.");
             }
-            var panelDeviceType = device is Shared.Dtos.ExpansionPanel ? PanelSecurityDeviceType.Panel : PanelSecurityDeviceType.Server;
+            var panelDeviceType = device is Shared.Dtos.ExpansionPanel ? PanelSecurityDeviceType.ExpansionPanel : PanelSecurityDeviceType.Panel;
             var (username, password) = panelSecurityService.GetDeviceCredentials(panelDeviceType, id);
 
             if (device is IHasWebApi panel)

@@ -17,7 +17,8 @@ namespace Infinity.Server.Middleware
             "/_framework",
             "/css",
             "/js",
-            "/lib"
+            "/lib",
+            "/login"
         };
 
         // Property to enable or disable the middleware

@@ -182,8 +182,8 @@ public class LoginModel : PageModel
     private string GenerateJwtToken()
     {
         var secret = _configuration.GetValue<string>("Secrets:Login")!;
-        var issuer = "https://issuer.example";
-        var audience = "https://audience.example";
+        var issuer = "https://auth.example";
+        var audience = "https://portal.auth.example";
         var tokenTimeout = TimeSpan.FromMinutes(ApplicationConstants.GetLoginTokenTimeout());
         return Jwt.GenerateJwtToken(secret, issuer, audience, tokenTimeout, Input!.Username);
     }
@@ -198,7 +198,7 @@ public class LoginModel : PageModel
     {
         get
         {
-            var redirectUrl = (string?)Request.Query["redirect"];
+            var redirectUrl = (string?)Request.Query["returnUrl"];
             return Redirect(string.IsNullOrEmpty(redirectUrl) ? "./" : redirectUrl);
         }
     }

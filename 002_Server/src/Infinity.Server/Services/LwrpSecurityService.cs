@@ -1,4 +1,3 @@
-using Infinity.Server.Extensions;
 using Infinity.Shared;
 using Infinity.Shared.Dtos;
 using Microsoft.AspNetCore.WebUtilities;

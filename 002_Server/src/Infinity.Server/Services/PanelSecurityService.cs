@@ -1,4 +1,3 @@
-using Infinity.Server.Extensions;
 using Infinity.Shared;
 using Infinity.Shared.Dtos;
 using System.Linq;
@@ -16,7 +15,7 @@ namespace Infinity.Server.Services
             this.configuration = configuration;
             this.dataService = dataService;
         }
-        public (string username, string password) GetDeviceCredentials(PanelSecurityDeviceType panelSecurityDeviceType, string? deviceId)
+        public (string username, string password) GetDeviceCredentials(PanelSecurityDeviceType panelSecurityDeviceType, string? deviceId = null)
         {
             string? panelUsername = null;
             string? panelPassword = null;

@@ -12,10 +12,10 @@ public class AudioStreamController : ControllerBase
     readonly ConcurrentDictionary<int, LivewireAudioReceiver> receivers = [];
 
     [HttpGet("stream")]
-    public async Task StreamAudio(int channel)
+    public async Task StreamAudio(int channel, string nic)
     {
         HttpContext.Response.ContentType = "audio/wav";
-        var audioReceiver = new LivewireAudioReceiver(channel);
+        var audioReceiver = new LivewireAudioReceiver(channel, nic);
         if (!receivers.TryAdd(channel, audioReceiver))
         {
             await HttpContext.Response.WriteAsync("Channel is already being streamed.");

@@ -116,7 +116,7 @@ public class DatabaseController : ControllerBase
 
         var maxRenderBudget = rendererService.GetBaseRenderBudget(panelType);
 
-        var isExpansionPanel = panelType == PanelTypes.ExpansionPanel;
+        var isExpansionPanel = panelType == PanelTypes.Expansion;
 
         var usedRenderBudget = isExpansionPanel ? dataService.Data.ExpansionPanels.GetExpansionPanel(id)?.RenderBudget : dataService.Data.Intercoms.GetIntercom(id)?.RenderBudget;
 

@@ -22,7 +22,7 @@ namespace Infinity.Server
     {
         public static void AddInfinityServices(this IServiceCollection services, IConfiguration configuration)
         {
-            services.AddSingleton<UnobservedError.UnobservedErrorService>();
+            services.AddSingleton<Services.UnobservedError.UnobservedErrorService>();
 
             services.Configure<DockerConfiguration>(configuration.GetSection("Networking:Docker"));
 
@@ -78,6 +78,7 @@ namespace Infinity.Server
             services.AddSingleton<ICommandProcessor, ManualAdvertCommandProcessor>();
             services.AddSingleton<ICommandProcessor, WebLinkCommandProcessor>();
             services.AddSingleton<ICommandProcessor, CustomColourCommandProcessor>();
+            services.AddSingleton<ICommandProcessor, DockerCommandProcessor>();
 
         }
     }

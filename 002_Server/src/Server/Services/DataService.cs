@@ -1,4 +1,3 @@
-using Infinity.Server.ApiHandlers;
 using Infinity.Server.DataUpgrade;
 using Infinity.Server.Services.CommandPipeline;
 using Infinity.Server.Services.Environment;
@@ -813,7 +812,7 @@ public class DataService
     private static void RemovKeyAssignmentsWithNoIntercom(Data data)
     {
         if (data is not null && data.GpiPorts is not null)
-            data.Keys.Where(x => x.Type == KeyTypes.Assignment).ToList().RemoveAll(x => CheckNode(data, x.AssignmentId, x.SceneId));
+            data.Keys.Where(x => x.Type == KeyTypes.Source).ToList().RemoveAll(x => CheckNode(data, x.AssignmentId, x.SceneId));
     }
 
     private static void RemoveGpiPortsWithNoNode(Data data)

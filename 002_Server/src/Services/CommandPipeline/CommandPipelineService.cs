@@ -34,6 +34,28 @@ namespace Infinity.Server.Services.CommandPipeline
 
         private ConcurrentQueue<ICommand> Commands { get; set; }
 
+        public CommandPipelineService(IServiceProvider provider, DataService dataService, TransactionService transactionService,
+            RendererService rendererService, IntercomApiService intercomApiService, SecurityService securityService,
+            ILogger<ILivewireAdvertisementService> log)
+        {
+            this.provider = provider;
+            this.dataService = dataService;
+            this.transactionService = transactionService;
+            this.rendererService = rendererService;
+            this.intercomApiService = intercomApiService;
+            this.securityService = securityService;
+            this.log = log;
+            commandCompletionSources = new ConcurrentDictionary<string, TaskCompletionSource<ICommand>>();
+            cancellationTokenSource = new CancellationTokenSource();
+            cancellationToken = cancellationTokenSource.Token;
+            saveDebounce = new Stopwatch();
+            nonUpdatingCommandStrings = new List<CommandStrings> { CommandStrings.Request };
+            nonUpdatingCommandOperators = new List<CommandOperators> { CommandOperators.Query };
+            commandProcessors = new List<ICommandProcessor>();
+            eventWaitHandle = new AutoResetEvent(false);
+            Commands = new ConcurrentQueue<ICommand>();
+        }
+
         public void Start()
         {
             Task.Run(() => ProcessCommandsAsync(eventWaitHandle, cancellationToken));
@@ -145,9 +167,9 @@ namespace Infinity.Server.Services.CommandPipeline
                             await RunCommandAsync(command, commandPerformanceMetrics);
                             if (this.Commands.IsEmpty
                                 || IsInitialPushRequired(command)
-                                || (command.CommandString == CommandStrings.Sync
+                                || (command.CommandString == CommandStrings.Intercom
                                      && command.CommandOperator == CommandOperators.Complete)
-                                || (command.CommandString == CommandStrings.Data
+                                || (command.CommandString == CommandStrings.System
                                      && command.Id == typeof(DataService).Name 
                                      && command.GetParameter<bool>("IsIngestComplete")))
                             {
@@ -212,7 +234,7 @@ namespace Infinity.Server.Services.CommandPipeline
 
         private static bool IsInitialPushRequired(ICommand command) => command != null
                                                                 && !String.IsNullOrEmpty(command.Id)
-                                                                && command.CommandString == CommandStrings.Sync
+                                                                && command.CommandString == CommandStrings.Intercom
                                                                 && ApiCache.DeviceApis.ContainsKey(command.Id)
                                                                 && ApiCache.DeviceApis[command.Id].Changed;
 
@@ -259,8 +281,8 @@ namespace Infinity.Server.Services.CommandPipeline
 
         private bool IsIntercomCommingOnlineCommand(ICommand command)
         {
-            if (command.CommandString == CommandStrings.Sync
-                && command.CommandOperator == CommandOperators.Apply
+            if (command.CommandString == CommandStrings.Intercom
+                && command.CommandOperator == CommandOperators.Update
                 && command.ContainsParameter("IsOnline", true))
             {
                 var intercom = dataService.Data.Intercoms.GetIntercom(command.Id, null);
@@ -286,20 +308,20 @@ namespace Infinity.Server.Services.CommandPipeline
                 || command.CommandString == CommandStrings.Timer)
             {
                 // Exclude Command:Create
-                if ((command.CommandString != CommandStrings.Command || command.CommandOperator != CommandOperators.Create)
+                if ((command.CommandString != CommandStrings.Command || command.CommandOperator != CommandOperators.Add)
 
                     // Exclude Complete:Create
-                    && (command.CommandString != CommandStrings.Complete || command.CommandOperator != CommandOperators.Create)
+                    && (command.CommandString != CommandStrings.Complete || command.CommandOperator != CommandOperators.Add)
 
                     // Exclude Return:Create
-                    && (command.CommandString != CommandStrings.Return || command.CommandOperator != CommandOperators.Create)
+                    && (command.CommandString != CommandStrings.Return || command.CommandOperator != CommandOperators.Add)
 
                     // Exclude PopTransaction:Create
-                    && (command.CommandString != CommandStrings.PopTransaction || command.CommandOperator != CommandOperators.Create))
+                    && (command.CommandString != CommandStrings.PopTransaction || command.CommandOperator != CommandOperators.Add))
                 {
 
                     return command.CommandString == CommandStrings.Request
-                           && (command.CommandString != CommandStrings.Sync || command.Parameters.ContainsKey("IsOnline") == false || command.GetParameter<bool>("IsOnline"));
+                           && (command.CommandString != CommandStrings.Intercom || command.Parameters.ContainsKey("IsOnline") == false || command.GetParameter<bool>("IsOnline"));
                 }
             }
             // Group 2
@@ -334,16 +356,16 @@ namespace Infinity.Server.Services.CommandPipeline
                 || command.CommandString == CommandStrings.Database)
             {
                 // Exclude Command:Create
-                if ((command.CommandString != CommandStrings.Command || command.CommandOperator != CommandOperators.Create)
+                if ((command.CommandString != CommandStrings.Command || command.CommandOperator != CommandOperators.Add)
 
                     // Exclude Complete:Create
-                    && (command.CommandString != CommandStrings.Complete || command.CommandOperator != CommandOperators.Create)
+                    && (command.CommandString != CommandStrings.Complete || command.CommandOperator != CommandOperators.Add)
 
                     // Exclude Return:Create
-                    && (command.CommandString != CommandStrings.Return || command.CommandOperator != CommandOperators.Create)
+                    && (command.CommandString != CommandStrings.Return || command.CommandOperator != CommandOperators.Add)
 
                     // Exclude PopTransaction:Create
-                    && (command.CommandString != CommandStrings.PopTransaction || command.CommandOperator != CommandOperators.Create))
+                    && (command.CommandString != CommandStrings.PopTransaction || command.CommandOperator != CommandOperators.Add))
 
                 {
                     return command.CommandString == CommandStrings.Database && command.CommandOperator == CommandOperators.Complete && command.Id == "*";
@@ -360,7 +382,7 @@ namespace Infinity.Server.Services.CommandPipeline
             }
         }
 
-        private static bool IsHardwareAffectingCommand(ICommand command) => command.Origin != "LwrpLineProcessor" && command.CommandString != CommandStrings.Verify && (command.ContainsScene() == false || (command.CommandString == CommandStrings.Data && command?.Id?.ToLower() == "setscene"));
+        private static bool IsHardwareAffectingCommand(ICommand command) => command.Origin != "LwrpLineProcessor" && command.CommandString != CommandStrings.Verify && (command.ContainsScene() == false || (command.CommandString == CommandStrings.System && command?.Id?.ToLower() == "setscene"));
 
         private async Task RunCommandAsync(ICommand command, CommandPerformanceMetrics commandPerformanceMetrics)
         {
@@ -404,7 +426,7 @@ namespace Infinity.Server.Services.CommandPipeline
                     spinWait.SpinOnce();
                 }
             }
-            if (command?.CommandOperator == CommandOperators.Create
+            if (command?.CommandOperator == CommandOperators.Add
                 && String.IsNullOrEmpty(command.Id))
             {
                 command.Id = Data.GenerateId();
@@ -477,7 +499,7 @@ namespace Infinity.Server.Services.CommandPipeline
 
         private bool IsPersistentCommand(ICommand command)
         {
-            return (command.CommandString == CommandStrings.Data && command.Id == "FirstCommand") ||
+            return (command.CommandString == CommandStrings.System && command.Id == "FirstCommand") ||
                    (dataService.Data.IsIngestComplete && this.nonUpdatingCommandOperators.Contains(command.CommandOperator) == false &&
                    this.nonUpdatingCommandStrings.Contains(command.CommandString) == false &&
                    command.IsTransactionCommand == false);

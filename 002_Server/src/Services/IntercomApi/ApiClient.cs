@@ -16,10 +16,8 @@ using System.Text.Json;
 using System.Text.Json.Serialization;
 using System.Threading;
 using System.Threading.Tasks;
-using Infinity.Server.Hubs;
 using Infinity.Server.Services.IntercomApi;
 using Infinity.Shared.Dtos;
-using Infinity.Shared.Messages;
 using Microsoft.Extensions.Logging;
 
 namespace Infinity.Server.Services.IntercomApi;

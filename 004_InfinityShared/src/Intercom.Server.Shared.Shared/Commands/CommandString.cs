@@ -34,7 +34,22 @@ public enum CommandStrings
     ManualAdvert,
     WebLink,
     Docker,
-    CustomColour
+    CustomColour,
+    Request,
+    Device,
+    Output,
+    Input,
+    Event,
+    Schedule,
+    Macro,
+    Timer,
+    Database,
+    Command,
+    Complete,
+    Return,
+    PopTransaction,
+    Verify,
+    SceneRecall
 }
 
 public enum CommandOperators
@@ -47,7 +62,13 @@ public enum CommandOperators
     Query = 0x0005,
     Copy = 0x0006,
     Update = 0x0007,
-    AddUpdate = 0x0008
+    AddUpdate = 0x0008,
+    Complete,
+    Test,
+    Activate,
+    GroupUpdate,
+    RequestClear,
+    All
 }
 
 public enum PanelTypes

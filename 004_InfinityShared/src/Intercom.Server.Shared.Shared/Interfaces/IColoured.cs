@@ -30,7 +30,8 @@ public enum RendererCUTypes
     PartyLine,
     VirtualPort,
     Ifb,
-    Destination
+    Destination,
+    All
 }
 
 
@@ -56,6 +57,8 @@ public enum RoleTL
     Auto = 2,
     Force = 3,
     Listen = 4,
+    Talk,
+    ListenWhileTalk
 }
 
 public enum DeviceStatus

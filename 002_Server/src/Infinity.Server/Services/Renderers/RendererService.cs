@@ -1,7 +1,6 @@
 using Infinity.Server.Services.CommandPipeline;
 using Infinity.Shared;
 using Infinity.Shared.Dtos;
-using Infinity.Shared.Exceptions;
 using Infinity.Shared.Helpers;
 
 namespace Infinity.Server.Services.Renderers
@@ -148,7 +147,7 @@ namespace Infinity.Server.Services.Renderers
                             }
                             break;
 
-                        case RendererCUTypes.VirtualSourcePort:
+                        case RendererCUTypes.VirtualPort:
                             foreach (var id in kvp.Value.ToArray())
                             {
                                 var target = dataService.Data.VirtualPorts.GetVirtualPort(id);
@@ -357,7 +356,7 @@ namespace Infinity.Server.Services.Renderers
         {
             var commandString = RendererCuTypeToCommandStrings(type);
 
-            if(commandString != CommandStrings.None)
+            if(commandString != CommandStrings.Unknown)
             {
                 var cuObject = dataService.Data.GetObjectByCommandStringId(cuId, commandString);
                 if (cuObject != null)
@@ -369,7 +368,7 @@ namespace Infinity.Server.Services.Renderers
                         {
                             if (zone.Members != null && zone.BindsRenderers && zone.Members.Count > 0)
                             {
-                                var toPanels = zone.Members.Where((x) => x.CommandString == CommandStrings.SLIntercomService || x.CommandString == CommandStrings.SLExpansionService);
+                                var toPanels = zone.Members.Where((x) => x.CommandString == CommandStrings.Intercom || x.CommandString == CommandStrings.ExpansionPanel);
                                 foreach (var toPanel in toPanels)
                                 {
                                     ZoneMember? validMember = null;
@@ -394,12 +393,12 @@ namespace Infinity.Server.Services.Renderers
         {
             return type switch
             {
-                RendererCUTypes.Group => CommandStrings.SLGroupService,
-                RendererCUTypes.Destination => CommandStrings.None,
-                RendererCUTypes.PartyLine => CommandStrings.SLPartyLineService,
-                RendererCUTypes.VirtualSourcePort => CommandStrings.SLVirtualSourcePortService,
-                RendererCUTypes.Ifb => CommandStrings.SLIfbService,
-                _ => CommandStrings.None,
+                RendererCUTypes.Group => CommandStrings.Group,
+                RendererCUTypes.Destination => CommandStrings.Unknown,
+                RendererCUTypes.PartyLine => CommandStrings.PartyLine,
+                RendererCUTypes.VirtualPort => CommandStrings.VirtualPort,
+                RendererCUTypes.Ifb => CommandStrings.Ifb,
+                _ => CommandStrings.Unknown,
             };
         }
 
@@ -407,19 +406,19 @@ namespace Infinity.Server.Services.Renderers
         {
             if(forbiddenIntercoms == null) forbiddenIntercoms = new List<string>();
             var intercoms = dataService.Data.Intercoms;
-            bool containsKeyPanel = intercoms.ContainsPanlsOfType([(int)PanelTypes.ZaldavelKeyPanel, (int)PanelTypes.ZaldavelUSBKeyPanel])
+            bool containsKeyPanel = intercoms.ContainsPanlsOfType([(int)PanelTypes.Panel, (int)PanelTypes.Desktop])
                                     || dataService.Data.ExpansionPanels.Any();
 
             List<int> allowedIntercomTypesWithoutBeltpacks;
             if (dataService.Data.UseBeltpacksAsRenderers == false && containsKeyPanel != false)
             {
                 //don't allow beltpacks by default, but allow key panels
-                allowedIntercomTypesWithoutBeltpacks = [(int)PanelTypes.ZaldavelKeyPanel, (int)PanelTypes.ZaldavelOmniStation, (int)PanelTypes.ZaldavelExpansionPanel, (int)PanelTypes.ZaldavelUSBKeyPanel];
+                allowedIntercomTypesWithoutBeltpacks = [(int)PanelTypes.Panel, (int)PanelTypes.VirtualPanel, (int)PanelTypes.Expansion, (int)PanelTypes.Desktop];
             }
             else
             {
                 //allow everything
-                allowedIntercomTypesWithoutBeltpacks = [(int)PanelTypes.ZaldavelKeyPanel, (int)PanelTypes.ZaldavelOmniStation, (int)PanelTypes.ZaldavelBeltpack, (int)PanelTypes.ZaldavelExpansionPanel, (int)PanelTypes.ZaldavelUSBKeyPanel];
+                allowedIntercomTypesWithoutBeltpacks = [(int)PanelTypes.Panel, (int)PanelTypes.VirtualPanel, (int)PanelTypes.Beltpack, (int)PanelTypes.Expansion, (int)PanelTypes.Desktop];
             }
 
             List<IDevice> devices = [.. dataService.Data.Intercoms.Where(x => string.IsNullOrEmpty(x.SceneId) && x.IsOnline && x.IsManual == false && x.DoNotRender == false &&
@@ -587,7 +586,7 @@ namespace Infinity.Server.Services.Renderers
                                         //need to check if we need a second renderer
                                         //if the destination is an intercom and the renderer's device is unknown or a matrix, don't create a second renderer
                                         if (targetDestination.IsIntercom &&
-                                            (intercom == null || intercom.Type == (int)PanelTypes.LivewireMatrix))
+                                            (intercom == null || intercom.Type == (int)PanelTypes.Unused))
                                         {
                                             //don't create another renderer
                                         } //if the destination is an intercom panel (omnistation/expansion panels for intercoms), don't create a second renderer
@@ -726,7 +725,7 @@ namespace Infinity.Server.Services.Renderers
                                         //need to check if we need a second renderer
                                         //if the destination is an intercom and the renderer's device is unknown or a matrix, don't create a second renderer
                                         if (targetDestination.IsIntercom &&
-                                            (intercom == null || intercom.Type == (int)PanelTypes.LivewireMatrix))
+                                            (intercom == null || intercom.Type == (int)PanelTypes.Unused))
                                         {
                                             //don't create another renderer
                                         } //if the destination is an intercom panel (omnistation/expansion panels for intercoms), don't create a second renderer
@@ -867,7 +866,7 @@ namespace Infinity.Server.Services.Renderers
                                         //need to check if we need a second renderer
                                         //if the destination is an intercom and the renderer's device is unknown or a matrix, don't create a second renderer
                                         if (targetDestination.IsIntercom &&
-                                            (intercom == null || intercom.Type == (int)PanelTypes.LivewireMatrix))
+                                            (intercom == null || intercom.Type == (int)PanelTypes.Unused))
                                         {
                                             //don't create another renderer
                                         } //if the destination is an intercom panel (omnistation/expansion panels for intercoms), don't create a second renderer
@@ -1004,7 +1003,7 @@ namespace Infinity.Server.Services.Renderers
                                             break;
 
                                         // virtual ports
-                                        case RendererCUTypes.VirtualSourcePort:
+                                        case RendererCUTypes.VirtualPort:
                                             await RemoveUnusedVirtualPortRenderers(commandPipelineService, renderer, id);
                                             break;
                                     }
@@ -1238,7 +1237,7 @@ namespace Infinity.Server.Services.Renderers
                                     //need to check if we need a second renderer
                                     //if the destination is an intercom and the renderer's device is unknown or a matrix, don't create a second renderer
                                     if (targetDestination.IsIntercom &&
-                                        (intercom == null || intercom.Type == (int)PanelTypes.LivewireMatrix))
+                                        (intercom == null || intercom.Type == (int)PanelTypes.Unused))
                                     {
                                         //don't create another renderer
                                     } //if the destination is an intercom panel (omnistation/expansion panels for intercoms), don't create a second renderer
@@ -1271,12 +1270,12 @@ namespace Infinity.Server.Services.Renderers
         {
             var renderer = renderers.First();
             // create the groups list for the renderer if it doesn't already exist
-            if (renderer.CuList.ContainsKey(RendererCUTypes.VirtualSourcePort) == false)
+            if (renderer.CuList.ContainsKey(RendererCUTypes.VirtualPort) == false)
             {
-                renderer.CuList.Add(RendererCUTypes.VirtualSourcePort, new List<string>());
+                renderer.CuList.Add(RendererCUTypes.VirtualPort, new List<string>());
             }
 
-            if (string.IsNullOrEmpty(VirtualPort.Id) == false && !renderer.CuList[RendererCUTypes.VirtualSourcePort].Contains(VirtualPort.Id))
+            if (string.IsNullOrEmpty(VirtualPort.Id) == false && !renderer.CuList[RendererCUTypes.VirtualPort].Contains(VirtualPort.Id))
             {
                 await commandPipelineService.ExecuteCommandAsync(ApiCommand.Create().Renderer(renderer.Id).Adopt(nameof(VirtualPort), VirtualPort.Id), this);
             }
@@ -1287,14 +1286,14 @@ namespace Infinity.Server.Services.Renderers
             foreach (var renderer in renderers)
             {
                 // create the groups list for the renderer if it doesn't already exist
-                if (renderer.CuList.ContainsKey(RendererCUTypes.VirtualSourcePort) == false)
+                if (renderer.CuList.ContainsKey(RendererCUTypes.VirtualPort) == false)
                 {
-                    renderer.CuList.Add(RendererCUTypes.VirtualSourcePort, new List<string>());
+                    renderer.CuList.Add(RendererCUTypes.VirtualPort, new List<string>());
                 }
 
                 // if the group doesn't already exist in this list, then add it
                 // most of the renderers will already have the group in their cu lists
-                if (string.IsNullOrEmpty(VirtualPort.Id) == false && !renderer.CuList[RendererCUTypes.VirtualSourcePort].Contains(VirtualPort.Id))
+                if (string.IsNullOrEmpty(VirtualPort.Id) == false && !renderer.CuList[RendererCUTypes.VirtualPort].Contains(VirtualPort.Id))
                 {
                     await commandPipelineService.ExecuteCommandAsync(ApiCommand.Create().Renderer(renderer.Id).Adopt(nameof(VirtualPort), VirtualPort.Id), this);
                 }
@@ -1306,11 +1305,11 @@ namespace Infinity.Server.Services.Renderers
             // allocate the renderer
             if (targetDestination != null)
             {
-                var renderer = await AllocateRendererAsync(RendererCUTypes.VirtualSourcePort, VirtualPort.Id, targetDestination);
+                var renderer = await AllocateRendererAsync(RendererCUTypes.VirtualPort, VirtualPort.Id, targetDestination);
                 if (renderer != null && string.IsNullOrEmpty(renderer.DeviceId) == false && targetDestination.IsIntercom == false && dataService.Data.UseBackupRenderers == true)
                 {
                     //only create a secondary (backup) renderer if the primary is on an expansion panel or a router
-                    var secondary = await AllocateRendererAsync(RendererCUTypes.VirtualSourcePort, VirtualPort.Id, targetDestination, [renderer.DeviceId]);
+                    var secondary = await AllocateRendererAsync(RendererCUTypes.VirtualPort, VirtualPort.Id, targetDestination, [renderer.DeviceId]);
                     if (secondary == null)
                     {
                         var allowedPanels = GetAllowedPanels(null);
@@ -1324,7 +1323,7 @@ namespace Infinity.Server.Services.Renderers
         {
             if (targetDestination != null)
             {
-                var secondary = await AllocateRendererAsync(RendererCUTypes.VirtualSourcePort, VirtualPort.Id, targetDestination, [primaryDeviceId]);
+                var secondary = await AllocateRendererAsync(RendererCUTypes.VirtualPort, VirtualPort.Id, targetDestination, [primaryDeviceId]);
                 if (secondary == null)
                 {
                     var allowedPanels = GetAllowedPanels(null);

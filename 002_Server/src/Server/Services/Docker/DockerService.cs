@@ -13,7 +13,6 @@ using Docker.DotNet.Models;
 using Infinity.Server.Services.CommandPipeline;
 using Infinity.Shared;
 using Infinity.Shared.Dtos;
-using Infinity.Shared.Extensions;
 using Infinity.Shared.Helpers;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.Logging;
@@ -768,7 +767,7 @@ public partial class DockerService
     {
         if (tarStream.CanSeek) tarStream.Seek(0, System.IO.SeekOrigin.Begin);
 
-        using (var reader = TarReader.Open(tarStream))
+        using (var reader = TarReader.OpenReader(tarStream))
         {
             while (reader.MoveToNextEntry())
             {

@@ -2,7 +2,6 @@ using System.Diagnostics;
 using System.Text.Json;
 using Infinity.Server.Services.CommandPipeline;
 using Infinity.Server.Services.Environment;
-using Infinity.Server.Services.InfinityApi.ApiCommands;
 using Infinity.Server.Services.Security;
 using Infinity.Shared;
 using Infinity.Shared.Dtos;
@@ -414,8 +413,8 @@ namespace Infinity.Server.Services.InfinityApi
         private static bool IsClientReady(ICommand command, bool isReady)
         {
             return isReady ||
-                   command.CommandString == CommandStrings.Login ||
-                   command.CommandString == CommandStrings.Logout;
+                   command.CommandString == CommandStrings.Security ||
+                   command.CommandString == CommandStrings.Security;
         }
 
         /// <summary>
@@ -435,8 +434,8 @@ namespace Infinity.Server.Services.InfinityApi
                 if (command != null && this.Clients != null)
                 {
                     if (isReady ||
-                        command.CommandString == CommandStrings.Login ||
-                        command.CommandString == CommandStrings.Logout)
+                        command.CommandString == CommandStrings.Security ||
+                        command.CommandString == CommandStrings.Security)
                     {
                         command.Origin = origin;
                         command.CurrentUser ??= this.User;

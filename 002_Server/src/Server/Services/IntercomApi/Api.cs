@@ -4,7 +4,6 @@ using System.Text.Json.Serialization;
 using Infinity.CodeGen;
 using Infinity.Shared.Dtos;
 using Infinity.Shared.Helpers;
-using Infinity.Shared.HelpMethods;
 using Serilog;
 
 namespace Infinity.Server.Services.IntercomApi
@@ -324,7 +323,7 @@ namespace Infinity.Server.Services.IntercomApi
                             VoxGating = source.VoxGating != false ? 1 : 0,
                             VoxIndication = source.VoxIndicaton != false ? 1 : 0,
                             VoxOn = 1,
-                            VoxThreshold = source.VoxThreshold ?? 0f
+                            VoxThreshold = (int)(source.VoxThreshold ?? 0f)
                         });
                     }
                 }
@@ -410,7 +409,7 @@ namespace Infinity.Server.Services.IntercomApi
                             cuGroups["group"].AddRange(value);
                             break;
 
-                        case RendererCUTypes.Party:
+                        case RendererCUTypes.PartyLine:
                             if (!cuGroups.ContainsKey("party"))
                             {
                                 cuGroups.Add("party", new List<string>());
@@ -418,7 +417,7 @@ namespace Infinity.Server.Services.IntercomApi
                             cuGroups["party"].AddRange(value);
                             break;
 
-                        case RendererCUTypes.Vp:
+                        case RendererCUTypes.VirtualPort:
                             if (!cuGroups.ContainsKey("vp"))
                             {
                                 cuGroups.Add("vp", new List<string>());

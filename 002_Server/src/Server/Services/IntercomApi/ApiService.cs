@@ -186,9 +186,9 @@ namespace Infinity.Server.Services.IntercomApi
             string error;
             try
             {
-                var securityDeviceType = (api.Value.Main.Type == 3) ? PanelSecurityDeviceType.ExpansionPanel : PanelSecurityDeviceType.Intercom; // repset
+                var securityDeviceType = (api.Value.Main.Type == 3) ? PanelSecurityDeviceType.ExpansionPanel : PanelSecurityDeviceType.Panel; // repset
                 var (username, password) = this.PanelSecurityService.GetDeviceCredentials(securityDeviceType, targetDevice.Id);
-                var networkingDeviceType = (api.Value.Main.Type == 3) ? PanelNetworkingDeviceType.ExpansionPanel : PanelNetworkingDeviceType.Intercom; // repset
+                var networkingDeviceType = (api.Value.Main.Type == 3) ? PanelNetworkingDeviceType.ExpansionPanel : PanelNetworkingDeviceType.Panel; // repset
                 var port = PanelNetworkingService.GetDeviceCredentials(networkingDeviceType, targetDevice.Id);
                 var (success, errorMessage) = await ApiClient.PutAsync(targetDevice, newApi, username, password, port, log);
                 if (!success)

@@ -1,10 +1,8 @@
 using Infinity.Server.Services.CommandPipeline;
 using Infinity.Server.Services.Environment;
-using Infinity.Server.Services.LivewireAdvertisement.MessageProtocols.ServiceMessages;
 using Infinity.Server.Services.Lwrp;
 using Infinity.Shared.Dtos;
 using Infinity.Shared.Helpers;
-using Infinity.Shared.Services.Livewire;
 using Microsoft.Extensions.Logging;
 using Serilog;
 using System.Collections.Concurrent;

@@ -87,7 +87,7 @@ public class IfbCommandProcessor : CuCommandProcessorBase, ICommandProcessor
 
         // Also remove zone keys for this IFB in this scene
         var myKeys = _dataService.Data.Keys.Where(x =>
-            x.AssignmentId == id && x.SceneId == sceneId && x.Type == KeyTypes.Zone).ToArray();
+            x.AssignmentId == id && x.SceneId == sceneId && x.Type == KeyTypes.Ifb).ToArray();
         if (myKeys is { Length: > 0 })
         {
             foreach (var myKey in myKeys)
@@ -243,14 +243,14 @@ public class IfbCommandProcessor : CuCommandProcessorBase, ICommandProcessor
 
                     // update keys of this IFB whose L role is off so that they grant TL
                     var keys = _dataService.Data.Keys.Where(x =>
-                        x.AssignmentId == targetIfb.Id && x.SceneId == scene && x.Type == KeyTypes.Zone &&
-                        x.T == RoleTL.L && x.L == RoleTL.Off).ToList();
+                        x.AssignmentId == targetIfb.Id && x.SceneId == scene && x.Type == KeyTypes.Ifb &&
+                        x.T == RoleTL.Listen && x.L == RoleTL.Disabled).ToList();
                     if (keys is { Count: > 0 })
                     {
                         foreach (var key in keys)
                         {
-                            key.T = RoleTL.L;
-                            key.L = RoleTL.TL;
+                            key.T = RoleTL.Listen;
+                            key.L = RoleTL.ListenWhileTalk;
                             await _commandPipelineService.ExecuteCommandAsync(
                                 ApiCommandHelpers.Update(ApiCommandHelpers.Key(ApiCommand.Create(), key.Id), key), this);
                         }

@@ -1,5 +1,4 @@
 using Infinity.CodeGen;
-using Infinity.Server.Infrastructure.Repositories;
 using Infinity.Server.Services.IntercomApi;
 using Infinity.Shared;
 using Infinity.Shared.Dtos;
@@ -24,7 +23,7 @@ namespace Infinity.Server.Services.CommandPipeline.CommandProcessors
         {
             _dataService = dataService;
             _commandPipelineService = commandPipelineService;
-            CommandString = CommandStrings.INGEST_ASYNC;
+            CommandString = CommandStrings.Ingest;
         }
 
         [Ignore]
@@ -34,9 +33,9 @@ namespace Infinity.Server.Services.CommandPipeline.CommandProcessors
         {
             switch (command.CommandOperator)
             {
-                case CommandOperators.None:
+                case CommandOperators.Empty:
                     break;
-                case CommandOperators.Noun:
+                case CommandOperators.Add:
                     await PerformIngestAsync(command);
                     break;
                 default:
@@ -226,7 +225,7 @@ namespace Infinity.Server.Services.CommandPipeline.CommandProcessors
                 }
                 else
                 {
-                    apiMap = await ApiClient.GetApiAsync(intercomId);
+                    apiMap = await ApiClient.GetApiAsync(intercomId, null, null, null);
                 }
             }
 
@@ -985,7 +984,7 @@ namespace Infinity.Server.Services.CommandPipeline.CommandProcessors
 
             switch (newKey.Type)
             {
-                case KeyTypes.IP:
+                case KeyTypes.Source:
                     {
                         if (int.TryParse(newKey.AssignmentId, out int channel))
                         {

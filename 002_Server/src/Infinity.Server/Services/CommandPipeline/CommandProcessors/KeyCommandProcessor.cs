@@ -92,7 +92,7 @@ namespace Infinity.Server.Services.CommandPipeline.CommandProcessors
                         case KeyTypes.PartyLine:
                             await HandlePartyLineMembershipAsync(command, keyObject);
                             break;
-                        case KeyTypes.DirectIntercom:
+                        case KeyTypes.Intercom:
                             SetKeySourceLabel(keyObject, command);
                             break;
                     }

@@ -3,13 +3,9 @@ using Infinity.Server.Services.Security;
 using Infinity.Shared;
 using Infinity.Shared.Dtos;
 using Infinity.Shared.Dtos.Attributes;
-using Infinity.Shared.DtosValidations;
 using Infinity.Shared.Helpers;
-using Infinity.Shared.Services;
-using Infinity.Shared.Services.InfinityApi;
 using Infinity.Shared.Tools;
 using System.Reflection;
-using Attribute = Infinity.Shared.Dtos.Attributes.Attribute;
 using SharpCompress;
 
 namespace Infinity.Server.Services.CommandPipeline.CommandProcessors
@@ -243,7 +239,7 @@ namespace Infinity.Server.Services.CommandPipeline.CommandProcessors
             }
             if (command.ContainsParameter(nameof(GpiPort), true))
             {
-                HandleAdoptMember(command, CommandStrings.GpioPort, _dataService.Data.GpiPorts);
+                HandleAdoptMember(command, CommandStrings.GpiPort, _dataService.Data.GpiPorts);
             }
             if (command.ContainsParameter(nameof(GpiFixedFunction), true))
             {
@@ -422,7 +418,7 @@ namespace Infinity.Server.Services.CommandPipeline.CommandProcessors
             }
             if (command.ContainsParameter(nameof(GpiPort), true))
             {
-                HandleReleaseMember(command, CommandStrings.GpioPort, _dataService.Data.GpiPorts);
+                HandleReleaseMember(command, CommandStrings.GpiPort, _dataService.Data.GpiPorts);
             }
             if (command.ContainsParameter(nameof(GpiFixedFunction), true))
             {

@@ -22,7 +22,7 @@ public class SecurityCommandProcessor(DataService dataService, IServiceProvider 
     private IServiceProvider _provider = provider;
     private readonly IConfiguration _configuration = configuration;
 
-    [Ignore] public CommandStrings CommandString => CommandStrings.SECURITY;
+    [Ignore] public CommandStrings CommandString => CommandStrings.Security;
 
     public async Task ProcessCommandAsync(ICommand command)
     {

@@ -1,4 +1,3 @@
-using Infinity.Server.Models;
 using Infinity.Server.Services.InfinityApi;
 using Infinity.Shared;
 using Infinity.Shared.Dtos;

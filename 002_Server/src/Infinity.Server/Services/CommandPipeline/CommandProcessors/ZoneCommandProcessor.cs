@@ -25,7 +25,7 @@ namespace Infinity.Server.Services.CommandPipeline.CommandProcessors
         }
     
         [Ignore]
-        public CommandStrings CommandString => CommandStrings.ZONE;
+        public CommandStrings CommandString => CommandStrings.Zone;
         
         public async Task ProcessCommandAsync(ICommand command)
         {
@@ -61,36 +61,36 @@ namespace Infinity.Server.Services.CommandPipeline.CommandProcessors
 
         public void HandleAdopt(ICommand command)
         {
-            if (command.ContainsParameter(nameof(Intercom), true)) HandleAdoptMember(command, CommandStrings.INTERCOM, _dataService.Data.Intercoms);
-            if (command.ContainsParameter(nameof(Source), true)) HandleAdoptMember(command, CommandStrings.SOURCE, _dataService.Data.Sources);
-            if (command.ContainsParameter(nameof(Destination), true)) HandleAdoptMember(command, CommandStrings.DESTINATION, _dataService.Data.Destinations);
-            if (command.ContainsParameter(nameof(GpiPort), true)) HandleAdoptMember(command, CommandStrings.GPIPORT, _dataService.Data.GpiPorts);
-            if (command.ContainsParameter(nameof(GpoPort), true)) HandleAdoptMember(command, CommandStrings.GPOPORT, _dataService.Data.GpoPorts);
-            if (command.ContainsParameter(nameof(ExpansionPanel), true)) HandleAdoptMember(command, CommandStrings.EXPANSIONPANEL, _dataService.Data.ExpansionPanels);
-            if (command.ContainsParameter(nameof(Group), true)) HandleAdoptMember(command, CommandStrings.GROUP, _dataService.Data.Groups);
-            if (command.ContainsParameter(nameof(Ifb), true)) HandleAdoptMember(command, CommandStrings.IFB, _dataService.Data.Ifbs);
-            if (command.ContainsParameter(nameof(PartyLine), true)) HandleAdoptMember(command, CommandStrings.PARTYLINE, _dataService.Data.PartyLines);
-            if (command.ContainsParameter(nameof(VirtualPort), true)) HandleAdoptMember(command, CommandStrings.VIRTUALPORT, _dataService.Data.VirtualPorts);
-            if (command.ContainsParameter(nameof(Node), true)) HandleAdoptMember(command, CommandStrings.NODE, _dataService.Data.Nodes);
-            if (command.ContainsParameter(nameof(Scene), true)) HandleAdoptMember(command, CommandStrings.SCENE, _dataService.Data.Scenes);
-            if (command.ContainsParameter(nameof(Zone), true)) HandleAdoptMember(command, CommandStrings.ZONE, _dataService.Data.Zones);
+            if (command.ContainsParameter(nameof(Intercom), true)) HandleAdoptMember(command, CommandStrings.Intercom, _dataService.Data.Intercoms);
+            if (command.ContainsParameter(nameof(Source), true)) HandleAdoptMember(command, CommandStrings.Source, _dataService.Data.Sources);
+            if (command.ContainsParameter(nameof(Destination), true)) HandleAdoptMember(command, CommandStrings.Destination, _dataService.Data.Destinations);
+            if (command.ContainsParameter(nameof(GpiPort), true)) HandleAdoptMember(command, CommandStrings.GpiPort, _dataService.Data.GpiPorts);
+            if (command.ContainsParameter(nameof(GpoPort), true)) HandleAdoptMember(command, CommandStrings.GpoPort, _dataService.Data.GpoPorts);
+            if (command.ContainsParameter(nameof(ExpansionPanel), true)) HandleAdoptMember(command, CommandStrings.ExpansionPanel, _dataService.Data.ExpansionPanels);
+            if (command.ContainsParameter(nameof(Group), true)) HandleAdoptMember(command, CommandStrings.Group, _dataService.Data.Groups);
+            if (command.ContainsParameter(nameof(Ifb), true)) HandleAdoptMember(command, CommandStrings.Ifb, _dataService.Data.Ifbs);
+            if (command.ContainsParameter(nameof(PartyLine), true)) HandleAdoptMember(command, CommandStrings.PartyLine, _dataService.Data.PartyLines);
+            if (command.ContainsParameter(nameof(VirtualPort), true)) HandleAdoptMember(command, CommandStrings.VirtualPort, _dataService.Data.VirtualPorts);
+            if (command.ContainsParameter(nameof(Node), true)) HandleAdoptMember(command, CommandStrings.Node, _dataService.Data.Nodes);
+            if (command.ContainsParameter(nameof(Scene), true)) HandleAdoptMember(command, CommandStrings.Scene, _dataService.Data.Scenes);
+            if (command.ContainsParameter(nameof(Zone), true)) HandleAdoptMember(command, CommandStrings.Zone, _dataService.Data.Zones);
         }
 
         public void HandleRelease(ICommand command)
         {
-            if (command.ContainsParameter(nameof(Intercom), true)) HandleReleaseMember<Intercom>(command, CommandStrings.INTERCOM);
-            if (command.ContainsParameter(nameof(Source), true)) HandleReleaseMember<Source>(command, CommandStrings.SOURCE);
-            if (command.ContainsParameter(nameof(Destination), true)) HandleReleaseMember<Destination>(command, CommandStrings.DESTINATION);
-            if (command.ContainsParameter(nameof(GpiPort), true)) HandleReleaseMember<GpiPort>(command, CommandStrings.GPIPORT);
-            if (command.ContainsParameter(nameof(GpoPort), true)) HandleReleaseMember<GpoPort>(command, CommandStrings.GPOPORT);
-            if (command.ContainsParameter(nameof(ExpansionPanel), true)) HandleReleaseMember<ExpansionPanel>(command, CommandStrings.EXPANSIONPANEL);
-            if (command.ContainsParameter(nameof(Group), true)) HandleReleaseMember<Group>(command, CommandStrings.GROUP);
-            if (command.ContainsParameter(nameof(Ifb), true)) HandleReleaseMember<Ifb>(command, CommandStrings.IFB);
-            if (command.ContainsParameter(nameof(PartyLine), true)) HandleReleaseMember<PartyLine>(command, CommandStrings.PARTYLINE);
-            if (command.ContainsParameter(nameof(VirtualPort), true)) HandleReleaseMember<VirtualPort>(command, CommandStrings.VIRTUALPORT);
-            if (command.ContainsParameter(nameof(Node), true)) HandleReleaseMember<Node>(command, CommandStrings.NODE);
-            if (command.ContainsParameter(nameof(Scene), true)) HandleReleaseMember<Scene>(command, CommandStrings.SCENE);
-            if (command.ContainsParameter(nameof(Zone), true)) HandleReleaseMember<Zone>(command, CommandStrings.ZONE);
+            if (command.ContainsParameter(nameof(Intercom), true)) HandleReleaseMember<Intercom>(command, CommandStrings.Intercom);
+            if (command.ContainsParameter(nameof(Source), true)) HandleReleaseMember<Source>(command, CommandStrings.Source);
+            if (command.ContainsParameter(nameof(Destination), true)) HandleReleaseMember<Destination>(command, CommandStrings.Destination);
+            if (command.ContainsParameter(nameof(GpiPort), true)) HandleReleaseMember<GpiPort>(command, CommandStrings.GpiPort);
+            if (command.ContainsParameter(nameof(GpoPort), true)) HandleReleaseMember<GpoPort>(command, CommandStrings.GpoPort);
+            if (command.ContainsParameter(nameof(ExpansionPanel), true)) HandleReleaseMember<ExpansionPanel>(command, CommandStrings.ExpansionPanel);
+            if (command.ContainsParameter(nameof(Group), true)) HandleReleaseMember<Group>(command, CommandStrings.Group);
+            if (command.ContainsParameter(nameof(Ifb), true)) HandleReleaseMember<Ifb>(command, CommandStrings.Ifb);
+            if (command.ContainsParameter(nameof(PartyLine), true)) HandleReleaseMember<PartyLine>(command, CommandStrings.PartyLine);
+            if (command.ContainsParameter(nameof(VirtualPort), true)) HandleReleaseMember<VirtualPort>(command, CommandStrings.VirtualPort);
+            if (command.ContainsParameter(nameof(Node), true)) HandleReleaseMember<Node>(command, CommandStrings.Node);
+            if (command.ContainsParameter(nameof(Scene), true)) HandleReleaseMember<Scene>(command, CommandStrings.Scene);
+            if (command.ContainsParameter(nameof(Zone), true)) HandleReleaseMember<Zone>(command, CommandStrings.Zone);
         }
         
         void HandleAdoptMember<T>(ICommand command, CommandStrings commandString, IList<T> list) 
@@ -128,7 +128,7 @@ namespace Infinity.Server.Services.CommandPipeline.CommandProcessors
             }
         }
 
-        static ZoneMember FindExistingMemberInZone(string memberId, Zone targetZone, CommandStrings commandString = CommandStrings.UNKNOWN) 
+        static ZoneMember FindExistingMemberInZone(string memberId, Zone targetZone, CommandStrings commandString = CommandStrings.Unknown) 
             => targetZone?.Members?.FirstOrDefault(x => x.MemberId == memberId && x.CommandString == commandString);
 
         Zone FindZone(string zoneId)

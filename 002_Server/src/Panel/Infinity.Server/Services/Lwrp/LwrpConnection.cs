@@ -48,7 +48,7 @@ namespace Infinity.Server.Services.Lwrp
 
 
             LwrpSendDelay = configuration.GetValue<int>("Networking:LwrpSendDelay");
-            PingFrequencyDelay = configuration.GetValue<int>("Networking:PingFrequencyDelay");
+            PingFrequencyDelay = configuration.GetValue<int>("Networking:PingFrequency");
             PingTimeout = configuration.GetValue<int>("Networking:PingTimeout");
 
             this.log = log;

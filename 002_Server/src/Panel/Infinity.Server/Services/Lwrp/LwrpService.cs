@@ -39,9 +39,9 @@ namespace Infinity.Server.Services.Lwrp
             this.configuration = configuration;
             this.lwrpSecurityService = lwrpSecurityService;
             this.dockerService = dockerService;
-            this.ReceiveTimeout = configuration.GetValue<int>("Networking:LwrpRecieveTimeout", 3000);
+            this.ReceiveTimeout = configuration.GetValue<int>("Networking:LwrpReceiveTimeout", 3000);
             this.SendTimeout = configuration.GetValue<int>("Networking:LwrpSendTimeout", 3000);
-            this.ConnectTimeout = configuration.GetValue<int>("Networking:LwrpConnectTimeout", 5000);
+            this.ConnectTimeout = configuration.GetValue<int>("Networking:LwrpConnectionTimeout", 5000);
             this.TcpKeepAliveTime = 120;
             this.TcpKeepAliveInterval = 10;
             this.TcpKeepAliveRetryCount = 8;

@@ -157,8 +157,8 @@ public class ConfigService : Hub
             "Database.TransactionLogPath",
             "Database.TransactionLogMaxLength",
             "AllowedHosts",
-            "AdminAccount.AdminUsername",
-            "AdminAccount.AdminPassword",
+            "AdminAccount.Username",
+            "AdminAccount.Password",
             "ConnectionStrings.Infinity",
             "Panels.IngestPeriod",
             "Panels.EnableRendererAdverts",
@@ -236,8 +236,8 @@ public class ConfigService : Hub
         if (bool.TryParse(showExcludedDevices, out bool excludedDevicesBool))
             dataService.Data.ShowExcludedDevices = excludedDevicesBool;
 
-        environmentService.DefaultAdminUser = config["AdminAccount:AdminUsername"]!;
-        environmentService.DefaultAdminPassword = config["AdminAccount:AdminPassword"]!;
+        environmentService.DefaultAdminUser = config["AdminAccount:Username"]!;
+        environmentService.DefaultAdminPassword = config["AdminAccount:Password"]!;
         dataService.Data.EnsureAdminUserAndGroup(environmentService.DefaultAdminUser, environmentService.DefaultAdminPassword);
 
         await dataService.SaveAsync();

@@ -19,7 +19,7 @@ namespace Infinity.Server.Services.CommandPipeline.CommandProcessors
         private readonly SecurityService securityService;
 
         [Ignore]
-        public CommandStrings CommandString { get; } = CommandStrings.DestinationApi;
+        public CommandStrings CommandString { get; } = CommandStrings.Destination;
 
         public DestinationCommandProcessor(DataService dataService, InfinityApiService apiService, 
             CommandPipelineService commandPipelineService, EnvironmentService environmentService,

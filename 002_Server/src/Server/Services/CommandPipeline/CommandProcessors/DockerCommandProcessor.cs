@@ -24,7 +24,7 @@ namespace Infinity.Server.Services.CommandPipeline.CommandProcessors
 
         public CommandStrings CommandString
         {
-            get { return CommandStrings.DockerApi; }
+            get { return CommandStrings.Docker; }
         }
 
         public async Task ProcessCommandAsync(ICommand command)

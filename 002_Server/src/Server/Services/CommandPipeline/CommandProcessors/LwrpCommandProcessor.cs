@@ -1,8 +1,6 @@
-using Infinity.Server.Extensions;
 using Infinity.Server.Services.InfinityApi;
 using Infinity.Server.Services.IntercomApi;
 using Infinity.Server.Services.Lwrp;
-using Infinity.Server.Services.Monitoring;
 using Infinity.Shared;
 using Infinity.Shared.Dtos;
 using Infinity.Shared.Dtos.Attributes;

@@ -96,7 +96,7 @@ public class VirtualPortCommandProcessor : CuCommandProcessorBase, ICommandProce
 
         // Also need to remove remembered Keys (using VirtualPort id) for this VirtualPort
         var keys = dataService.Data.Keys
-            .Where(x => x.AssignmentId == id && x.SceneId == sceneId && x.Type == KeyTypes.Router)
+            .Where(x => x.AssignmentId == id && x.SceneId == sceneId && x.Type == KeyTypes.VirtualPort)
             .ToArray();
 
         if (keys is not null && keys.Length > 0)

@@ -1,4 +1,5 @@
 using Infinity.Server.Services.CommandPipeline;
+using Infinity.Shared;
 using Infinity.Shared.Helpers;
 
 namespace Infinity.Server.Services.Lwrp.LwrpLineProcessors

@@ -1,4 +1,3 @@
-using Infinity.Server.Services.SiteRegister;
 using Infinity.Shared;
 using Infinity.Shared.Dtos;
 using Infinity.Shared.Helpers;

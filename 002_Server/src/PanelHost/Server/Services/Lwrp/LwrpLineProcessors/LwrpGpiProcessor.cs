@@ -79,7 +79,7 @@ namespace Infinity.Server.Services.Lwrp.LwrpLineProcessors
             {
                 'H' => GpiPinStates.High,
                 'L' => GpiPinStates.Low,
-                _ => GpiPinStates.Off,
+                _ => GpiPinStates.Unknown,
             };
         }
 

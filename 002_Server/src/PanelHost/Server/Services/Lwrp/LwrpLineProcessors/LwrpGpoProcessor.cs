@@ -79,7 +79,7 @@ namespace Infinity.Server.Services.Lwrp.LwrpLineProcessors
             {
                 'H' => GpoPinStates.High,
                 'L' => GpoPinStates.Low,
-                _ => GpoPinStates.Off,
+                _ => GpoPinStates.Unknown,
             };
         }
 

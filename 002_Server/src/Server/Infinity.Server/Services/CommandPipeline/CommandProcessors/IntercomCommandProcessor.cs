@@ -28,7 +28,7 @@ namespace Infinity.Server.Services.CommandPipeline.CommandProcessors
         private readonly Microsoft.Extensions.Configuration.IConfiguration configuration;
 
         [Ignore]
-        public CommandStrings CommandString => CommandStrings.INTERCOM;
+        public CommandStrings CommandString => CommandStrings.Intercom;
 
         public IntercomCommandProcessor(DataService dataService,
             InfinityApi.InfinityApiService apiService, 
@@ -56,19 +56,19 @@ namespace Infinity.Server.Services.CommandPipeline.CommandProcessors
             var targetIntercom = dataService.Data.Intercoms.GetIntercom(id, sceneId);
             switch (command.CommandOperator)
             {
-                case CommandOperators.ADD:
+                case CommandOperators.Add:
                     await PerformAddAsync(command);
                     break;
-                case CommandOperators.UPDATE:
+                case CommandOperators.Update:
                     await PerformUpdate(command, id, targetIntercom);
                     break;
-                case CommandOperators.REMOVE:
+                case CommandOperators.Remove:
                     await PerformRemove(dataService, commandPipelineService, securityService, command, id, sceneId);
                     break;
-                case CommandOperators.QUERY:
+                case CommandOperators.Query:
                     await CommandProcessorHelpers.PerformQueryAsync(dataService.Data.Intercoms, id, sceneId, this.apiService, command.Origin);
                     break;
-                case CommandOperators.ATTACH:
+                case CommandOperators.Adopt:
                     if (command.Parameters.ContainsKey("ExpansionPanel".ToUpper()))
                     {
                         await PerformAdoptExpansionAsync(command, targetIntercom);
@@ -78,7 +78,7 @@ namespace Infinity.Server.Services.CommandPipeline.CommandProcessors
                         PerformAdoptIntercom(command, targetIntercom);
                     }
                     break;
-                case CommandOperators.DETACH:
+                case CommandOperators.Release:
                     PerformReleaseExpansion(command, targetIntercom);
                     break;
                 default:

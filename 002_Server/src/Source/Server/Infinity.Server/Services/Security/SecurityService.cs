@@ -27,6 +27,20 @@ public class SecurityService
 	public User UnathenticatedUser { get; private set; }
 
 	#endregion
+	#region Constructor
+
+	public SecurityService(DataService dataService, IConfiguration configuration, EnvironmentService environmentService, ILogger<SecurityService> logger)
+	{
+		this.dataService = dataService;
+		this.configuration = configuration;
+		this.environmentService = environmentService;
+		this.logger = logger;
+		InternalUser = new User { Id = "Internal", Username = "Internal" };
+		UnathenticatedUser = new User { Id = "Unauthenticated", Username = "Unauthenticated" };
+		commandStringAuthorization = new();
+	}
+
+	#endregion
 	#region Security Group Methods
 
 	public void LoadCommandStringAuthorization()
@@ -108,7 +122,7 @@ public class SecurityService
 			return true;
 		}
 
-		if (command.CommandString == CommandStrings.Other && command.Id?.ToLower() == "login")
+		if (command.CommandString == CommandStrings.Security && command.Id?.ToLower() == "login")
 		{
 			return true;
 		}
@@ -149,7 +163,7 @@ public class SecurityService
 						return currentUserGroups.Any(x => x != null && x.CanSetScenes == true);
 					}
 
-					if (command.CommandOperator == CommandOperators.Set && command.ContainsScene())
+					if (command.CommandOperator == CommandOperators.Update && command.ContainsScene())
 					{
 						var userCanEditScenes = currentUserGroups.Any(x => x != null && x.CanEditScenes == true);
 
@@ -168,7 +182,7 @@ public class SecurityService
 						case CommandStrings.VirtualPort: return currentUserGroups.Any(x => x != null && x.VirtualPorts.Contains(command.Id));
 						case CommandStrings.Group: return currentUserGroups.Any(x => x != null && x.Groups.Contains(command.Id));
 						case CommandStrings.Ifb: return currentUserGroups.Any(x => x != null && x.Ifbs.Contains(command.Id));
-						case CommandStrings.Partyline: return currentUserGroups.Any(x => x != null && x.Partylines.Contains(command.Id));
+						case CommandStrings.PartyLine: return currentUserGroups.Any(x => x != null && x.Partylines.Contains(command.Id));
 						case CommandStrings.Scene: return currentUserGroups.Any(x => x != null && x.Scenes.Contains(command.Id));
 						case CommandStrings.Zone: return currentUserGroups.Any(x => x != null && x.Zones.Contains(command.Id));
 						case CommandStrings.Intercom: return currentUserGroups.Any(x => x != null && x.Intercoms.Contains(command.Id));
@@ -186,7 +200,7 @@ public class SecurityService
 						{
 						case CommandStrings.Group: return currentUserGroups.Any(x => x != null && x.CanAddGroups == true);
 						case CommandStrings.Ifb: return currentUserGroups.Any(x => x != null && x.CanAddIfbs == true);
-						case CommandStrings.Partyline: return currentUserGroups.Any(x => x != null && x.CanAddPartylines == true);
+						case CommandStrings.PartyLine: return currentUserGroups.Any(x => x != null && x.CanAddPartylines == true);
 						case CommandStrings.VirtualPort: return currentUserGroups.Any(x => x != null && x.CanAddVirtualPorts == true);
 						case CommandStrings.Scene: return currentUserGroups.Any(x => x != null && x.CanAddScenes == true);
 						case CommandStrings.Zone: return currentUserGroups.Any(x => x != null && x.CanAddZones == true);
@@ -219,11 +233,11 @@ public class SecurityService
 			.ToDictionary(g => g.Key, g => g.Select(x => x.AssignmentId).Distinct().ToList());
 
 		keysPerAssignment.TryGetValue(KeyTypes.Group, out var groupIds);
-		keysPerAssignment.TryGetValue(KeyTypes.Partyline, out var partylineIds);
-		keysPerAssignment.TryGetValue(KeyTypes.Nodeset, out var nodesetIds);
+		keysPerAssignment.TryGetValue(KeyTypes.Ifb, out var partylineIds);
+		keysPerAssignment.TryGetValue(KeyTypes.PartyLine, out var nodesetIds);
 		keysPerAssignment.TryGetValue(KeyTypes.VirtualPort, out var virtualportIds);
-		keysPerAssignment.TryGetValue(KeyTypes.Audio, out var audioIds);
-		keysPerAssignment.TryGetValue(KeyTypes.Video, out var videoIds);
+		keysPerAssignment.TryGetValue(KeyTypes.Intercom, out var audioIds);
+		keysPerAssignment.TryGetValue(KeyTypes.Source, out var videoIds);
 
 		return new UserGroup()
 		{
@@ -262,7 +276,7 @@ public class SecurityService
 				var userGroup = new UserGroup()
 				{
 					Groups = GetMembersForCommandString(zone, CommandStrings.Group),
-					Partylines = GetMembersForCommandString(zone, CommandStrings.Partyline),
+					Partylines = GetMembersForCommandString(zone, CommandStrings.PartyLine),
 					Ifbs = GetMembersForCommandString(zone, CommandStrings.Ifb),
 					Intercoms = GetMembersForCommandString(zone, CommandStrings.Intercom),
 					Nodes = GetMembersForCommandString(zone, CommandStrings.Node),

@@ -1,0 +1,3 @@
+namespace Infinity.Server.Services.Audio;
+
+public delegate void AudioRecievedEventHandler(int channelNumber, byte[] data);
