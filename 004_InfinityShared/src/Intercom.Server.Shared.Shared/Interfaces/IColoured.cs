@@ -40,7 +40,8 @@ public enum RendererCUTypes
     PartyLine,
     VirtualPort,
     Ifb,
-    Destination
+    Destination,
+    All
 }
 
 
@@ -70,7 +71,8 @@ public enum RoleTL
     Toggle,
     Talk,
     Listen,
-    Enabled
+    Enabled,
+    ListenWhileTalk
 }
 
 public enum DeviceStatus
