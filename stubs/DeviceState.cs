@@ -56,7 +56,7 @@ public class DeviceState
 		Gpi.AddRange(Enumerable.Repeat("HHHHH", options.Get("gpi", 1)));
 		Gpo.AddRange(Enumerable.Repeat("HHHHH", options.Get("gpo", 1)));
 
-		string firmware = options.Get("firmware", "4.0.0");
+		string firmware = options.Get("firmware", "8.7.2");
 		Firmware = new JsonObject { ["bank0"] = firmware, ["bank1"] = firmware, ["Current bank"] = "0", ["Target bank"] = "0", ["reboot"] = 0 };
 
 		if (isPanel)

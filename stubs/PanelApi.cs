@@ -194,15 +194,16 @@ public static class PanelApi
 			main["audio"] = new JsonObject { ["program_src"] = new JsonObject { ["lwp"] = channel.ToString(), ["label"] = state.Sources[0].Name } };
 		}
 
+		// A GPI function: the trigger is the pin (address/port/pin), out the key press; a GPO function the other way round.
 		var gpio = new JsonObject();
 		if (state.Gpi.Count > 0)
 		{
-			gpio["1"] = new JsonObject { ["function"] = new JsonArray(new JsonObject { ["out"] = "/key/1/talk", ["mode"] = "momentary", ["out-inactive-val"] = 0, ["out-active-val"] = 1 }) };
+			gpio[$"{state.Address}/1/1"] = new JsonObject { ["function"] = new JsonArray(new JsonObject { ["out"] = "/mem/keypress/1t", ["mode"] = "normal", ["out-inactive-val"] = 0, ["out-active-val"] = 1 }) };
 		}
 
 		if (state.Gpo.Count > 0)
 		{
-			gpio["/key/1/active"] = new JsonObject { ["function"] = new JsonArray(new JsonObject { ["out"] = "1", ["mode"] = "follow", ["out-inactive-val"] = 0, ["out-active-val"] = 1 }) };
+			gpio["/mem/keypress/1t"] = new JsonObject { ["function"] = new JsonArray(new JsonObject { ["out"] = $"{state.Address}/1/1", ["mode"] = "normal", ["out-inactive-val"] = 0, ["out-active-val"] = 1 }) };
 		}
 
 		return new JsonObject

@@ -252,7 +252,7 @@ namespace Infinity.Server.Services.CommandPipeline
                     }
                     else
                     {
-                        log.LogInformation("{command} done!", command);
+                        log.LogInformation("{command} done!", x);
                     }
                 }
             });
