@@ -40,7 +40,11 @@ public class Program
     /// </summary>
     public static WebApplication Build(string[] args)
     {
-        var builder = WebApplication.CreateBuilder(args);
+        var builder = WebApplication.CreateBuilder(new WebApplicationOptions
+        {
+            Args = args,
+            ApplicationName = typeof(Program).Assembly.GetName().Name
+        });
         builder.WebHost.UseStaticWebAssets();
 
         var environment = CreateEnvironment(builder.Configuration, builder.Environment.ContentRootPath);

@@ -120,6 +120,11 @@ namespace Infinity.Server.Services.LivewireAdvertisement;
             {
                 Log.Error(ex, "Unexpected error while stopping the multicast listener.");
             }
+            finally
+            {
+                // Closing ends the blocking receive, also when dropping the group failed.
+                this.udpClient?.Close();
+            }
             this.listenerThread?.Join(); // Wait for the listener thread to finish.
         }
     }
