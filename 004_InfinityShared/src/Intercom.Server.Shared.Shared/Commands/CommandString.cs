@@ -35,6 +35,8 @@ public enum CommandStrings
     WebLink,
     Docker,
     CustomColour,
+    DataService,
+    LowDataAudio,
     Request,
     Device,
     Output,
