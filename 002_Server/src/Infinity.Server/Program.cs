@@ -11,6 +11,7 @@ using Infinity.Server.Services.JsonApi;
 using Infinity.Server.Services.LivewireAdvertisement;
 using Infinity.Server.Services.Security;
 using Infinity.Server.Services.UnobservedError;
+using Infinity.Shared.Dtos;
 using Microsoft.Extensions.DependencyInjection.Extensions;
 using Serilog;
 
@@ -97,6 +98,7 @@ public class Program
     /// </summary>
     public static async Task StartAsync(WebApplication app)
     {
+        DataObjectBase.PrecalcReflection();
         var environment = app.Services.GetRequiredService<EnvironmentService>();
         var dataService = app.Services.GetRequiredService<DataService>();
         await dataService.LoadAsync();
