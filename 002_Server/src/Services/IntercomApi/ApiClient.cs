@@ -271,7 +271,7 @@ public static class ApiClient
 
 			string? replyString = null;
 
-			var cts = new CancellationTokenSource(TimeSpan.FromSeconds(ApiClient.INTERCOM_API_TIMEOUT));
+			var cts = new CancellationTokenSource(TimeSpan.FromMilliseconds(ApiClient.INTERCOM_API_TIMEOUT));
 
 			try
 			{
