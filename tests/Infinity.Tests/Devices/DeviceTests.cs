@@ -118,13 +118,15 @@ public class DeviceTests : IAsyncLifetime
     }
 
     [Fact]
-    public async Task IngestTakesThePanelsGroupsPartylinesIfbsVirtualPortsAndKeysOnce()
+    public async Task IngestTakesThePanelsGroupsPartylinesIfbsVirtualPortsKeysAndGpioOnce()
     {
         var (_, lwrpPort) = StartDevice(true, "vip-t2", "--keys", "4");
 
         await AdvertAsync(lwrpPort);
 
-        await Until(() => DataService.Data.Keys.Count(x => x.IntercomId == "vip-t2") == 4);
+        await Until(() => DataService.Data.GpoFunctions.Any(x => x.IntercomId == "vip-t2"));
+        Assert.Equal(4, DataService.Data.Keys.Count(x => x.IntercomId == "vip-t2"));
+        Assert.Equal(1, DataService.Data.GpiFunctions.Single().Port);
         Assert.Equal("Group 1", DataService.Data.Groups.Single().Name);
         Assert.Equal("Party 1", DataService.Data.PartyLines.Single().Name);
         Assert.Equal("IFB 1", DataService.Data.Ifbs.Single().Name);
