@@ -174,8 +174,8 @@ namespace Infinity.Client.Components.Groups
                 .OrderBy(x => x.Name ?? "", new CustomStringComparer())
                 .ToList();
 
-            StateHasChanged();
             SetupContextButtons();
+            StateHasChanged();
         }
 
         public void Dispose()

@@ -150,8 +150,8 @@ namespace Infinity.Client.Components.PartyLines
                             .OrderBy(x => x.Name ?? "", new CustomStringComparer())
                             .ToList();
 
-            StateHasChanged();
             SetupContextButtons();
+            StateHasChanged();
         }
 
         /// <inheritdoc />

@@ -232,8 +232,8 @@ public class Ifbs : ComponentBase, IDisposable
             .Where(x => stateService.CuSearchCriteria == null ||
                         !string.IsNullOrEmpty(x.Name) && x.Name.Contains(stateService.CuSearchCriteria, StringComparison.InvariantCultureIgnoreCase))
             .OrderBy(x => x.Name ?? "", new CustomStringComparer()).ToList();
-        StateHasChanged();
         SetupContextButtons();
+        StateHasChanged();
     }
 
     public void Dispose()
