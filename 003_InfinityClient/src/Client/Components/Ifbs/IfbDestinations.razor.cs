@@ -42,8 +42,8 @@ namespace Infinity.Client.Components.Ifbs
 
             builder.OpenComponent<DragDropCommand>(0);
             builder.AddComponentParameter(1, "CommandString", CommandStrings.Ifb);
-            builder.AddComponentParameter(2, "DropInCommandOperator", CommandOperators.Add);
-            builder.AddComponentParameter(3, "DragOutCommandOperator", CommandOperators.Remove);
+            builder.AddComponentParameter(2, "DropInCommandOperator", CommandOperators.Adopt);
+            builder.AddComponentParameter(3, "DragOutCommandOperator", CommandOperators.Release);
             builder.AddComponentParameter(4, "AcceptableItemTypes", new List<CommandStrings> { CommandStrings.Destination });
             builder.AddComponentParameter(5, "Parent", stateService.SelectedIfb);
             builder.AddComponentParameter(6, "OnDrag", new Action(ClearSelected));

@@ -34,7 +34,11 @@ public class AddIfbDialog : ComponentBase
     public int? Proirity4Dim { get; set; } = DataConfig.Ifb_Proirity4Dim_Default;
 
     private bool IsInputFieldValid { get; set; } = false;
-    private Shared.Dtos.Ifb? Ifb;
+    private Shared.Dtos.Ifb? Ifb = new Shared.Dtos.Ifb
+    {
+        Id = Data.GenerateId(),
+        IsManual = true,
+    };
 
     protected override void BuildRenderTree(RenderTreeBuilder builder)
     {

@@ -28,8 +28,8 @@ public class IfbDeviceLevel : ComponentBase
         var ifb = (Shared.Dtos.Ifb)Data;
         builder.OpenComponent<DragDropCommand>(0);
         builder.AddComponentParameter(1, "CommandString", CommandStrings.Ifb);
-        builder.AddComponentParameter(2, "DropInCommandOperator", CommandOperators.Add);
-        builder.AddComponentParameter(3, "DragOutCommandOperator", CommandOperators.Remove);
+        builder.AddComponentParameter(2, "DropInCommandOperator", CommandOperators.Adopt);
+        builder.AddComponentParameter(3, "DragOutCommandOperator", CommandOperators.Release);
         builder.AddComponentParameter(4, "AcceptableItemTypes", new List<CommandStrings> { CommandStrings.Intercom });
         builder.AddComponentParameter(5, "Parent", (IDataObject)stateService.SelectedIfb);
         builder.AddComponentParameter(6, "ExtraParameters", new Dictionary<string, object> { { "PRIORITY", Level } });

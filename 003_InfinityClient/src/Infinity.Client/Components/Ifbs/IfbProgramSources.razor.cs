@@ -29,8 +29,8 @@ public class IfbProgramSources : ComponentBase, IDisposable
         builder.AddAttribute(1, "class", "flex flex-row gap-1 p-1");
         builder.OpenComponent<DragDropCommand>(2);
         builder.AddComponentParameter(3, "CommandString", CommandStrings.Ifb);
-        builder.AddComponentParameter(4, "DropInCommandOperator", CommandOperators.Add);
-        builder.AddComponentParameter(5, "DragOutCommandOperator", CommandOperators.Remove);
+        builder.AddComponentParameter(4, "DropInCommandOperator", CommandOperators.Adopt);
+        builder.AddComponentParameter(5, "DragOutCommandOperator", CommandOperators.Release);
         builder.AddComponentParameter(6, "AcceptableItemTypes", new List<CommandStrings> { CommandStrings.Source });
         builder.AddComponentParameter(7, "Parent", (IDataObject)stateService.SelectedIfb);
         builder.AddComponentParameter(8, "ItemNameOverride", "ProgramSource");
