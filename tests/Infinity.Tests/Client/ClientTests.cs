@@ -3,6 +3,10 @@ using Infinity.Client;
 using Infinity.Client.Pages;
 using Infinity.Client.Js;
 using Infinity.Client.Services;
+using Infinity.Client.Components.ApplicationBar;
+using Infinity.Shared;
+using Infinity.Shared.Helpers;
+using System.Text.Json;
 using Infinity.Shared.Dtos;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
@@ -33,5 +37,26 @@ public class ClientTests
             Assert.Contains("Presenter Mic", dashboard.Find("[data-id='s1']").TextContent);
             Assert.Contains("Camera Crew", dashboard.Find("[data-id='g1']").TextContent);
         });
+    }
+
+    [Fact]
+    public async Task ServersLoginAnswerSetsTheUserAndAnAdminSeesUsersAndZones()
+    {
+        using var context = new BunitContext();
+        context.JSInterop.Mode = JSRuntimeMode.Loose;
+        context.Services.AddSingleton(new HttpClient { BaseAddress = new Uri("http://localhost/") });
+        context.Services.AddClientServices();
+        var data = new Data();
+        data.UserGroups.Add(new UserGroup { Id = "admins", Name = "Admin", IsAdmin = true, Users = ["u1"] });
+        context.Services.GetRequiredService<DataService>().Data = data;
+        var tabs = context.Render<Tabs>();
+        var answer = ApiCommand.Create().Security().Login().AddParameter("USERNAME", "\"admin\"").AddParameter("CONNECTIONID", "\"c1\"").AddParameter("USERID", "u1");
+        var received = JsonSerializer.Deserialize<ApiCommand>(JsonSerializer.Serialize(answer));
+
+        // The data refresh the login asks for finds no hub connection here.
+        await Assert.ThrowsAsync<InvalidOperationException>(() => tabs.InvokeAsync(() => context.Services.GetRequiredService<CommandPipelineService>().ProcessCommand(received)));
+
+        Assert.Equal("admin", context.Services.GetRequiredService<ApiService>().CurrentUser.Username);
+        tabs.WaitForAssertion(() => Assert.Equal(["System", "Users", "Zones", "Settings", "Logout"], tabs.FindAll("span").Select(x => x.TextContent.Trim())));
     }
 }

@@ -11,6 +11,7 @@ using Infinity.Shared.Helpers;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting.Server;
 using Microsoft.AspNetCore.Hosting.Server.Features;
+using Microsoft.AspNetCore.SignalR.Client;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
@@ -109,6 +110,24 @@ public class ServerTests : IAsyncLifetime
         Assert.Equal("admin", Jwt.DecodeJwtToken(jwt, app.Configuration["Secrets:Login"]).Subject);
         var negotiate = await client.PostAsync("apiservice/negotiate?negotiateVersion=1", null);
         Assert.Equal(HttpStatusCode.OK, negotiate.StatusCode);
+    }
+
+    [Fact]
+    public async Task HubLoginWithTheLoginPagesTokenAnswersWithThatUser()
+    {
+        using var client = CreateClient(out var cookies);
+        await PostLoginAsync(client, "admin", "admin");
+        var jwt = cookies.GetCookies(client.BaseAddress!)["Infinity.Dashboard.jwtToken"]!.Value;
+        await using var hub = new HubConnectionBuilder().WithUrl(new Uri(client.BaseAddress!, "apiservice"), o => o.Cookies = cookies).Build();
+        var answer = new TaskCompletionSource<ApiCommand>();
+        hub.On<ApiCommand>("COMMANDRECEIVED", answer.SetResult);
+        await hub.StartAsync();
+
+        await hub.SendAsync("PerformCommand", ApiCommand.Create().Security().Login().AddParameter("jwt", jwt), 0);
+
+        var login = await answer.Task.WaitAsync(TimeSpan.FromSeconds(10));
+        Assert.False(login.HasError);
+        Assert.Equal(DataService.Data.Users.GetUserByUsername("admin").Id, login.GetParameter<string>("USERID"));
     }
 
     [Fact]

@@ -120,6 +120,7 @@ public class SecurityCommandProcessor(DataService dataService, IServiceProvider 
             command.RequiresDataRefresh = true;
             user.To(command);
             command.Parameters.Add("USERID", user.Id);
+            await service.ReplyAsync(command, command.Origin);
         }
         else
         {
