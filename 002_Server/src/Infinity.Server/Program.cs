@@ -11,6 +11,7 @@ using Infinity.Server.Services.JsonApi;
 using Infinity.Server.Services.LivewireAdvertisement;
 using Infinity.Server.Services.Security;
 using Infinity.Server.Services.UnobservedError;
+using Infinity.Shared.Dtos;
 using Microsoft.Extensions.DependencyInjection.Extensions;
 using Serilog;
 
@@ -40,7 +41,11 @@ public class Program
     /// </summary>
     public static WebApplication Build(string[] args)
     {
-        var builder = WebApplication.CreateBuilder(args);
+        var builder = WebApplication.CreateBuilder(new WebApplicationOptions
+        {
+            Args = args,
+            ApplicationName = typeof(Program).Assembly.GetName().Name
+        });
         builder.WebHost.UseStaticWebAssets();
 
         var environment = CreateEnvironment(builder.Configuration, builder.Environment.ContentRootPath);
@@ -93,6 +98,7 @@ public class Program
     /// </summary>
     public static async Task StartAsync(WebApplication app)
     {
+        DataObjectBase.PrecalcReflection();
         var environment = app.Services.GetRequiredService<EnvironmentService>();
         var dataService = app.Services.GetRequiredService<DataService>();
         await dataService.LoadAsync();
