@@ -766,8 +766,11 @@ public partial class DockerService
     private static async Task<string> ReadFileFromTarStream(System.IO.Stream tarStream, string filename)
     {
         if (tarStream.CanSeek) tarStream.Seek(0, System.IO.SeekOrigin.Begin);
+        var buffered = new MemoryStream(); // SharpCompress can't rewind the engine's unseekable stream
+        await tarStream.CopyToAsync(buffered);
+        buffered.Position = 0;
 
-        using (var reader = TarReader.OpenReader(tarStream))
+        using (var reader = TarReader.OpenReader(buffered))
         {
             while (reader.MoveToNextEntry())
             {
