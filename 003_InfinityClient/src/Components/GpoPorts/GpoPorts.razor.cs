@@ -166,7 +166,7 @@ namespace Infinity.Client.Components.GpoPorts
                             DataId = "gpoPortsAssign",
                             Action = (IDataObject x) =>
                             {
-                                dialogService.ShowDialog(typeof(Components.AssignDialog), "Data", stateService.SelectedGpoPin!);
+                                dialogService.ShowDialog(typeof(Components.AssignDialog), "Data", new IDataObject[] { stateService.SelectedGpoPin! });
                             }
                         },
                         new() {

@@ -73,7 +73,7 @@ module.exports = {
             string end = "}";
             string result = input.Substring(input.IndexOf(start) + start.Length, input.IndexOf(end, input.IndexOf(start) + start.Length) - (input.IndexOf(start) + start.Length));
             List<string> splitResults = new List<string>(result.Split("               "));
-            splitResults.RemoveAll(x => x == "\r\n");
+            splitResults.RemoveAll(string.IsNullOrWhiteSpace);
             foreach (string s in splitResults)
             {
                 string[] keypairs = s.Replace("'", string.Empty).Replace("'", string.Empty).Replace("\r\n", string.Empty).Replace(",", string.Empty).Replace(" ", string.Empty).Trim().Split(":");

@@ -32,6 +32,7 @@ namespace Infinity.Client.Components.Devices
         private string IpAddress { get; set; }
         private string LwrpPassword { get; set; }
         private bool showPreviewInKeys { get; set; } = false;
+        private bool isInputValid { get; set; }
         private bool provisionOnDocker { get; set; } = false;
         private DockerServer selectedDockerServer { get; set; }
 
@@ -389,7 +390,7 @@ namespace Infinity.Client.Components.Devices
 
 		async Task OnAddClick()
         {
-            if (SelectedItem is ICommandStringMappable mappable)
+            if (isInputValid && SelectedItem is ICommandStringMappable mappable)
             {
                 ApiCommand command = new ApiCommand { CommandOperator = CommandOperators.Add, CommandString = mappable.CommandString };
                 SelectedItem?.To(command);
@@ -575,6 +576,7 @@ namespace Infinity.Client.Components.Devices
                 builder.AddComponentParameter(79, "ValidationRules", new List<(string, string)> { ValidationTemplates.LENGTH_LESS_250, ValidationTemplates.NOT_EMPTY });
                 builder.AddComponentParameter(80, "Value", Name);
                 builder.AddComponentParameter(81, "ValueChanged", EventCallback.Factory.Create<string>(this, value => Name = value));
+                builder.AddComponentParameter(81, "IsValidatedChanged", EventCallback.Factory.Create<bool>(this, value => isInputValid = value));
                 builder.CloseComponent();
                 builder.AddMarkupContent(82, "\n                    ");
 
@@ -604,6 +606,7 @@ namespace Infinity.Client.Components.Devices
                 builder.AddComponentParameter(99, "ValidationRules", new List<(string, string)> { ValidationTemplates.VALID_IP });
                 builder.AddComponentParameter(100, "Value", IpAddress);
                 builder.AddComponentParameter(101, "ValueChanged", EventCallback.Factory.Create<string>(this, value => IpAddress = value));
+                builder.AddComponentParameter(101, "IsValidatedChanged", EventCallback.Factory.Create<bool>(this, value => isInputValid = value));
                 builder.CloseComponent();
             }
             else
@@ -614,6 +617,7 @@ namespace Infinity.Client.Components.Devices
                 builder.AddComponentParameter(105, "ExtraValidationAsync", new Func<string, Task<(bool, string)>>(ValidateDeviceName));
                 builder.AddComponentParameter(106, "Value", Name);
                 builder.AddComponentParameter(107, "ValueChanged", EventCallback.Factory.Create<string>(this, value => Name = value));
+                builder.AddComponentParameter(107, "IsValidatedChanged", EventCallback.Factory.Create<bool>(this, value => isInputValid = value));
                 builder.CloseComponent();
 
                 if (SelectedItem is Shared.Dtos.Node addressNode && addressNode.IpAddress != null)

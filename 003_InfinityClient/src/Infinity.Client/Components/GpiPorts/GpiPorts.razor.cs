@@ -213,7 +213,7 @@ namespace Infinity.Client.Components.GpiPorts
                             DataId = "gpiPortsAssign",
                             Action = delegate (IDataObject x)
                             {
-                                dialogService.ShowDialog(typeof(AssignDialog), "Data", stateService.SelectedGpiPin);
+                                dialogService.ShowDialog(typeof(AssignDialog), "Data", new IDataObject[] { stateService.SelectedGpiPin });
                             }
                         },
                         new () {
