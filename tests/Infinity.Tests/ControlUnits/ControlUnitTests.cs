@@ -111,6 +111,23 @@ public class ControlUnitTests : IAsyncLifetime
     }
 
     [Fact]
+    public async Task RemovingADestinationReleasesItFromEveryControlUnit()
+    {
+        await SendAsync(ApiCommand.Create().Group("g1").Add(new Group { Id = "g1", Name = "Crew" }));
+        await SendAsync(ApiCommand.Create().PartyLine("p1").Add(new PartyLine { Id = "p1", Name = "PL" }));
+        await SendAsync(ApiCommand.Create().Ifb("f1").Add(new Ifb { Id = "f1", Name = "IFB" }));
+        await SendAsync(ApiCommand.Create().Group("g1").Adopt("Destination", "d1"));
+        await SendAsync(ApiCommand.Create().PartyLine("p1").Adopt("Destination", "d1"));
+        await SendAsync(ApiCommand.Create().Ifb("f1").Adopt("Destination", "d1"));
+        await SendAsync(ApiCommand.Create().VirtualPort("vp1").Adopt("Destination", "d1"));
+
+        await SendAsync(ApiCommand.Create().Destination("d1").Remove());
+
+        Assert.Empty(Data.Groups.GetGroup("g1").Destinations.Concat(Data.PartyLines.GetPartyLine("p1").Destinations).Concat(Data.Ifbs.GetIfb("f1").Destinations));
+        Assert.Null(Data.VirtualPorts.GetVirtualPort("vp1").Destination);
+    }
+
+    [Fact]
     public async Task WebLinkIsEditedAndRemoved()
     {
         await SendAsync(ApiCommand.Create().WebLink("w1").Add().AddParameter("Address", "http://127.0.0.1:5460/"));
