@@ -58,6 +58,12 @@ public class UserCommandProcessor : ICommandProcessor
         switch (command.CommandOperator)
         {
             case CommandOperators.Add:
+                var username = command.GetParameter<string>(nameof(User.Username));
+                if (string.IsNullOrEmpty(username) || dataService.Data.Users.GetUserByUsername(username) != null)
+                {
+                    command.AddError($"Username \"{username}\" is empty or already taken.");
+                    break;
+                }
                 await CommandProcessorHelpers.PerformAdd(dataService.Data.Users, command, commandPipelineService, dataService, securityService);
                 break;
 
@@ -102,7 +108,7 @@ public class UserCommandProcessor : ICommandProcessor
         {
             foreach (var userGroup in userGroups)
             {
-                await commandPipelineService.ExecuteCommandAsync(ApiCommandHelpers.UserGroup(ApiCommand.Create(), userGroup.Id).Release(id), this);
+                await commandPipelineService.ExecuteCommandAsync(ApiCommandHelpers.UserGroup(ApiCommand.Create(), userGroup.Id).Release(nameof(User), id), this);
             }
         }
     }
