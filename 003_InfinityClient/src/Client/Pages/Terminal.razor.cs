@@ -1,6 +1,7 @@
 namespace Infinity.Client.Pages;
 
 using Infinity.Shared;
+using Infinity.Shared.Helpers;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
@@ -20,6 +21,8 @@ public class Terminal : ComponentBase
     [Inject] private NavigationManager NavigationManager { get; set; }
 
     [Inject] IJSRuntime js { get; set; }
+
+    [Inject] HttpClient httpClient { get; set; }
 
     public Terminal(NavigationManager navigationManager)
     {
@@ -135,6 +138,11 @@ public class Terminal : ComponentBase
         };
 
         await hubConnection.StartAsync();
+
+        // the hub answers only a logged-in, ready connection: log in with the JWT the login page left, as the dashboard does
+        var jwt = await httpClient.GetStringAsync("api/authdetails");
+        await hubConnection.SendAsync("PerformCommand", ApiCommand.Create().Security().Login().AddParameter("jwt", jwt), 0);
+        await hubConnection.SendAsync("SetReadyState", true);
     }
 
     private string ShowMS(long milliseconds)
