@@ -71,18 +71,18 @@ namespace Infinity.Server.Pages
                 var imdTasks = new List<Task<KeyValuePair<IDevice, string>>>();
                 foreach (var item in intercoms)
                 {
-
-                    apiTasks.Add(PerformWebRequestWithTimeout(item, "http://" + item.IpAddress + "/api/s"));
-                    devTasks.Add(PerformWebRequestWithTimeout(item, "http://" + item.IpAddress + "/api/dev"));
-                    imdTasks.Add(PerformWebRequestWithTimeout(item, "http://" + item.IpAddress + "/api/imd"));
+                    var host = item.IpAddress + (item.WebPort.HasValue ? ":" + item.WebPort : "");
+                    apiTasks.Add(PerformWebRequestWithTimeout(item, "http://" + host + "/api/s"));
+                    devTasks.Add(PerformWebRequestWithTimeout(item, "http://" + host + "/api/dev"));
+                    imdTasks.Add(PerformWebRequestWithTimeout(item, "http://" + host + "/api/imd"));
                 }
 
                 foreach (var item in exPanels)
                 {
-
-                    apiTasks.Add(PerformWebRequestWithTimeout(item, "http://" + item.IpAddress + "/api/s"));
-                    devTasks.Add(PerformWebRequestWithTimeout(item, "http://" + item.IpAddress + "/api/dev"));
-                    imdTasks.Add(PerformWebRequestWithTimeout(item, "http://" + item.IpAddress + "/api/imd"));
+                    var host = item.IpAddress + (item.WebPort.HasValue ? ":" + item.WebPort : "");
+                    apiTasks.Add(PerformWebRequestWithTimeout(item, "http://" + host + "/api/s"));
+                    devTasks.Add(PerformWebRequestWithTimeout(item, "http://" + host + "/api/dev"));
+                    imdTasks.Add(PerformWebRequestWithTimeout(item, "http://" + host + "/api/imd"));
                 }
 
                 Task.WhenAll(apiTasks).Wait();
