@@ -88,7 +88,7 @@ namespace Infinity.Client.Components.Debug
                 {
                     var row = new Dictionary<string, object>();
                     row["Id"] = item.ContainsKey("id") ? item["id"] : "";
-                    row["SOURCE"] = item.TryGetValue("source", out var val) ? val : "";
+                    row["SOURCE"] = item.TryGetValue("address", out var val) ? val : "";
                     if (item.TryGetValue("lastSeen", out var lastSeenObj))
                     {
                         if (DateTime.TryParse(lastSeenObj?.ToString(), out var dt))
