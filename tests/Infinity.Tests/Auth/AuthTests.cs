@@ -1,3 +1,5 @@
+extern alias stubs;
+
 using System.Net;
 using System.Net.Sockets;
 using System.Security.Claims;
@@ -18,6 +20,7 @@ using Microsoft.AspNetCore.SignalR;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
+using stubs::Infinity.Stubs;
 
 namespace Infinity.Tests.Auth;
 
@@ -37,7 +40,7 @@ public class AuthTests : IClassFixture<AuthTests.Provider>
 			int port = ((IPEndPoint)listener.LocalEndpoint).Port;
 			listener.Stop();
 			string dir = Directory.CreateTempSubdirectory("infinity-idp").FullName;
-			_ = Stubs.IdentityProvider.RunAsync(Stubs.Options.Parse(["--port", port.ToString(), "--dir", dir]), stop.Token);
+			_ = IdentityProvider.RunAsync(Options.Parse(["--port", port.ToString(), "--dir", dir]), stop.Token);
 			SpinWait.SpinUntil(() => File.Exists(Path.Combine(dir, "idp.pem")), 10000);
 			Thread.Sleep(500);
 
@@ -49,7 +52,7 @@ public class AuthTests : IClassFixture<AuthTests.Provider>
 				store.Add(certificate);
 			}
 
-			App = Server.Program.Build(["--DataPath", Directory.CreateTempSubdirectory("infinity-auth").FullName,
+			App = Infinity.Server.Program.Build(["--DataPath", Directory.CreateTempSubdirectory("infinity-auth").FullName,
 				"--Auth0:Authority", $"https://127.0.0.1:{port}/", "--Auth0:ClientId", "infinity", "--Auth0:ClientSecret", "infinity-secret",
 				"--Auth0:Audience", "https://infinity.local/api", "--Auth0:RedirectUri", "http://127.0.0.1:5000/auth/callback"]);
 			App.Services.GetRequiredService<DataService>().Data.Users.Add(new User { Id = "ops", Username = "ops@example.com" });

@@ -1,3 +1,5 @@
+extern alias stubs;
+
 using System.Net;
 using System.Net.Sockets;
 using System.Text.Json.Nodes;
@@ -11,6 +13,7 @@ using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
+using stubs::Infinity.Stubs;
 
 namespace Infinity.Tests.Docker;
 
@@ -32,11 +35,11 @@ public class DockerTests : IClassFixture<DockerTests.Engine>
 			listener.Start();
 			int port = ((IPEndPoint)listener.LocalEndpoint).Port;
 			listener.Stop();
-			_ = Stubs.DockerEngine.RunAsync(Stubs.Options.Parse(["--port", port.ToString(), "--images", "quay.io/alnoro/intercom:latest,quay.io/alnoro/intercom:3.2"]), stop.Token);
+			_ = DockerEngine.RunAsync(Options.Parse(["--port", port.ToString(), "--images", "quay.io/alnoro/intercom:latest,quay.io/alnoro/intercom:3.2"]), stop.Token);
 			Http = new HttpClient { BaseAddress = new Uri($"http://127.0.0.1:{port}") };
 			SpinWait.SpinUntil(() => { try { return Http.GetAsync("/_ping").Result.IsSuccessStatusCode; } catch { return false; } }, 10000);
 
-			var app = Server.Program.Build(["--DataPath", Directory.CreateTempSubdirectory("infinity-docker").FullName,
+			var app = Infinity.Server.Program.Build(["--DataPath", Directory.CreateTempSubdirectory("infinity-docker").FullName,
 				"--Networking:Docker:Hosts:0:Name", "stand-in", "--Networking:Docker:Hosts:0:Host", Http.BaseAddress.ToString()]);
 			Data = app.Services.GetRequiredService<DataService>();
 			Docker = app.Services.GetRequiredService<DockerService>();
