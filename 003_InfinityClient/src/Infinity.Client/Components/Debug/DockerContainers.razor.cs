@@ -97,7 +97,8 @@ public partial class DockerContainers : ComponentBase, IDisposable
     {
         try
         {
-            var fetchedContainers = await Http.GetFromJsonAsync<List<DockerContainer>>("api/docker/GetContainerDtos");
+            var response = await Http.GetAsync("api/docker/GetContainerDtos");
+            var fetchedContainers = response.StatusCode == System.Net.HttpStatusCode.NotFound ? null : await response.EnsureSuccessStatusCode().Content.ReadFromJsonAsync<List<DockerContainer>>(); // no containers answers 404
             containers = fetchedContainers ?? new List<DockerContainer>();
 
             UpdateContainersJsonDocument();
