@@ -13,6 +13,7 @@ using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
+using stubs::Infinity.Stubs;
 
 namespace Infinity.Tests.Docker;
 
@@ -34,7 +35,7 @@ public class DockerTests : IClassFixture<DockerTests.Engine>
 			listener.Start();
 			int port = ((IPEndPoint)listener.LocalEndpoint).Port;
 			listener.Stop();
-			_ = stubs::Infinity.Stubs.DockerEngine.RunAsync(stubs::Infinity.Stubs.Options.Parse(["--port", port.ToString(), "--images", "quay.io/alnoro/intercom:latest,quay.io/alnoro/intercom:3.2"]), stop.Token);
+			_ = DockerEngine.RunAsync(Options.Parse(["--port", port.ToString(), "--images", "quay.io/alnoro/intercom:latest,quay.io/alnoro/intercom:3.2"]), stop.Token);
 			Http = new HttpClient { BaseAddress = new Uri($"http://127.0.0.1:{port}") };
 			SpinWait.SpinUntil(() => { try { return Http.GetAsync("/_ping").Result.IsSuccessStatusCode; } catch { return false; } }, 10000);
 
