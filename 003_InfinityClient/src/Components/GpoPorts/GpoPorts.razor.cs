@@ -189,7 +189,7 @@ namespace Infinity.Client.Components.GpoPorts
             {
                 dialogService.ShowAreYouSure(localizer[Client.ResourceFiles.Resource.areyousuredelete].Value.Replace("{i}", localizer[Client.ResourceFiles.Resource.gpo].Value.ToLower()), async () =>
                 {
-                    await apiService.SendCommandAsync(ApiCommandHelpers.Remove(ApiCommand.Create().GpoPort(stateService.SelectedGpoPin?.Id)));
+                    await apiService.SendCommandAsync(ApiCommandHelpers.Remove(ApiCommand.Create().GpoPort((stateService.SelectedGpoPin as Infinity.Client.Services.GpoPin)?.GpoPortId)));
                     stateService.SelectedGpoPin = null;
                 });
             }

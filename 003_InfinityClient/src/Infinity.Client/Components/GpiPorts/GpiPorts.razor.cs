@@ -236,7 +236,7 @@ namespace Infinity.Client.Components.GpiPorts
             {
                 dialogService.ShowAreYouSure(localizer[Resource.areyousuredelete].Value.Replace("{i}", localizer[Resource.gpi].Value.ToLower()), async () =>
                 {
-                    await apiService.SendCommandAsync(ApiCommandHelpers.Remove(ApiCommandHelpers.GpiPort(ApiCommand.Create(), stateService.SelectedGpiPin?.Id)));
+                    await apiService.SendCommandAsync(ApiCommandHelpers.Remove(ApiCommandHelpers.GpiPort(ApiCommand.Create(), (stateService.SelectedGpiPin as Infinity.Client.Services.GpiPin)?.GpiPortId)));
                     stateService.SelectedGpiPin = null;
                 });
             }
