@@ -1,4 +1,5 @@
 using Infinity.Server.Services.Audio;
+using Infinity.Server.Services.LivewireAdvertisement;
 using Microsoft.AspNetCore.Mvc;
 using System.Collections.Concurrent;
 
@@ -12,10 +13,11 @@ public class AudioStreamController : ControllerBase
     readonly ConcurrentDictionary<int, LivewireAudioReceiver> receivers = [];
 
     [HttpGet("stream")]
-    public async Task StreamAudio(int channel, string nic)
+    public async Task StreamAudio(int channel, [FromServices] ILivewireAdvertisementServiceConfigLoader configLoader, [FromServices] ILogger<LivewireAudioService> log)
     {
         HttpContext.Response.ContentType = "audio/wav";
-        var audioReceiver = new LivewireAudioReceiver(channel, nic);
+        var nic = configLoader.LoadConfig().LivewireNICs?.Select(n => LivewireAudioService.ResolveIPAddress(n, log)).FirstOrDefault(ip => ip != null);
+        var audioReceiver = new LivewireAudioReceiver(channel, nic?.ToString());
         if (!receivers.TryAdd(channel, audioReceiver))
         {
             await HttpContext.Response.WriteAsync("Channel is already being streamed.");

@@ -26,7 +26,7 @@ public class LivewireAudioReceiver(int channelNumber, string nic)
 
     internal void Stop()
     {
-        udpClient.DropMulticastGroup(multicastIPAddress);
+        udpClient.Client.SetSocketOption(SocketOptionLevel.IP, SocketOptionName.DropMembership, new MulticastOption(multicastIPAddress, IPAddress.Parse(_nic))); // leave on the NIC it joined on
         udpClient.Close();
         udpClient.Dispose();
         isRunning = false;
@@ -38,7 +38,7 @@ public class LivewireAudioReceiver(int channelNumber, string nic)
         {
             var localIP = IPAddress.Parse(_nic);
             udpClient.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
-            udpClient.Client.Bind(new IPEndPoint(localIP, SourcePort));
+            udpClient.Client.Bind(new IPEndPoint(OperatingSystem.IsLinux() ? multicastIPAddress : localIP, SourcePort)); // Linux delivers multicast only to sockets bound to the group (or any)
             udpClient.JoinMulticastGroup(multicastIPAddress, localIP);
             isRunning = true;
             Task.Run(ReceiveThread);

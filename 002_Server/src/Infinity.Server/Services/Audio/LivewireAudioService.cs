@@ -86,7 +86,7 @@ public class LivewireAudioService : Hub
         }
     }
 
-    static IPAddress? ResolveIPAddress(string nicIdentifier, ILogger log)
+    internal static IPAddress? ResolveIPAddress(string nicIdentifier, ILogger log)
     {
         // If the nicValue is an IP address, return it
         if (IPAddress.TryParse(nicIdentifier, out var ip)) return ip;
