@@ -3,6 +3,8 @@ using Bunit;
 using Infinity.Client;
 using AddDeviceDialog = Infinity.Client.Components.Devices.AddDeviceDialog;
 using DeviceList = Infinity.Client.Components.Devices.Devices;
+using DialogViewer = Infinity.Client.Components.Dialogs.DialogViewer;
+using GpiPortList = Infinity.Client.Components.GpiPorts.GpiPorts;
 using Infinity.Client.Js;
 using Infinity.Client.Services;
 using Infinity.Shared.Dtos;
@@ -77,5 +79,23 @@ public class SystemTabClientTests
         dialog.WaitForAssertion(() => Assert.DoesNotContain("Device name used", dialog.Markup));
         ClickAdd();
         Assert.NotNull(state.CurrentAddItemId);
+    }
+
+    [Fact]
+    public void GpiPortListAssignOpensTheSceneDialogForTheSelectedPin()
+    {
+        var data = new Data();
+        data.Intercoms.Add(new Intercom { Id = "i1", Name = "Studio Panel", IpAddress = "127.0.0.1" });
+        data.GpiPorts.Add(new GpiPort { Id = "gp1", Node = "i1", Index = 1, IsIntercom = true });
+        data.UserGroups.Add(new UserGroup { Id = "admins", IsAdmin = true });
+        using var context = CreateContext(data);
+        context.Services.GetRequiredService<StateService>().SelectedGpiPin = context.Services.GetRequiredService<DataService>().GpiPins[0];
+        var dialogs = context.Render<DialogViewer>();
+        var ports = context.Render<GpiPortList>();
+
+        ports.Find("[data-id=gpiPortsAssign]").Click();
+        dialogs.Render();
+
+        Assert.Contains("Assign to Scene", dialogs.Markup);
     }
 }
