@@ -83,6 +83,7 @@ public class SecurityTests : PipelineTestBase
         var refused = await SendAsync(ApiCommand.Create().Group("g1").Add().AddParameters(("Name", "Studio")), user);
         Assert.True(refused.HasError);
         Assert.Empty(Data.Groups);
+        Assert.True((await SendAsync(ApiCommand.Create().System("SETSCENE").AddParameter("SCENE", "s1"), user)).HasError);
 
         group.CanAddGroups = true;
         var allowed = await SendAsync(ApiCommand.Create().Group("g1").Add().AddParameters(("Name", "Studio")), user);

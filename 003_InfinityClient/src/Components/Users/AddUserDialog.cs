@@ -139,13 +139,13 @@ if(!IsNewUser() && this.User.IsLockedOut) {
         private string passwordInputType = "password";
         private string confirmPassword = "";
 
-        protected override void OnParametersSet()
+        protected override void OnInitialized()
         {
             if(User != null)
             {
                 isUserBlocked = User.IsLockedOut;
             }
-            base.OnParametersSet();
+            base.OnInitialized();
         }
 
         private string GetPasswordInputIcon()

@@ -222,8 +222,8 @@ public class UserEditor : ComponentBase
         {
             builder.OpenComponent<DragDropCommand>(158);
             builder.AddComponentParameter(159, "CommandString", CommandStrings.UserGroup);
-            builder.AddComponentParameter(160, "DropInCommandOperator", CommandOperators.Add);
-            builder.AddComponentParameter(161, "DragOutCommandOperator", CommandOperators.Remove);
+            builder.AddComponentParameter(160, "DropInCommandOperator", CommandOperators.Adopt);
+            builder.AddComponentParameter(161, "DragOutCommandOperator", CommandOperators.Release);
             builder.AddComponentParameter(162, "AcceptableItemTypes", new List<CommandStrings>
             {
                 CommandStrings.Source, CommandStrings.Destination, CommandStrings.GpiPort, CommandStrings.GpoPort,
@@ -543,8 +543,8 @@ public class UserEditor : ComponentBase
 
         builder.OpenComponent<DragDropCommand>(327);
         builder.AddComponentParameter(328, "CommandString", CommandStrings.UserGroup);
-        builder.AddComponentParameter(329, "DropInCommandOperator", CommandOperators.Add);
-        builder.AddComponentParameter(330, "DragOutCommandOperator", CommandOperators.Remove);
+        builder.AddComponentParameter(329, "DropInCommandOperator", CommandOperators.Adopt);
+        builder.AddComponentParameter(330, "DragOutCommandOperator", CommandOperators.Release);
         builder.AddComponentParameter(331, "AcceptableItemTypes", new List<CommandStrings> { CommandStrings.User });
         builder.AddComponentParameter(332, "Parent", (IDataObject)userGroup);
         builder.AddAttribute(333, "ChildContent", (RenderFragment)(content =>
@@ -697,7 +697,7 @@ public class UserEditor : ComponentBase
         if (member != null && member.Count > 0 && group != null && !string.IsNullOrEmpty(group.Id))
         {
             var command = ApiService.BuildBatchCommands(CommandStrings.UserGroup, group.Id,
-                CommandOperators.Remove, member);
+                CommandOperators.Release, member);
             
             await apiService.SendCommandAsync(command);
         }
