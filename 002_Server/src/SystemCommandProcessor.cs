@@ -652,7 +652,7 @@ namespace Infinity.Server.Services.CommandPipeline.CommandProcessors
 					// check if there are any scenes already set
 					// if not we create a live scene
 					List<string> activeScenes = _dataService.Data.GetActiveSceneIds();
-					if (activeScenes.Count == 0)
+					if (activeScenes.Count == 0 && targetScene.Name != LIVE_BACKUP)
 					{
                         string backupSceneId = Infinity.Shared.Dtos.Data.GenerateId();
                         // Check for the existing scene and remove it if found.

@@ -42,7 +42,7 @@ public class SceneTests : PipelineTestBase
     }
 
     [Fact]
-    public async Task SettingASceneKeepsALiveBackupAndUnsettingLeavesIt()
+    public async Task SettingASceneKeepsALiveBackupThatRestoresTheLiveData()
     {
         await AddGroupAsync("g1", "Studio");
         await SnapshotAsync("s1", "Show");
@@ -58,6 +58,9 @@ public class SceneTests : PipelineTestBase
         await SendAsync(ApiCommand.Create().System("UNSETSCENE").AddParameter("SCENE", "s1"));
 
         Assert.Empty(Data.GetActiveSceneIds());
+        await SendAsync(ApiCommand.Create().System("SETSCENE").AddParameter("SCENE", backup.Id));
+
+        Assert.Equal("Rehearsal", Data.Groups.Single(x => x.Id == "g1" && x.SceneId == null).Name);
         Assert.Contains(Data.Groups, x => x.Id == "g1" && x.SceneId == backup.Id);
     }
 
