@@ -353,6 +353,7 @@ namespace Infinity.Client.Services
             set
             {
                 selectedUserGroup = value;
+                StateChanged();
             }
         }
 
