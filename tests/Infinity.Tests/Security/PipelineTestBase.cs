@@ -23,6 +23,8 @@ public abstract class PipelineTestBase : IAsyncLifetime
 
     protected User Admin => Data.Users.GetUserByUsername("admin");
 
+    protected InfinityApiService Hub => app.Services.GetRequiredService<InfinityApiService>();
+
     public async Task InitializeAsync()
     {
         app = Program.Build([$"--DataPath={dataPath}", "--urls=http://127.0.0.1:0"]);

@@ -1,7 +1,11 @@
+using System.Reflection;
+using System.Security.Claims;
 using Infinity.Shared;
 using Infinity.Shared.Dtos;
 using Infinity.Shared.Helpers;
 using Infinity.Shared.Tools;
+using Microsoft.AspNetCore.Http.Features;
+using Microsoft.AspNetCore.SignalR;
 using Xunit;
 
 namespace Infinity.Tests.Security;
@@ -89,5 +93,50 @@ public class SecurityTests : PipelineTestBase
         var allowed = await SendAsync(ApiCommand.Create().Group("g1").Add().AddParameters(("Name", "Studio")), user);
         Assert.False(allowed.HasError);
         Assert.Contains(Data.Groups, x => x.Id == "g1");
+    }
+
+    private class Caller : HubCallerContext
+    {
+        public override string ConnectionId => "terminal";
+        public override string UserIdentifier => null;
+        public override ClaimsPrincipal User => null;
+        public override IDictionary<object, object> Items { get; } = new Dictionary<object, object>();
+        public override IFeatureCollection Features { get; } = new FeatureCollection();
+        public override CancellationToken ConnectionAborted => default;
+        public override void Abort() { }
+    }
+
+    /// <summary>Stands for the hub's clients: its Caller records what is sent to it.</summary>
+    public class Clients : DispatchProxy
+    {
+        public List<object> Sent;
+
+        protected override object Invoke(MethodInfo method, object[] args)
+        {
+            if (method.Name == "get_Caller")
+            {
+                var caller = Create<ISingleClientProxy, Clients>();
+                ((Clients)(object)caller).Sent = Sent;
+                return caller;
+            }
+            Sent.Add(((object[])args[1])[0]);
+            return Task.CompletedTask;
+        }
+    }
+
+    [Fact]
+    public async Task RefusedCommandIsRepliedToItsSenderAsUnauthorized()
+    {
+        await SendAsync(AddUser("operator"));
+        var clients = Clients.Create<IHubCallerClients, Clients>();
+        var sent = ((Clients)(object)clients).Sent = [];
+        Hub.Context = new Caller();
+        Hub.Clients = clients;
+        await Hub.OnConnectedAsync();
+        Hub.SetReadyState(true);
+
+        await SendAsync(ApiCommand.Create().Group("g1").Add().AddParameters(("Name", "Studio")), Data.Users.GetUserByUsername("operator"));
+
+        Assert.Contains(sent, x => x is ApiCommand reply && reply.GetParameter<string>(ApiCommand.ERROR_PARAMETER) == "Unauthorized");
     }
 }

@@ -441,7 +441,8 @@ namespace Infinity.Server.Services.InfinityApi
                         command.CurrentUser ??= this.User;
 
                         RemovePasswordParameter(command);
-                        if (this.securityService.IsAuthorized(command))
+                        // an error (an "Unauthorized" refusal too) goes back to its own sender
+                        if (command.HasError || this.securityService.IsAuthorized(command))
                         {
                             await this.Clients.Caller
                                 .SendAsync(COMMANDRECEIVED_STRING, command as ApiCommand);
