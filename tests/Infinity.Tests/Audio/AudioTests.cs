@@ -1,14 +1,8 @@
 using System.Net;
 using System.Net.Sockets;
 using Infinity.Server;
-using Infinity.Server.Services.CommandPipeline;
-using Infinity.Server.Services.LivewireAdvertisement;
 using Infinity.Shared.Helpers;
-using Microsoft.AspNetCore.Builder;
-using Microsoft.AspNetCore.Hosting.Server;
-using Microsoft.AspNetCore.Hosting.Server.Features;
 using Microsoft.AspNetCore.SignalR.Client;
-using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 
 namespace Infinity.Tests.Audio;
@@ -17,28 +11,15 @@ namespace Infinity.Tests.Audio;
 /// Listening to a source: the running server's audio hub and /audio/stream against RTP the test sends to the channel's
 /// group on the loopback interface (which needs `ip link set lo multicast on`).
 /// </summary>
-public class AudioTests : IAsyncLifetime
+public class AudioTests() : ServerTestBase(["--Networking:Livewire:0=127.0.0.1"])
 {
 	private const int PayloadSize = 1440; // 240 stereo L24 samples, 1 ms at 48 kHz
-	private WebApplication app;
-	private string baseUrl;
 	private string cookie;
 
-	public async Task InitializeAsync()
+	public override async Task InitializeAsync()
 	{
-		app = Program.Build(["--DataPath", Directory.CreateTempSubdirectory("infinity-audio").FullName, "--urls=http://127.0.0.1:0", "--Networking:Livewire:0=127.0.0.1"]);
-		await Program.StartAsync(app);
-		await app.StartAsync();
-		baseUrl = app.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>()!.Addresses.First();
+		await base.InitializeAsync();
 		cookie = "Infinity.Dashboard.jwtToken=" + Jwt.GenerateJwtToken(app.Configuration["Secrets:Login"], "https://auth.example", "https://portal.auth.example", TimeSpan.FromMinutes(5), "admin");
-	}
-
-	public async Task DisposeAsync()
-	{
-		app.Services.GetRequiredService<CommandPipelineService>().Stop();
-		app.Services.GetRequiredService<ILivewireAdvertisementService>().StopListeners();
-		await app.StopAsync();
-		await app.DisposeAsync();
 	}
 
 	/// <summary>Sends RTP packets (12-byte header, then a payload of bytes counting from 0) to the channel's group on loopback; returns what the payloads held.</summary>
@@ -67,7 +48,7 @@ public class AudioTests : IAsyncLifetime
 
 	private async Task<(HubConnection Hub, List<byte[]> Chunks)> Listen(int channel)
 	{
-		var hub = new HubConnectionBuilder().WithUrl(baseUrl + "/audioservice", o => o.Headers["Cookie"] = cookie).Build();
+		var hub = new HubConnectionBuilder().WithUrl(Address + "/audioservice", o => o.Headers["Cookie"] = cookie).Build();
 		var chunks = new List<byte[]>();
 		hub.On<int, byte[]>("AUDIO", (_, data) => { lock (chunks) chunks.Add(data); });
 		await hub.StartAsync();
@@ -96,7 +77,7 @@ public class AudioTests : IAsyncLifetime
 	[Fact]
 	public async Task AudioStreamSendsTheChannelsPayload()
 	{
-		using var http = new HttpClient { BaseAddress = new Uri(baseUrl), DefaultRequestHeaders = { { "Cookie", cookie } } };
+		using var http = new HttpClient { BaseAddress = new Uri(Address), DefaultRequestHeaders = { { "Cookie", cookie } } };
 		using var timeout = new CancellationTokenSource(10000);
 		var response = http.GetAsync("/audio/stream?channel=32102", HttpCompletionOption.ResponseHeadersRead, timeout.Token);
 		await Task.Delay(1000);

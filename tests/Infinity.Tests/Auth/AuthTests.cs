@@ -1,7 +1,5 @@
 extern alias stubs;
 
-using System.Net;
-using System.Net.Sockets;
 using System.Security.Claims;
 using System.Security.Cryptography.X509Certificates;
 using Infinity.Server.Controllers;
@@ -35,10 +33,7 @@ public class AuthTests : IClassFixture<AuthTests.Provider>
 
 		public Provider()
 		{
-			var listener = new TcpListener(IPAddress.Loopback, 0);
-			listener.Start();
-			int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-			listener.Stop();
+			int port = ServerTestBase.FreePort();
 			string dir = Directory.CreateTempSubdirectory("infinity-idp").FullName;
 			_ = IdentityProvider.RunAsync(Options.Parse(["--port", port.ToString(), "--dir", dir]), stop.Token);
 			SpinWait.SpinUntil(() => File.Exists(Path.Combine(dir, "idp.pem")), 10000);

@@ -1,12 +1,6 @@
-using Infinity.Server;
-using Infinity.Server.Services;
-using Infinity.Server.Services.CommandPipeline;
-using Infinity.Server.Services.LivewireAdvertisement;
 using Infinity.Shared;
 using Infinity.Shared.Dtos;
 using Infinity.Shared.Helpers;
-using Microsoft.AspNetCore.Builder;
-using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 
 namespace Infinity.Tests.ControlUnits;
@@ -14,18 +8,11 @@ namespace Infinity.Tests.ControlUnits;
 /// <summary>
 /// Groups, IFBs, partylines, renderers, virtual ports and web links, each through the server's pipeline and its processor.
 /// </summary>
-public class ControlUnitTests : IAsyncLifetime
+public class ControlUnitTests : ServerTestBase
 {
-    private readonly string dataPath = Path.Combine(Path.GetTempPath(), "infinity-tests-" + Guid.NewGuid().ToString("N"));
-    private WebApplication app;
-
-    private Data Data => app.Services.GetRequiredService<DataService>().Data;
-
-    public async Task InitializeAsync()
+    public override async Task InitializeAsync()
     {
-        app = Program.Build([$"--DataPath={dataPath}", "--urls=http://127.0.0.1:0"]);
-        await Program.StartAsync(app);
-        await app.StartAsync();
+        await base.InitializeAsync();
         Data.IsIngestComplete = true;
         Data.Intercoms.Add(new Intercom { Id = "vip-1", Name = "VIP 1", Type = (int)PanelTypes.VirtualPanel, IsOnline = true, RenderBudget = 10 });
         Data.Sources.Add(new Source { Id = "s1", Name = "Mic", Node = "vip-1" });
@@ -33,18 +20,9 @@ public class ControlUnitTests : IAsyncLifetime
         Data.VirtualPorts.Add(new VirtualPort { Id = "vp1", Name = "Port" });
     }
 
-    public async Task DisposeAsync()
+    private new async Task SendAsync(ApiCommand command)
     {
-        app.Services.GetRequiredService<CommandPipelineService>().Stop();
-        app.Services.GetRequiredService<ILivewireAdvertisementService>().StopListeners();
-        await app.StopAsync();
-        await app.DisposeAsync();
-        Directory.Delete(dataPath, true);
-    }
-
-    private async Task SendAsync(ApiCommand command)
-    {
-        var done = await app.Services.GetRequiredService<CommandPipelineService>().EnqueueAndWaitForCompletionAsync(command, this);
+        var done = await base.SendAsync(command);
         Assert.False(done.HasError);
     }
 

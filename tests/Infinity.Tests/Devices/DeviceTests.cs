@@ -1,16 +1,10 @@
 extern alias stubs;
 
 using System.Net;
-using System.Net.Sockets;
 using System.Text.Json.Nodes;
-using Infinity.Server;
-using Infinity.Server.Services;
-using Infinity.Server.Services.CommandPipeline;
-using Infinity.Server.Services.LivewireAdvertisement;
 using Infinity.Server.Services.Lwrp;
 using Infinity.Shared;
 using Infinity.Shared.Helpers;
-using Microsoft.AspNetCore.Builder;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 using stubs::Infinity.Stubs;
@@ -21,31 +15,16 @@ namespace Infinity.Tests.Devices;
 /// Each test starts the server as Program does (no advert listener, ingest still open) and the device stand-in's own
 /// classes on free loopback ports, then lets the server find, read and write the stand-in.
 /// </summary>
-public class DeviceTests : IAsyncLifetime
+public class DeviceTests() : ServerTestBase(["--Networking:Livewire:0=none",
+    "--Panels:DefaultPassword=secret", "--Panels:IngestPeriod=600000", "--Networking:LwrpSendDelay=0"])
 {
-    private readonly string dataPath = Path.Combine(Path.GetTempPath(), "infinity-tests-" + Guid.NewGuid().ToString("N"));
     private readonly CancellationTokenSource stop = new();
-    private WebApplication app;
 
-    private DataService DataService => app.Services.GetRequiredService<DataService>();
-
-    public async Task InitializeAsync()
-    {
-        app = Program.Build([$"--DataPath={dataPath}", "--urls=http://127.0.0.1:0", "--Networking:Livewire:0=none",
-            "--Panels:DefaultPassword=secret", "--Panels:IngestPeriod=600000", "--Networking:LwrpSendDelay=0"]);
-        await Program.StartAsync(app);
-        await app.StartAsync();
-    }
-
-    public async Task DisposeAsync()
+    public override async Task DisposeAsync()
     {
         stop.Cancel();
         app.Services.GetRequiredService<LwrpService>().RemoveAllClients();
-        app.Services.GetRequiredService<CommandPipelineService>().Stop();
-        app.Services.GetRequiredService<ILivewireAdvertisementService>().StopListeners();
-        await app.StopAsync();
-        await app.DisposeAsync();
-        Directory.Delete(dataPath, true);
+        await base.DisposeAsync();
     }
 
     /// <summary>Starts a stand-in panel (or node) and returns its state and LWRP port.</summary>
@@ -61,18 +40,6 @@ public class DeviceTests : IAsyncLifetime
 
         return (state, lwrpPort);
     }
-
-    private static int FreePort()
-    {
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
-        return port;
-    }
-
-    private Task<ICommand> SendAsync(ApiCommand command) =>
-        app.Services.GetRequiredService<CommandPipelineService>().EnqueueAndWaitForCompletionAsync(command, this);
 
     /// <summary>What a Livewire advert of the device makes the server do.</summary>
     private Task<ICommand> AdvertAsync(int lwrpPort) => SendAsync(ApiCommand.Create().Lwrp("127.0.0.1", lwrpPort).Add());

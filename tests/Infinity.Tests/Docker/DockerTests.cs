@@ -1,7 +1,6 @@
 extern alias stubs;
 
 using System.Net;
-using System.Net.Sockets;
 using System.Text.Json.Nodes;
 using Infinity.Server.Controllers;
 using Infinity.Server.Services;
@@ -31,10 +30,7 @@ public class DockerTests : IClassFixture<DockerTests.Engine>
 
 		public Engine()
 		{
-			var listener = new TcpListener(IPAddress.Loopback, 0);
-			listener.Start();
-			int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-			listener.Stop();
+			int port = ServerTestBase.FreePort();
 			_ = DockerEngine.RunAsync(Options.Parse(["--port", port.ToString(), "--images", "quay.io/alnoro/intercom:latest,quay.io/alnoro/intercom:3.2"]), stop.Token);
 			Http = new HttpClient { BaseAddress = new Uri($"http://127.0.0.1:{port}") };
 			SpinWait.SpinUntil(() => { try { return Http.GetAsync("/_ping").Result.IsSuccessStatusCode; } catch { return false; } }, 10000);

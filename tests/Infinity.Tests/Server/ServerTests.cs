@@ -1,16 +1,9 @@
 using System.Net;
-using System.Text.RegularExpressions;
 using Infinity.Server;
-using Infinity.Server.Services;
-using Infinity.Server.Services.CommandPipeline;
 using Infinity.Server.Services.IntercomApi;
-using Infinity.Server.Services.LivewireAdvertisement;
 using Infinity.Shared;
 using Infinity.Shared.Dtos;
 using Infinity.Shared.Helpers;
-using Microsoft.AspNetCore.Builder;
-using Microsoft.AspNetCore.Hosting.Server;
-using Microsoft.AspNetCore.Hosting.Server.Features;
 using Microsoft.AspNetCore.SignalR.Client;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
@@ -21,41 +14,8 @@ namespace Infinity.Tests.Server;
 /// <summary>
 /// Each test starts the server as Program does, on a free loopback port with its own data folder.
 /// </summary>
-public class ServerTests : IAsyncLifetime
+public class ServerTests : ServerTestBase
 {
-    private readonly string dataPath = Path.Combine(Path.GetTempPath(), "infinity-tests-" + Guid.NewGuid().ToString("N"));
-    private WebApplication app;
-
-    private DataService DataService => app.Services.GetRequiredService<DataService>();
-
-    public Task InitializeAsync() => StartServerAsync();
-
-    public async Task DisposeAsync()
-    {
-        await StopServerAsync();
-        Directory.Delete(dataPath, true);
-    }
-
-    private async Task StartServerAsync()
-    {
-        app = Program.Build([$"--DataPath={dataPath}", "--urls=http://127.0.0.1:0"]);
-        await Program.StartAsync(app);
-        await app.StartAsync();
-    }
-
-    private async Task StopServerAsync()
-    {
-        app.Services.GetRequiredService<CommandPipelineService>().Stop();
-        app.Services.GetRequiredService<ILivewireAdvertisementService>().StopListeners();
-        await app.StopAsync();
-        await app.DisposeAsync();
-    }
-
-    private Task<ICommand> SendAsync(ApiCommand command)
-    {
-        return app.Services.GetRequiredService<CommandPipelineService>().EnqueueAndWaitForCompletionAsync(command, this);
-    }
-
     private static ApiCommand AddWebLink(string id) => ApiCommand.Create().WebLink(id).Add().AddParameter("Address", "127.0.0.1:8080");
 
     [Fact]
@@ -145,25 +105,5 @@ public class ServerTests : IAsyncLifetime
         Assert.Contains("User locked out.", await lockedOut.Content.ReadAsStringAsync());
         Assert.True(DataService.Data.Users.GetUserByUsername("admin").IsLockedOut);
         Assert.DoesNotContain(cookies.GetCookies(client.BaseAddress!), x => x.Name == "Infinity.Dashboard.jwtToken" && x.Value != "");
-    }
-
-    private HttpClient CreateClient(out CookieContainer cookies)
-    {
-        var address = app.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>()!.Addresses.First();
-        cookies = new CookieContainer();
-        var handler = new HttpClientHandler { CookieContainer = cookies, AllowAutoRedirect = false };
-        return new HttpClient(handler) { BaseAddress = new Uri(address + "/") };
-    }
-
-    private static async Task<HttpResponseMessage> PostLoginAsync(HttpClient client, string username, string password)
-    {
-        var page = await client.GetStringAsync("login");
-        var token = Regex.Match(page, "name=\"__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]+)\"").Groups[1].Value;
-        return await client.PostAsync("login", new FormUrlEncodedContent(new Dictionary<string, string>
-        {
-            ["Input.Username"] = username,
-            ["Input.Password"] = password,
-            ["__RequestVerificationToken"] = token,
-        }));
     }
 }

@@ -2,22 +2,14 @@ using System.IO.Compression;
 using System.Net;
 using System.Text;
 using System.Text.Json;
-using System.Text.RegularExpressions;
 using Bunit;
 using Infinity.Client;
 using Infinity.Client.Components;
-using Infinity.Server;
-using Infinity.Server.Services;
-using Infinity.Server.Services.CommandPipeline;
 using Infinity.Server.Services.Configuration;
 using Infinity.Server.Services.InfinityApi;
-using Infinity.Server.Services.LivewireAdvertisement;
 using Infinity.Shared;
 using Infinity.Shared.Dtos;
 using Infinity.Shared.Helpers;
-using Microsoft.AspNetCore.Builder;
-using Microsoft.AspNetCore.Hosting.Server;
-using Microsoft.AspNetCore.Hosting.Server.Features;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 
@@ -26,60 +18,8 @@ namespace Infinity.Tests.Settings;
 /// <summary>
 /// The Settings tab, bug report, terminal and JSON API jobs, each against a server started as Program does.
 /// </summary>
-public class SettingsTests : IAsyncLifetime
+public class SettingsTests : ServerTestBase
 {
-    private readonly string dataPath = Path.Combine(Path.GetTempPath(), "infinity-tests-" + Guid.NewGuid().ToString("N"));
-    private WebApplication app;
-
-    private DataService DataService => app.Services.GetRequiredService<DataService>();
-
-    public Task InitializeAsync() => StartServerAsync();
-
-    public async Task DisposeAsync()
-    {
-        await StopServerAsync();
-        Directory.Delete(dataPath, true);
-    }
-
-    private async Task StartServerAsync()
-    {
-        app = Program.Build([$"--DataPath={dataPath}", "--urls=http://127.0.0.1:0"]);
-        await Program.StartAsync(app);
-        await app.StartAsync();
-    }
-
-    private async Task StopServerAsync()
-    {
-        app.Services.GetRequiredService<CommandPipelineService>().Stop();
-        app.Services.GetRequiredService<ILivewireAdvertisementService>().StopListeners();
-        await app.StopAsync();
-        await app.DisposeAsync();
-    }
-
-    private Task<ICommand> SendAsync(ApiCommand command)
-    {
-        return app.Services.GetRequiredService<CommandPipelineService>().EnqueueAndWaitForCompletionAsync(command, this);
-    }
-
-    // A client signed in as admin through the login page, as the browser is.
-    private async Task<HttpClient> LoginAsync()
-    {
-        var address = app.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>()!.Addresses.First();
-        var client = new HttpClient(new HttpClientHandler { CookieContainer = new CookieContainer() }) { BaseAddress = new Uri(address + "/") };
-        await client.PostAsync("login", new FormUrlEncodedContent(new Dictionary<string, string>
-        {
-            ["Input.Username"] = "admin",
-            ["Input.Password"] = "admin",
-            ["__RequestVerificationToken"] = await FormTokenAsync(client, "login"),
-        }));
-        return client;
-    }
-
-    private static async Task<string> FormTokenAsync(HttpClient client, string page)
-    {
-        return Regex.Match(await client.GetStringAsync(page), "name=\"__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]+)\"").Groups[1].Value;
-    }
-
     [Fact]
     public async Task SavedConfigurationIsWrittenReloadedAndKeptAfterRestart()
     {
