@@ -44,9 +44,16 @@ public class DeviceTests() : ServerTestBase(["--Networking:Livewire:0=none",
     /// <summary>What a Livewire advert of the device makes the server do.</summary>
     private Task<ICommand> AdvertAsync(int lwrpPort) => SendAsync(ApiCommand.Create().Lwrp("127.0.0.1", lwrpPort).Add());
 
+    // The server's lists change on its own threads while the test reads them: a read that meets a change is tried again.
     private static async Task Until(Func<bool> condition, int seconds = 20)
     {
-        for (var waited = 0; !condition(); waited += 100)
+        bool Met()
+        {
+            try { return condition(); }
+            catch (InvalidOperationException) { return false; }
+        }
+
+        for (var waited = 0; !Met(); waited += 100)
         {
             Assert.True(waited < seconds * 1000, "timed out");
             await Task.Delay(100);
