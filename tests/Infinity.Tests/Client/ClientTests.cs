@@ -40,7 +40,7 @@ public class ClientTests
     }
 
     [Fact]
-    public async Task ServersLoginAnswerSetsTheUserAndAnAdminSeesUsersAndZones()
+    public async Task ServersLoginAnswerSetsTheUserAndOnlyAnAdminSeesUsersZonesAndSettings()
     {
         using var context = new BunitContext();
         context.JSInterop.Mode = JSRuntimeMode.Loose;
@@ -50,6 +50,7 @@ public class ClientTests
         data.UserGroups.Add(new UserGroup { Id = "admins", Name = "Admin", IsAdmin = true, Users = ["u1"] });
         context.Services.GetRequiredService<DataService>().Data = data;
         var tabs = context.Render<Tabs>();
+        Assert.Equal(["System", "Logout"], tabs.FindAll("span").Select(x => x.TextContent.Trim()));
         var answer = ApiCommand.Create().Security().Login().AddParameter("USERNAME", "\"admin\"").AddParameter("CONNECTIONID", "\"c1\"").AddParameter("USERID", "u1");
         var received = JsonSerializer.Deserialize<ApiCommand>(JsonSerializer.Serialize(answer));
 

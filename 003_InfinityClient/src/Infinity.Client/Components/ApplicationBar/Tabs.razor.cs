@@ -33,7 +33,10 @@ namespace Infinity.Client.Components.ApplicationBar
                 AvailableTabs.Add((localizer[Resource.zones], ApplicationTabs.Zones));
             }
 
-            AvailableTabs.Add((localizer[Resource.settings], ApplicationTabs.Settings));
+            if (apiService.IsAdmin() == true)
+            {
+                AvailableTabs.Add((localizer[Resource.settings], ApplicationTabs.Settings));
+            }
 
             AvailableTabs.Add((localizer[Resource.logout], ApplicationTabs.Logout));
 
