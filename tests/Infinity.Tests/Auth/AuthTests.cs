@@ -1,6 +1,5 @@
 extern alias stubs;
 
-using System.Security.Claims;
 using System.Security.Cryptography.X509Certificates;
 using Infinity.Server.Controllers;
 using Infinity.Server.Services;
@@ -12,7 +11,6 @@ using Infinity.Shared.Dtos;
 using Infinity.Shared.Helpers;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
-using Microsoft.AspNetCore.Http.Features;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.SignalR;
 using Microsoft.Extensions.Configuration;
@@ -65,16 +63,6 @@ public class AuthTests : IClassFixture<AuthTests.Provider>
 		}
 	}
 
-	private class Caller : HubCallerContext
-	{
-		public override string ConnectionId => "connection";
-		public override string UserIdentifier => null;
-		public override ClaimsPrincipal User => null;
-		public override IDictionary<object, object> Items { get; } = new Dictionary<object, object>();
-		public override IFeatureCollection Features { get; } = new FeatureCollection();
-		public override CancellationToken ConnectionAborted => default;
-		public override void Abort() { }
-	}
 
 	private readonly Provider provider;
 
@@ -95,7 +83,7 @@ public class AuthTests : IClassFixture<AuthTests.Provider>
 
 	private async Task<ICommand> Login(string jwt)
 	{
-		provider.App.Services.GetRequiredService<InfinityApiService>().Context = new Caller();
+		provider.App.Services.GetRequiredService<InfinityApiService>().Context = new HubCaller("connection");
 		var command = ApiCommandHelpers.Login(ApiCommandHelpers.Security(ApiCommand.Create())).AddParameter("jwt", jwt);
 		await provider.App.Services.GetServices<ICommandProcessor>().OfType<SecurityCommandProcessor>().Single().ProcessCommandAsync(command);
 		return command;

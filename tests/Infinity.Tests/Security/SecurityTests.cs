@@ -1,10 +1,8 @@
 using System.Reflection;
-using System.Security.Claims;
 using Infinity.Shared;
 using Infinity.Shared.Dtos;
 using Infinity.Shared.Helpers;
 using Infinity.Shared.Tools;
-using Microsoft.AspNetCore.Http.Features;
 using Microsoft.AspNetCore.SignalR;
 using Xunit;
 
@@ -95,16 +93,6 @@ public class SecurityTests : PipelineTestBase
         Assert.Contains(Data.Groups, x => x.Id == "g1");
     }
 
-    private class Caller : HubCallerContext
-    {
-        public override string ConnectionId => "terminal";
-        public override string UserIdentifier => null;
-        public override ClaimsPrincipal User => null;
-        public override IDictionary<object, object> Items { get; } = new Dictionary<object, object>();
-        public override IFeatureCollection Features { get; } = new FeatureCollection();
-        public override CancellationToken ConnectionAborted => default;
-        public override void Abort() { }
-    }
 
     /// <summary>Stands for the hub's clients: its Caller records what is sent to it.</summary>
     public class Clients : DispatchProxy
@@ -130,7 +118,7 @@ public class SecurityTests : PipelineTestBase
         await SendAsync(AddUser("operator"));
         var clients = Clients.Create<IHubCallerClients, Clients>();
         var sent = ((Clients)(object)clients).Sent = [];
-        Hub.Context = new Caller();
+        Hub.Context = new HubCaller("terminal");
         Hub.Clients = clients;
         await Hub.OnConnectedAsync();
         Hub.SetReadyState(true);
