@@ -11,8 +11,11 @@ using Infinity.Server.Services.JsonApi;
 using Infinity.Server.Services.LivewireAdvertisement;
 using Infinity.Server.Services.Security;
 using Infinity.Server.Services.UnobservedError;
+using Infinity.Shared;
 using Infinity.Shared.Dtos;
+using Infinity.Shared.Helpers;
 using Microsoft.Extensions.DependencyInjection.Extensions;
+using Microsoft.Extensions.Hosting.WindowsServices;
 using Serilog;
 
 namespace Infinity.Server;
@@ -33,7 +36,9 @@ public class Program
 
         var app = Build(args);
         await StartAsync(app);
-        await app.RunAsync();
+        await app.StartAsync();
+        await app.WaitForShutdownAsync();
+        await StopAsync(app);
     }
 
     /// <summary>
@@ -44,9 +49,11 @@ public class Program
         var builder = WebApplication.CreateBuilder(new WebApplicationOptions
         {
             Args = args,
-            ApplicationName = typeof(Program).Assembly.GetName().Name
+            ApplicationName = typeof(Program).Assembly.GetName().Name,
+            ContentRootPath = WindowsServiceHelpers.IsWindowsService() ? AppContext.BaseDirectory : null
         });
         builder.WebHost.UseStaticWebAssets();
+        builder.Services.AddWindowsService();
 
         var environment = CreateEnvironment(builder.Configuration, builder.Environment.ContentRootPath);
         builder.Configuration.AddJsonFile(environment.ConfigFilePath, optional: true, reloadOnChange: true);
@@ -112,6 +119,20 @@ public class Program
         app.Services.GetRequiredService<ILivewireAdvertisementService>().StartListeners();
         LogFileCleanup.Start(environment.AppDataPath, app.Configuration.GetValue("Logging:LogFiles:RetentionDays", 30), 24);
         JwtValidationMiddleware.IsEnabled = !dataService.Data.IsConfigRequired;
+    }
+
+    /// <summary>
+    /// Once the host has stopped: lets the pipeline finish the commands it holds, stops it before it takes another
+    /// and saves the database, so that the process never ends in the middle of a save.
+    /// </summary>
+    public static async Task StopAsync(WebApplication app)
+    {
+        var pipeline = app.Services.GetRequiredService<CommandPipelineService>();
+        // the pipeline's thread runs on from here as it completes this command, so it is stopped before its next one
+        await pipeline.EnqueueAndWaitForCompletionAsync(ApiCommand.Create().System("NONE").Query(), null);
+        pipeline.Stop();
+        await app.Services.GetRequiredService<DataService>().SaveAsync();
+        await app.DisposeAsync();
     }
 
     /// <summary>

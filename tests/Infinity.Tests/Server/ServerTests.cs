@@ -1,5 +1,6 @@
 using System.Net;
 using Infinity.Server;
+using Infinity.Server.Services.CommandPipeline;
 using Infinity.Server.Services.IntercomApi;
 using Infinity.Shared;
 using Infinity.Shared.Dtos;
@@ -38,6 +39,25 @@ public class ServerTests : ServerTestBase
 
         Assert.True(File.Exists(Path.Combine(dataPath, "db.dat")));
         Assert.Contains(DataService.Data.WebLinks, x => x.Id == "wl1");
+    }
+
+    [Fact]
+    public async Task StopWhileThePipelineIsSavingLeavesAWholeDatabase()
+    {
+        Data.IsIngestComplete = true;
+        for (var i = 0; i < 20000; i++)
+        {
+            Data.WebLinks.Add(new WebLink { Id = "large" + i, Name = "Link " + i, Address = "127.0.0.1:8080" }); // a save takes a while
+        }
+        app.Services.GetRequiredService<CommandPipelineService>().EnqueueCommand(AddWebLink("wl1"), this);
+
+        await app.StopAsync();
+        await Program.StopAsync(app);
+
+        Assert.False(File.Exists(Path.Combine(dataPath, "db.dat.temp")));
+        await StartServerAsync();
+        Assert.Contains(Data.WebLinks, x => x.Id == "wl1");
+        Assert.Equal(20001, Data.WebLinks.Count);
     }
 
     [Fact]
