@@ -14,7 +14,7 @@ public static class Device
 
 		if (isPanel)
 		{
-			tasks.Add(PanelApi.RunAsync(state, options.Get("user", "admin"), stop));
+			tasks.Add(PanelApi.RunAsync(state, options.Get("user", "user"), stop));
 		}
 
 		if (options.Has("advertise"))

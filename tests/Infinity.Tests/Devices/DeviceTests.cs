@@ -35,7 +35,7 @@ public class DeviceTests() : ServerTestBase(["--Networking:Livewire:0=none",
         _ = new LwrpServer(state).RunAsync(IPAddress.Loopback, lwrpPort, stop.Token);
         if (isPanel)
         {
-            _ = PanelApi.RunAsync(state, "admin", stop.Token);
+            _ = PanelApi.RunAsync(state, "user", stop.Token);
         }
 
         return (state, lwrpPort);
