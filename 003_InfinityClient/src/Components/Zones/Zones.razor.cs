@@ -382,6 +382,16 @@ namespace Infinity.Client.Components.Zones
                                 button.IsEnabled = apiService.IsAdmin();
                             }
                         },
+
+                        new ContextButton()
+                        {
+                            Text = "CONTAINER",
+                            Action = x => this.dialogService.ShowDialog(typeof(ZoneContainerDialog), "Data", SelectedItems?.OfType<Shared.Dtos.Zone>().FirstOrDefault()),
+                            UpdateState = (ContextButton button, IDataObject item) =>
+                            {
+                                button.IsEnabled = apiService.IsAdmin();
+                            }
+                        },
                     ]
                 }
             };
