@@ -5,9 +5,12 @@ using AddDeviceDialog = Infinity.Client.Components.Devices.AddDeviceDialog;
 using DeviceList = Infinity.Client.Components.Devices.Devices;
 using DialogViewer = Infinity.Client.Components.Dialogs.DialogViewer;
 using GpiPortList = Infinity.Client.Components.GpiPorts.GpiPorts;
+using GpoPortList = Infinity.Client.Components.GpoPorts.GpoPorts;
 using Infinity.Client.Js;
 using Infinity.Client.Services;
+using Infinity.Shared;
 using Infinity.Shared.Dtos;
+using Infinity.Shared.Helpers;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 
@@ -97,5 +100,30 @@ public class SystemTabClientTests
         dialogs.Render();
 
         Assert.Contains("Assign to Scene", dialogs.Markup);
+    }
+
+    [Fact]
+    public async Task RemovingAGpiAndAGpoPortDropsTheirPinsFromTheOpenLists()
+    {
+        var data = new Data();
+        data.Nodes.Add(new Node { Id = "n1", Name = "Node 1" });
+        data.GpiPorts.Add(new GpiPort { Id = "gi1", Node = "n1", Index = 1 });
+        data.GpiPorts.Add(new GpiPort { Id = "gi2", Node = "n1", Index = 2 });
+        data.GpoPorts.Add(new GpoPort { Id = "go1", Node = "n1", Index = 1 });
+        data.GpoPorts.Add(new GpoPort { Id = "go2", Node = "n1", Index = 2 });
+        using var context = CreateContext(data);
+        var pipeline = context.Services.GetRequiredService<CommandPipelineService>();
+        var gpis = context.Render<GpiPortList>();
+        var gpos = context.Render<GpoPortList>();
+        gpis.WaitForAssertion(() => Assert.Contains("PORT: 1 PIN: 1", gpis.Markup));
+        gpos.WaitForAssertion(() => Assert.Contains("PORT: 1 PIN: 1", gpos.Markup));
+
+        await gpis.InvokeAsync(() => pipeline.ProcessCommand(ApiCommand.Create().GpiPort("gi1").Remove()));
+        await gpos.InvokeAsync(() => pipeline.ProcessCommand(ApiCommand.Create().GpoPort("go1").Remove()));
+
+        gpis.WaitForAssertion(() => Assert.DoesNotContain("PORT: 1 ", gpis.Markup));
+        gpos.WaitForAssertion(() => Assert.DoesNotContain("PORT: 1 ", gpos.Markup));
+        Assert.Contains("PORT: 2 PIN: 5", gpis.Markup);
+        Assert.Contains("PORT: 2 PIN: 5", gpos.Markup);
     }
 }

@@ -423,7 +423,19 @@ public class CommandPipelineService
             var port = item as GpiPort;
             if (port != null)
             {
-                dataService.GpiPins.RemoveAll(x => x.GpiPortId == port.Id);
+                dataService.GpiPins.RemoveAll(x => x.GpiPortId == port.Id && x.SceneId == port.SceneId);
+            }
+        }
+    }
+
+    private void RemoveGpoPins<T>(ApiCommand command, T item) where T : IDataObject
+    {
+        if (command.CommandString == CommandStrings.GpoPort)
+        {
+            var port = item as GpoPort;
+            if (port != null)
+            {
+                dataService.GpoPins.RemoveAll(x => x.GpoPortId == port.Id && x.SceneId == port.SceneId);
             }
         }
     }
@@ -1673,7 +1685,7 @@ public class CommandPipelineService
         return false;
     }
 
-    public static void Remove<T>(ApiCommand command, IList<T> collection) where T : IDataObject, ISceneMember
+    public void Remove<T>(ApiCommand command, IList<T> collection) where T : IDataObject, ISceneMember
     {
         var id = command.Id;
         var sceneId = command.GetParameter<string>("SCENEID");
@@ -1683,6 +1695,8 @@ public class CommandPipelineService
             if (found != null)
             {
                 collection.Remove(found);
+                RemoveGpiPins(command, found);
+                RemoveGpoPins(command, found);
             }
         }
     }
