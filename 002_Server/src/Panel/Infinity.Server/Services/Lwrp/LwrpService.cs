@@ -73,7 +73,7 @@ namespace Infinity.Server.Services.Lwrp
 
         public void AddLwrpClient(IPAddress ipAddress, int port)
         {
-            if (!tcpClients.ContainsKey((ipAddress.ToString(), port)) && !connectingClients.Contains((ipAddress.ToString(), port)))
+            if (!tcpClients.ContainsKey((ipAddress.ToString(), port)) && !IsConnecting(ipAddress.ToString(), port))
             {
                 Task.Run(async () =>
                 {
@@ -84,12 +84,15 @@ namespace Infinity.Server.Services.Lwrp
 
         public bool IsConnecting(string ipAddress, int port)
         {
-            return connectingClients.Contains((ipAddress, port));
+            lock (connectingClientsLock)
+            {
+                return connectingClients.Contains((ipAddress, port));
+            }
         }
 
         public bool IsKnownHost(string ipAddress, int port)
         {
-            return tcpClients.ContainsKey((ipAddress, port)) || connectingClients.Contains((ipAddress, port));
+            return tcpClients.ContainsKey((ipAddress, port)) || IsConnecting(ipAddress, port);
         }
 
         public LwrpConnection? GetConnection(string ipAddress, int port)
@@ -107,11 +110,19 @@ namespace Infinity.Server.Services.Lwrp
         private async Task HandleClient(IPAddress ipAddress, int port)
         {
             string ipAddressString = ipAddress.ToString();
+            bool isNewClient;
 
-            if (!tcpClients.ContainsKey((ipAddressString, port)) && !connectingClients.Contains((ipAddressString, port)))
+            lock (connectingClientsLock)
             {
-                connectingClients.Add((ipAddressString, port));
+                isNewClient = !tcpClients.ContainsKey((ipAddressString, port)) && !connectingClients.Contains((ipAddressString, port));
+                if (isNewClient)
+                {
+                    connectingClients.Add((ipAddressString, port));
+                }
+            }
 
+            if (isNewClient)
+            {
                 using (var cts = new CancellationTokenSource(TimeSpan.FromMilliseconds(ConnectTimeout)))
                 {
                     var socket = CreateLwrpSocket();
@@ -144,7 +155,7 @@ namespace Infinity.Server.Services.Lwrp
                         if (!socket.Connected)
                         {
 
-                            connectingClients.Remove((ipAddressString, port));
+                            RemoveConnectingClient(ipAddressString, port);
 
                             log.LogInformation("LWRP failed to connect to {ip}:{port}", ipAddress, port);
 
@@ -157,7 +168,7 @@ namespace Infinity.Server.Services.Lwrp
             {
                 log.LogInformation("Ignored LWRP+ because client is still connecting: {ip}:{port}", ipAddressString, port);
             }
-            connectingClients.Remove((ipAddressString, port));
+            RemoveConnectingClient(ipAddressString, port);
         }
 
         private async Task SetupSocketPipe(IPAddress ipAddress, int port, string ipAddressString, Socket socket)
@@ -198,7 +209,7 @@ namespace Infinity.Server.Services.Lwrp
 
             tcpClients.Add((ipAddressString, port), connection);
 
-            connectingClients.Remove((ipAddressString, port));
+            RemoveConnectingClient(ipAddressString, port);
 
             return connection;
         }
@@ -254,9 +265,20 @@ namespace Infinity.Server.Services.Lwrp
             }
         }
 
+        private void RemoveConnectingClient(string ipAddress, int port)
+        {
+            lock (connectingClientsLock)
+            {
+                connectingClients.Remove((ipAddress, port));
+            }
+        }
+
         public void RemoveAllConnectingClients()
         {
-            connectingClients.Clear();
+            lock (connectingClientsLock)
+            {
+                connectingClients.Clear();
+            }
         }
 
         public void RemoveAllClients()
