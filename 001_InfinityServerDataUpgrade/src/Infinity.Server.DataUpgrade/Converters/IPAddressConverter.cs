@@ -18,7 +18,9 @@ namespace Infinity.Server.DataUpgrade
 
         public override Object? ReadJson(JsonReader reader, Type objectType, Object? existingValue, JsonSerializer serializer)
         {
-            return IPAddress.Parse((string)reader.Value);
+            if (reader.TokenType == JsonToken.Null)
+                return null;
+            return IPAddress.Parse((string)reader.Value!);
         }
     }
 }
