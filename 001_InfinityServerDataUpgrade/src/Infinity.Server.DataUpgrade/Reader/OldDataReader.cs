@@ -22,7 +22,7 @@ namespace Infinity.Server.DataUpgrade
                 backupDatabasePath
             };
 
-            if (File.Exists(primaryDatabasePath))
+            if (File.Exists(primaryDatabasePath) || File.Exists(tempDatabasePath) || File.Exists(backupDatabasePath))
             {
                 var settings = new JsonSerializerSettings()
                 {
