@@ -374,5 +374,9 @@ public class UserGroupCommandProcessor : ICommandProcessor
                 }
             }
         }
+        else
+        {
+            collection.Remove(command.GetParameter<string>(typeof(T).Name)!);
+        }
     }
 }
