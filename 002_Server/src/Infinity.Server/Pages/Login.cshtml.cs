@@ -199,7 +199,7 @@ public class LoginModel : PageModel
         get
         {
             var redirectUrl = (string?)Request.Query["returnUrl"];
-            return Redirect(string.IsNullOrEmpty(redirectUrl) ? "./" : redirectUrl);
+            return Redirect(string.IsNullOrEmpty(redirectUrl) || !Url.IsLocalUrl(redirectUrl.TrimStart('.')) ? "./" : redirectUrl);
         }
     }
 
