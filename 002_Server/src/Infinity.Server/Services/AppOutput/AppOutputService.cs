@@ -132,7 +132,9 @@ public class AppOutputService
                 if (files != null)
                     fileIndex = files.Length;
 
-                var newFileLocation = $"{currentFilePath}\\{currentFileName}({fileIndex + 1}){currentFileExtension}";
+                var newFileLocation = Path.Combine(currentFilePath, $"{currentFileName}({fileIndex + 1}){currentFileExtension}");
+                while (File.Exists(newFileLocation))
+                    newFileLocation = Path.Combine(currentFilePath, $"{currentFileName}({++fileIndex + 1}){currentFileExtension}");
                 File.Move(currentFileLocation, newFileLocation);
                 OpenTransactionFile();
             }
