@@ -65,7 +65,16 @@ public class LivewireAudioService : Hub
     
     public void StopListening(int channelNumber)
     {
-        if (Receivers.TryGetValue(channelNumber, out var value))
+        if (ClientChannelRegister.TryGetValue(channelNumber, out List<string>? registerValue))
+        {
+            registerValue.Remove(Context.ConnectionId);
+            if (ClientChannelRegister[channelNumber].Count == 0)
+            {
+                ClientChannelRegister.Remove(channelNumber);
+            }
+        }
+
+        if (!ClientChannelRegister.ContainsKey(channelNumber) && Receivers.TryGetValue(channelNumber, out var value))
         {
             foreach (var receiver in value)
             {
@@ -74,15 +83,6 @@ public class LivewireAudioService : Hub
             }
 
             Receivers.Remove(channelNumber);
-        }
-
-        if (ClientChannelRegister.TryGetValue(channelNumber, out List<string>? registerValue))
-        {
-            registerValue.Remove(Context.ConnectionId);
-            if (ClientChannelRegister[channelNumber].Count == 0)
-            {
-                ClientChannelRegister.Remove(channelNumber);
-            }
         }
     }
 
