@@ -32,9 +32,9 @@ public class RTPHeader
             CSRCCount = (byte)(data[0] & 0x0F),                // Bits 4-7: CSRC count
             Marker = (data[1] & 0x80) != 0,                    // Bit 0: Marker
             PayloadType = (byte)(data[1] & 0x7F),              // Bits 1-7: Payload type
-            SequenceNumber = BitConverter.ToUInt16(new byte[] { data[2], data[3] }, 0),
-            Timestamp = BitConverter.ToUInt32(new byte[] { data[4], data[5], data[6], data[7] }, 0),
-            SSRC = BitConverter.ToUInt32(new byte[] { data[8], data[9], data[10], data[11] }, 0)
+            SequenceNumber = (ushort)((data[2] << 8) | data[3]),
+            Timestamp = (uint)((data[4] << 24) | (data[5] << 16) | (data[6] << 8) | data[7]),
+            SSRC = (uint)((data[8] << 24) | (data[9] << 16) | (data[10] << 8) | data[11])
         };
 
         // Parse optional CSRCs if present
@@ -47,13 +47,21 @@ public class RTPHeader
             }
             for (int i = 0; i < header.CSRCCount; i++)
             {
-                header.CSRCs[i] = BitConverter.ToUInt32(data, 12 + (4 * i));
+                header.CSRCs[i] = (uint)((data[12 + (4 * i)] << 24) | (data[13 + (4 * i)] << 16) | (data[14 + (4 * i)] << 8) | data[15 + (4 * i)]);
             }
         }
 
         // Calculate the payload length based on the remaining bytes
         int payloadLength = 12 + (4 * header.CSRCCount);
+        if (header.Extension && data.Length >= payloadLength + 4)
+        {
+            payloadLength += 4 + (4 * ((data[payloadLength + 2] << 8) | data[payloadLength + 3]));
+        }
         int dataLength = data.Length - payloadLength;
+        if (header.Padding)
+        {
+            dataLength -= data[data.Length - 1];
+        }
         if (dataLength > 0)
         {
             header.Payload = new byte[dataLength];
