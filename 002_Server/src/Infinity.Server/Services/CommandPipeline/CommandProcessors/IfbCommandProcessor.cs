@@ -168,7 +168,7 @@ public class IfbCommandProcessor : CuCommandProcessorBase, ICommandProcessor
                     // need to release intercom from the current priority first
                     await _commandPipelineService.ExecuteCommandAsync(
                         ApiCommandHelpers.Release(
-                            ApiCommandHelpers.Ifb(ApiCommand.Create(), ifbId), "Intercom", intercomId), this);
+                            ApiCommandHelpers.Ifb(ApiCommand.Create(), ifbId), "Intercom", intercomId, sceneId), this);
                 }
 
                 targetIfb.Intercoms ??= new();
