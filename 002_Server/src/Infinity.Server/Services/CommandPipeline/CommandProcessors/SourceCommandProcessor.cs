@@ -219,8 +219,10 @@ namespace Infinity.Server.Services.CommandPipeline.CommandProcessors
             int? index = command.GetParameter<int>("Index");
             ApiCommand addUpdate = command.Clone<ApiCommand>();
 
-            if (_dataService.Data.Sources.Exists(x => x.Node == node && x.Index == index))
+            Source? existingSource = _dataService.Data.Sources.FirstOrDefault(x => x.Node == node && x.Index == index);
+            if (existingSource != null)
             {
+                addUpdate.Id = existingSource.Id;
                 addUpdate.CommandOperator = CommandOperators.Update;
             }
             else
