@@ -465,7 +465,7 @@ namespace Infinity.Server.Services.Renderers
                                 {
                                     //don't create another renderer, we're using an internal renderer
                                 }
-                                else
+                                else if (dataService.Data.UseBackupRenderers == true)
                                 {
                                     await CreateSecondaryRendererAsync(destination, renderers.First().DeviceId);
                                 }
@@ -595,7 +595,7 @@ namespace Infinity.Server.Services.Renderers
                                         {
                                             //don't create another renderer, we're using an internal renderer
                                         }
-                                        else
+                                        else if (dataService.Data.UseBackupRenderers == true)
                                         {
                                             await CreateSecondaryRendererAsync(group, targetDestination, renderers.First().DeviceId);
                                         }
@@ -734,7 +734,7 @@ namespace Infinity.Server.Services.Renderers
                                         {
                                             //don't create another renderer, we're using an internal renderer
                                         }
-                                        else
+                                        else if (dataService.Data.UseBackupRenderers == true)
                                         {
                                             await CreateSecondaryRendererAsync(ifb, targetDestination, renderers.First().DeviceId);
                                         }
@@ -875,7 +875,7 @@ namespace Infinity.Server.Services.Renderers
                                         {
                                             //don't create another renderer, we're using an internal renderer
                                         }
-                                        else
+                                        else if (dataService.Data.UseBackupRenderers == true)
                                         {
                                             await CreateSecondaryRendererAsync(partyline, targetDestination, renderers.First().DeviceId);
                                         }
@@ -1246,7 +1246,7 @@ namespace Infinity.Server.Services.Renderers
                                     {
                                         //don't create another renderer, we're using an internal renderer
                                     }
-                                    else
+                                    else if (dataService.Data.UseBackupRenderers == true)
                                     {
                                         await CreateSecondaryRendererAsync(vp, targetDestination, renderers.First().DeviceId);
                                     }
