@@ -65,8 +65,12 @@ public class GpiPortCommandProcessor : ICommandProcessor
         var index = command.GetParameter<int>("Index");
         var cloneCommand = command.Clone<ApiCommand>();
 
-        if (_dataService.Data.GpiPorts.Exists(x => x.Node == node && x.Index == index))
+        var existingPort = _dataService.Data.GpiPorts.Find(x => x.Node == node && x.Index == index);
+        if (existingPort != null)
+        {
+            cloneCommand.Id = existingPort.Id;
             cloneCommand.CommandOperator = CommandOperators.Update;
+        }
         else
         {
             cloneCommand.Id = Data.GenerateId();
