@@ -64,8 +64,12 @@ public class GpoPortCommandProcessor : ICommandProcessor
         var index = command.GetParameter<int>("Index");
         var cloneCommand = command.Clone<ApiCommand>();
 
-        if (_dataService.Data.GpoPorts.Exists(x => x.Node == node && x.Index == index))
+        var existingPort = _dataService.Data.GpoPorts.Find(x => x.Node == node && x.Index == index);
+        if (existingPort != null)
+        {
+            cloneCommand.Id = existingPort.Id;
             cloneCommand.CommandOperator = CommandOperators.Update;
+        }
         else
         {
             cloneCommand.Id = Data.GenerateId();
