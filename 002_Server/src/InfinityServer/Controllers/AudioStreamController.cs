@@ -10,7 +10,7 @@ namespace Infinity.Server.Controllers;
 [ApiController]
 public class AudioStreamController : ControllerBase
 {
-    readonly ConcurrentDictionary<int, LivewireAudioReceiver> receivers = [];
+    static readonly ConcurrentDictionary<int, LivewireAudioReceiver> receivers = [];
 
     [HttpGet("stream")]
     public async Task StreamAudio(int channel, [FromServices] ILivewireAdvertisementServiceConfigLoader configLoader, [FromServices] ILogger<LivewireAudioService> log)
@@ -34,8 +34,8 @@ public class AudioStreamController : ControllerBase
 
         HttpContext.RequestAborted.Register(() =>
         {
-            audioReceiver.Stop();
             receivers.TryRemove(channel, out _);
+            audioReceiver.Stop();
         });
 
         await Task.Delay(Timeout.Infinite, HttpContext.RequestAborted);
