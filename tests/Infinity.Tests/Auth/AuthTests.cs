@@ -68,16 +68,19 @@ public class AuthTests : IClassFixture<AuthTests.Provider>
 
 	public AuthTests(Provider provider) => this.provider = provider;
 
-	/// <summary>Follows /auth/login to the provider, signs in the email there as its form does, and hands the code to /auth/callback.</summary>
+	/// <summary>Follows /auth/login to the provider, signs in the email there as its form does, and hands the code and state to /auth/callback with the login's cookie, as the browser does.</summary>
 	private async Task<string> SignIn(string email)
 	{
-		var auth = new AuthController(provider.App.Configuration) { ControllerContext = new() { HttpContext = new DefaultHttpContext() } };
-		var authorize = Assert.IsType<RedirectResult>(auth.Login()).Url;
+		var login = new DefaultHttpContext();
+		var authorize = Assert.IsType<RedirectResult>(new AuthController(provider.App.Configuration) { ControllerContext = new() { HttpContext = login } }.Login()).Url;
 		using var browser = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false });
 		var back = (await browser.GetAsync($"{authorize}&email={Uri.EscapeDataString(email)}")).Headers.Location!;
-		Assert.Equal("/index.html", Assert.IsType<RedirectResult>(await auth.Callback(back.Query.Split("code=")[1])).Url);
-		string cookie = auth.Response.Headers.SetCookie.ToString();
-		Assert.StartsWith("Infinity.Dashboard.jwtToken=", cookie);
+		var callback = new DefaultHttpContext();
+		callback.Request.QueryString = new QueryString(back.Query);
+		callback.Request.Headers.Cookie = login.Response.Headers.SetCookie.ToString().Split(';')[0];
+		var auth = new AuthController(provider.App.Configuration) { ControllerContext = new() { HttpContext = callback } };
+		Assert.Equal("/index.html", Assert.IsType<RedirectResult>(await auth.Callback(callback.Request.Query["code"]!)).Url);
+		string cookie = auth.Response.Headers.SetCookie.Single(x => x!.StartsWith("Infinity.Dashboard.jwtToken="))!;
 		return cookie.Split(';')[0]["Infinity.Dashboard.jwtToken=".Length..];
 	}
 

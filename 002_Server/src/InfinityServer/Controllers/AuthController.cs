@@ -1,4 +1,5 @@
 using Microsoft.AspNetCore.Mvc;
+using System.Security.Cryptography;
 
 namespace Infinity.Server.Controllers;
 
@@ -20,12 +21,21 @@ public class AuthController(IConfiguration configuration) : Controller
             return BadRequest("Auth0 settings are missing.");
         }
 
+        var state = Convert.ToHexString(RandomNumberGenerator.GetBytes(32));
+        Response.Cookies.Append("Infinity.Auth.state", state, new CookieOptions
+        {
+            HttpOnly = true,
+            SameSite = SameSiteMode.Lax,
+            Secure = HttpContext.Request.IsHttps
+        });
+
         var loginUrl = $"{authority}authorize?" +
                        $"client_id={clientId}&" +
                        $"response_type=code&" +
                        $"scope=openid profile email&" +
                        $"audience={Uri.EscapeDataString(audience)}&" +
-                       $"redirect_uri={Uri.EscapeDataString(redirectUri)}";
+                       $"redirect_uri={Uri.EscapeDataString(redirectUri)}&" +
+                       $"state={state}";
 
         return Redirect(loginUrl);
     }
@@ -36,6 +46,14 @@ public class AuthController(IConfiguration configuration) : Controller
         if (string.IsNullOrEmpty(code))
         {
             return BadRequest("Missing authorization code");
+        }
+
+        var state = Request.Query["state"].ToString();
+        var expectedState = Request.Cookies["Infinity.Auth.state"];
+        Response.Cookies.Delete("Infinity.Auth.state");
+        if (string.IsNullOrEmpty(state) || string.IsNullOrEmpty(expectedState) || state != expectedState)
+        {
+            return BadRequest("Invalid state");
         }
 
         var authority = _configuration["Auth0:Authority"];
