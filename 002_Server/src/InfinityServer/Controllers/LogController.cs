@@ -31,7 +31,7 @@ public class LogController : ControllerBase
     [HttpGet("GetLog/{fileName}")]
     public IActionResult GetLog(string fileName)
     {
-        var filePath = Path.Combine(environmentService.AppDataPath, fileName);
+        var filePath = Path.Combine(environmentService.AppDataPath, Path.GetFileName(fileName));
         if (!System.IO.File.Exists(filePath))
         {
             return NotFound();
@@ -42,6 +42,12 @@ public class LogController : ControllerBase
         using (var fileStream = new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
         using (var reader = new StreamReader(fileStream))
         {
+            if (fileStream.Length > 10 * 1024 * 1024)
+            {
+                fileStream.Seek(-10 * 1024 * 1024, SeekOrigin.End);
+                reader.ReadLine();
+            }
+
             string? line;
             while ((line = reader.ReadLine()) != null)
             {
@@ -71,7 +77,7 @@ public class LogController : ControllerBase
     [HttpDelete("DeleteLog/{fileName}")]
     public IActionResult DeleteLog(string fileName)
     {
-        var filePath = Path.Combine(environmentService.AppDataPath, fileName);
+        var filePath = Path.Combine(environmentService.AppDataPath, Path.GetFileName(fileName));
         if (!System.IO.File.Exists(filePath))
         {
             return NotFound("File not found.");
