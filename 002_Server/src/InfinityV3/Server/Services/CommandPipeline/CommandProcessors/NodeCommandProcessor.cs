@@ -217,24 +217,24 @@ namespace Infinity.Server.Services.CommandPipeline.CommandProcessors
         {
             if (!string.IsNullOrEmpty(nodeId))
             {
-                dataService.Data.Sources.ToList().Where(x => x.Node == nodeId).ToList().ForEach(async x =>
+                dataService.Data.Sources.ToList().Where(x => x.Node == nodeId).ToList().ForEach(x =>
                 {
-                    await NukeSceneItem(command, x);
+                    NukeSceneItem(command, x).GetAwaiter().GetResult();
                 });
 
-                dataService.Data.Destinations.ToList().Where(x => x.Node == nodeId).ToList().ForEach(async x =>
+                dataService.Data.Destinations.ToList().Where(x => x.Node == nodeId).ToList().ForEach(x =>
                 {
-                    await NukeSceneItem(command, x);
+                    NukeSceneItem(command, x).GetAwaiter().GetResult();
                 });
 
-                dataService.Data.GpiPorts.ToList().Where(x => x.Node == nodeId).ToList().ForEach(async x =>
+                dataService.Data.GpiPorts.ToList().Where(x => x.Node == nodeId).ToList().ForEach(x =>
                 {
-                    await NukeSceneItem(command, x);
+                    NukeSceneItem(command, x).GetAwaiter().GetResult();
                 });
 
-                dataService.Data.GpoPorts.ToList().Where(x => x.Node == nodeId).ToList().ForEach(async x =>
+                dataService.Data.GpoPorts.ToList().Where(x => x.Node == nodeId).ToList().ForEach(x =>
                 {
-                    await NukeSceneItem(command, x);
+                    NukeSceneItem(command, x).GetAwaiter().GetResult();
                 });
             }
         }
