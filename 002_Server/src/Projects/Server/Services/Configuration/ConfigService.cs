@@ -108,8 +108,9 @@ public class ConfigService : Hub
         }
         else if (token is JArray arr)
         {
-            // For arrays, store the compact JSON text
-            output[parentPath] = arr.ToString(Formatting.None);
+            // For arrays, store each element under an indexed child key
+            for (int i = 0; i < arr.Count; i++)
+                FlattenConfig(arr[i], output, parentPath + ":" + i);
         }
     }
 
