@@ -168,6 +168,11 @@ public class ProxyController : ControllerBase
                 return NotFound();
             }
 
+            if (HttpContext.User.Identity?.IsAuthenticated == false)
+            {
+                return Unauthorized("User is not authenticated.");
+            }
+
             var hasWebApi1 = device1 as IHasWebApi;
             var targetBase1 = hasWebApi1 != null
                 ? hasWebApi1.WebPort.HasValue
