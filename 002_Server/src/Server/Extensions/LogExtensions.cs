@@ -23,6 +23,16 @@ namespace Infinity.Server
 
             logLevel = CultureInfo.CurrentCulture.TextInfo.ToTitleCase(logLevel.ToLower());
 
+            if (logLevel == "Critical")
+            {
+                return LogEventLevel.Fatal;
+            }
+
+            if (logLevel == "Off")
+            {
+                return LevelAlias.Off;
+            }
+
             var t = Enum.Parse(typeof(LogEventLevel), logLevel);
             var enumLogLevel = (LogEventLevel)t;
 
