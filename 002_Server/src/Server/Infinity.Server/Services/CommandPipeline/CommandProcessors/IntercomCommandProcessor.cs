@@ -345,14 +345,15 @@ namespace Infinity.Server.Services.CommandPipeline.CommandProcessors
             var ipAddress = targetIntercom.IpAddress;
             int? lwrpPort = targetIntercom.LwrpPort;
 
+            var removed = await CommandProcessorHelpers.PerformRemove(dataService.Data.Intercoms, id, sceneId, command, commandPipelineService, dataService, securityService);
+
             var manualAdvertId = dataService.Data.ManualAdverts.ToList()
                 .FirstOrDefault(x => x.IpAddress == ipAddress && x.LwrpPort == lwrpPort)?.Id;
-            if (manualAdvertId != null)
+            if (removed && manualAdvertId != null)
             {
                 await commandPipelineService.ExecuteCommandAsync(ApiCommand.Create().ManualAdvert(manualAdvertId).Remove(), this);
             }
 
-            var removed = await CommandProcessorHelpers.PerformRemove(dataService.Data.Intercoms, id, sceneId, command, commandPipelineService, dataService, securityService);
             if (removed)
             {
                 RemoveAscociatedItems(command, id);
@@ -362,7 +363,7 @@ namespace Infinity.Server.Services.CommandPipeline.CommandProcessors
                 }
             }
 
-            if (string.IsNullOrEmpty(sceneId))
+            if (removed && string.IsNullOrEmpty(sceneId))
             {
                 await dockerService.RemoveIntercom(targetIntercom, command);
             }
@@ -379,68 +380,68 @@ namespace Infinity.Server.Services.CommandPipeline.CommandProcessors
 
             dataService.Data.Sources.ToList()
                 .Where(x => x.Node == intercomId && x.SceneId == sceneId).ToList()
-                .ForEach(async x => await NukeSceneItem(command, x));
+                .ForEach(x => NukeSceneItem(command, x).GetAwaiter().GetResult());
 
             dataService.Data.Destinations.ToList()
                 .Where(x => x.Node == intercomId && x.SceneId == sceneId).ToList()
-                .ForEach(async x => await NukeSceneItem(command, x));
+                .ForEach(x => NukeSceneItem(command, x).GetAwaiter().GetResult());
 
             dataService.Data.GpiPorts.ToList()
                 .Where(x => x.Node == intercomId && x.SceneId == sceneId).ToList()
-                .ForEach(async x => await NukeSceneItem(command, x));
+                .ForEach(x => NukeSceneItem(command, x).GetAwaiter().GetResult());
 
             dataService.Data.GpoPorts.ToList()
                 .Where(x => x.Node == intercomId && x.SceneId == sceneId).ToList()
-                .ForEach(async x => await NukeSceneItem(command, x));
+                .ForEach(x => NukeSceneItem(command, x).GetAwaiter().GetResult());
 
             dataService.Data.Keys.ToList()
                 .Where(x => x.IntercomId == intercomId && x.SceneId == sceneId).ToList()
-                .ForEach(async x => await NukeSceneItem(command, x));
+                .ForEach(x => NukeSceneItem(command, x).GetAwaiter().GetResult());
 
             dataService.Data.Keys.ToList()
                 .Where(x => x.AssignmentId == intercomId && x.SceneId == sceneId).ToList()
-                .ForEach(async x => await NukeSceneItem(command, x));
+                .ForEach(x => NukeSceneItem(command, x).GetAwaiter().GetResult());
 
             dataService.Data.GpiFixedFunctions.ToList()
                 .Where(x => x.IntercomId == intercomId && x.SceneId == sceneId).ToList()
-                .ForEach(async x => await NukeSceneItem(command, x));
+                .ForEach(x => NukeSceneItem(command, x).GetAwaiter().GetResult());
 
             dataService.Data.GpiFixedFunctions.ToList()
                 .Where(x => x.IntercomId == intercomId && x.SceneId == sceneId).ToList()
-                .ForEach(async x => await NukeSceneItem(command, x));
+                .ForEach(x => NukeSceneItem(command, x).GetAwaiter().GetResult());
 
             dataService.Data.GpiFunctions.ToList()
                 .Where(x => x.IntercomId == intercomId && x.SceneId == sceneId).ToList()
-                .ForEach(async x => await NukeSceneItem(command, x));
+                .ForEach(x => NukeSceneItem(command, x).GetAwaiter().GetResult());
 
             dataService.Data.GpoFunctions.ToList()
                 .Where(x => x.IntercomId == intercomId && x.SceneId == sceneId).ToList()
-                .ForEach(async x => await NukeSceneItem(command, x));
+                .ForEach(x => NukeSceneItem(command, x).GetAwaiter().GetResult());
 
             dataService.Data.Groups
                 .Where(x => x.Intercoms != null && x.Intercoms.Contains(intercomId)).ToList()
-                .ForEach(async x => await commandPipelineService.ExecuteCommandAsync(ApiCommand.Create().Group(x.Id).Release("Intercom", intercomId, sceneId), this));
+                .ForEach(x => commandPipelineService.ExecuteCommandAsync(ApiCommand.Create().Group(x.Id).Release("Intercom", intercomId, sceneId), this).GetAwaiter().GetResult());
 
             dataService.Data.PartyLines
                 .Where(x => x.Intercoms != null && x.Intercoms.Contains(intercomId)).ToList()
-                .ForEach(async x => await commandPipelineService.ExecuteCommandAsync(ApiCommand.Create().PartyLine(x.Id).Release("Intercom", intercomId, sceneId), this));
+                .ForEach(x => commandPipelineService.ExecuteCommandAsync(ApiCommand.Create().PartyLine(x.Id).Release("Intercom", intercomId, sceneId), this).GetAwaiter().GetResult());
 
             dataService.Data.Ifbs
                 .Where(x => x.Intercoms != null).ToList()
-                .ForEach(async x =>
+                .ForEach(x =>
                 {
                     foreach (var intercoms in x.Intercoms.Values)
                     {
                         if (intercoms.Contains(intercomId))
                         {
-                            await commandPipelineService.ExecuteCommandAsync(ApiCommand.Create().Ifb(x.Id).Release("Intercom", intercomId, sceneId), this);
+                            commandPipelineService.ExecuteCommandAsync(ApiCommand.Create().Ifb(x.Id).Release("Intercom", intercomId, sceneId), this).GetAwaiter().GetResult();
                         }
                     }
                 });
 
             dataService.Data.Renderers.ToList()
                 .Where(x => x.DeviceId == intercomId).ToList()
-                .ForEach(async x => await commandPipelineService.ExecuteCommandAsync(ApiCommand.Create().Renderer(x.Id).Remove(), this));
+                .ForEach(x => commandPipelineService.ExecuteCommandAsync(ApiCommand.Create().Renderer(x.Id).Remove(), this).GetAwaiter().GetResult());
         }
 
         private async Task NukeSceneItem<T>(ICommand command, T x) where T : ICommandStringMappable, ISceneMember
@@ -471,13 +472,13 @@ namespace Infinity.Server.Services.CommandPipeline.CommandProcessors
             if (!merge)
             {
                 var existingKeys = dataService.Data.Keys.Where(x => x.IntercomId == targetIntercom.Id && x.SceneId == targetIntercom.SceneId).ToArray();
-                existingKeys.ForEach(async x =>
+                existingKeys.ForEach(x =>
                 {
-                    await commandPipelineService.ExecuteCommandAsync(ApiCommand.Create().Key(x.Id).Remove(), this);
+                    commandPipelineService.ExecuteCommandAsync(ApiCommand.Create().Key(x.Id).Remove(), this).GetAwaiter().GetResult();
                 });
 
                 var droppedKeys = dataService.Data.Keys.Where(x => x.IntercomId == droppedIntercom.Id && x.SceneId == droppedIntercom.SceneId).ToArray();
-                droppedKeys.ForEach(async x =>
+                droppedKeys.ForEach(x =>
                 {
                     var copy = DeepCopyByJsonSerializer.DeepCopyByJson(x);
                     if (copy != null)
@@ -486,7 +487,7 @@ namespace Infinity.Server.Services.CommandPipeline.CommandProcessors
                         copy.SceneId = targetIntercom.SceneId;
                         copy.Id = Data.GenerateId();
                         var addCommand = ApiCommand.Create().Key(copy.Id).Add(copy);
-                        await commandPipelineService.ExecuteCommandAsync(addCommand, this);
+                        commandPipelineService.ExecuteCommandAsync(addCommand, this).GetAwaiter().GetResult();
                     }
                 });
             }
@@ -496,12 +497,12 @@ namespace Infinity.Server.Services.CommandPipeline.CommandProcessors
                 var newKeys = dataService.Data.Keys.Where(x => x.IntercomId == droppedIntercom.Id && x.SceneId == droppedIntercom.SceneId).ToArray();
                 var clashingKeys = existingKeys.Where(x => newKeys.Any(y => y.Index == x.Index));
 
-                clashingKeys.ForEach(async x =>
+                clashingKeys.ForEach(x =>
                 {
-                    await commandPipelineService.ExecuteCommandAsync(ApiCommand.Create().Key(x.Id).Remove(), this);
+                    commandPipelineService.ExecuteCommandAsync(ApiCommand.Create().Key(x.Id).Remove(), this).GetAwaiter().GetResult();
                 });
 
-                newKeys.ForEach(async x =>
+                newKeys.ForEach(x =>
                 {
                     var copy = DeepCopyByJsonSerializer.DeepCopyByJson(x);
                     if (copy != null)
@@ -510,7 +511,7 @@ namespace Infinity.Server.Services.CommandPipeline.CommandProcessors
                         copy.SceneId = targetIntercom.SceneId;
                         copy.Id = Data.GenerateId();
                         var addCommand = ApiCommand.Create().Key(copy.Id).Add(copy);
-                        await commandPipelineService.ExecuteCommandAsync(addCommand, this);
+                        commandPipelineService.ExecuteCommandAsync(addCommand, this).GetAwaiter().GetResult();
                     }
                 });
             }
