@@ -320,7 +320,7 @@ public partial class LwrpLineProcessor
 		Intercom? targetIntercom = dataService.Data.Intercoms.ToList()
 			.FirstOrDefault(x => x.Id == DeviceIdLabel && string.IsNullOrEmpty(x.SceneId));
 
-		if (targetIntercom != null && !string.IsNullOrEmpty(DeviceIdLabel) && targetIntercom.Id != DeviceIdLabel)
+		if (targetIntercom != null && !string.IsNullOrEmpty(DeviceIdLabel) && targetIntercom.Id != DeviceId)
 		{
 			// device id has been changed so delete, add
 			await commandPipelineService.ExecuteCommandAsync(
