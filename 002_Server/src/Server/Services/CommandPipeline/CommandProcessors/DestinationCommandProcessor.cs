@@ -277,8 +277,12 @@ namespace Infinity.Server.Services.CommandPipeline.CommandProcessors
 
 			var updatedCommand = command.Clone<ApiCommand>();
 
-            if (dataService.Data.Destinations.Exists(x => x.Node == node && x.Index == index))
+            var existing = dataService.Data.Destinations.FirstOrDefault(x => x.Node == node && x.Index == index);
+            if (existing != null)
+            {
+                updatedCommand.Id = existing.Id;
                 updatedCommand.CommandOperator = CommandOperators.Update;
+            }
             else
             {
                 updatedCommand.Id = Data.GenerateId();
