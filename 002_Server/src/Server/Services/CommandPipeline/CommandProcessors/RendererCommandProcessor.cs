@@ -45,7 +45,10 @@ public class RendererCommandProcessor : ICommandProcessor
             case CommandOperators.Remove:
                 if (command.Id == "*")
                 {
-                    _dataService.Data.Renderers.ToList().ForEach(async x => await CommandProcessorHelpers.PerformRemove(_dataService.Data.Renderers, x.Id, sceneId, command, _commandPipelineService, _dataService, _securityService));
+                    foreach (var x in _dataService.Data.Renderers.ToList())
+                    {
+                        await CommandProcessorHelpers.PerformRemove(_dataService.Data.Renderers, x.Id, sceneId, command, _commandPipelineService, _dataService, _securityService);
+                    }
                     await _rendererService.CaculateRenderBudgetsAsync();
                     return;
                 }
@@ -298,7 +301,10 @@ public class RendererCommandProcessor : ICommandProcessor
 
                     if (virtualPortToAdopt is not null && virtualPortToAdopt.Destination != destination)
                     {
-                        await _commandPipelineService.ExecuteCommandAsync(ApiCommandHelpers.Release(ApiCommandHelpers.VirtualPort(ApiCommand.Create(), vpId), "Destination", destination), this);
+                        if (virtualPortToAdopt.Destination is not null)
+                        {
+                            await _commandPipelineService.ExecuteCommandAsync(ApiCommandHelpers.Release(ApiCommandHelpers.VirtualPort(ApiCommand.Create(), vpId), "Destination", virtualPortToAdopt.Destination), this);
+                        }
                         await _commandPipelineService.ExecuteCommandAsync(ApiCommandHelpers.Adopt(ApiCommandHelpers.VirtualPort(ApiCommand.Create(), vpId), "Destination", destination), this);
                     }
                 }
