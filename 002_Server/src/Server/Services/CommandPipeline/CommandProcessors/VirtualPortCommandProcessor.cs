@@ -130,7 +130,7 @@ public class VirtualPortCommandProcessor : CuCommandProcessorBase, ICommandProce
             {
                 foreach (var line in partyLines)
                 {
-                    await commandPipelineService.ExecuteCommandAsync(ApiCommandHelpers.Group(ApiCommand.Create(), line.Id).Release("PartyLine", id, sceneId), this);
+                    await commandPipelineService.ExecuteCommandAsync(ApiCommandHelpers.PartyLine(ApiCommand.Create(), line.Id).Release("VirtualPort", id, sceneId), this);
                 }
             }
         }
