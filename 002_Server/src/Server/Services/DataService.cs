@@ -45,7 +45,7 @@ public class DataService
 
             if (!string.IsNullOrEmpty(dbFilePath))
             {
-                if (!File.Exists(dbFilePath) || new FileInfo(dbFilePath).Length == 0)
+                if ((!File.Exists(dbFilePath) || new FileInfo(dbFilePath).Length == 0) && !File.Exists(dbFilePath + ".temp"))
                 {
                     AttemptMigrationFrom2x2(environmentService);
                     SaveAsync().Wait();
