@@ -216,11 +216,12 @@ public static partial class DockerEngine
 				return Json(new JsonObject { ["Id"] = exec.Id }, 201);
 			});
 		});
-		app.MapPost("/exec/{id}/start", (string id) =>
+		app.MapPost("/exec/{id}/start", async (string id, HttpResponse response) =>
 		{
+			Exec? exec;
 			lock (Lock)
 			{
-				if (!Execs.TryGetValue(id, out var exec))
+				if (!Execs.TryGetValue(id, out exec))
 				{
 					return Error(404, $"No such exec instance: {id}");
 				}
@@ -228,8 +229,13 @@ public static partial class DockerEngine
 				var container = Containers.FirstOrDefault(c => c.Id == exec.ContainerId);
 				(exec.ExitCode, exec.Output) = container == null ? (126, "") : Run(container, exec.Cmd);
 				exec.Running = false;
-				return Results.Bytes(Frame(exec.Output), "application/vnd.docker.raw-stream");
 			}
+
+			// The attached start's output is a raw stream that ends when the connection closes, as the Engine's hijacked one does.
+			response.Headers.TransferEncoding = "identity";
+			response.ContentType = "application/vnd.docker.raw-stream";
+			await response.Body.WriteAsync(Frame(exec.Output));
+			return Results.Empty;
 		});
 		app.MapGet("/exec/{id}/json", (string id) =>
 		{

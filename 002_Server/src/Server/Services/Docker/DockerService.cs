@@ -284,6 +284,8 @@ public partial class DockerService
     /// </summary>
     private async Task<(string? clientKey, string? containerId)> SearchContainers(string clientKey, DockerClient client, string intercomId)
     {
+        try
+        {
             var containers = await client.Containers.ListContainersAsync(new ContainersListParameters { All = true });
             foreach (var container in containers)
             {
@@ -307,6 +309,12 @@ public partial class DockerService
                 }
             }
             return (null, null); // No matching container found
+        }
+        catch (Exception ex)
+        {
+            log.LogError("Error searching containers on {host}: {message}", clientKey, ex.Message);
+            return (null, null);
+        }
     }
 
     private static async Task<bool> FileExistsInContainer(string containerId, DockerClient client,
@@ -327,7 +335,8 @@ public partial class DockerService
         if (string.IsNullOrEmpty(execId))
             return false; // Exec creation failed
 
-        await client.Exec.StartContainerExecAsync(execId);
+        using var execStream = await client.Exec.StartAndAttachContainerExecAsync(execId, false);
+        await execStream.ReadOutputToEndAsync(CancellationToken.None);
 
         var inspect = await client.Exec.InspectContainerExecAsync(execId);
         return !inspect.Running && inspect.ExitCode == 0;
@@ -360,7 +369,7 @@ public partial class DockerService
         {
             if (dataService.Data.DockerServers.Count == 0) return;
             if (intercomContainerId.ContainsKey(intercom.Id))
-                intercomContainerId.Remove(intercom.Id);
+                intercomContainerId.TryRemove(intercom.Id, out _);
             if (!string.IsNullOrEmpty(intercom.DockerInstance) &&
                 !string.IsNullOrEmpty(intercom.DockerContainerId) &&
                 dockerClients.TryGetValue(intercom.DockerInstance, out var client))
