@@ -171,7 +171,7 @@ namespace Infinity.Server.Services.InfinityApi
         public Task UploadFirmwareChunk(string fileName, long offset, byte[] chunk)
         {
             var tempPath = environmentService.FilesPath;
-            var tempFileName = Path.Combine(tempPath, fileName);
+            var tempFileName = Path.Combine(tempPath, Path.GetFileName(fileName));
 
             // verify file exists
             if (!System.IO.File.Exists(tempFileName))
@@ -310,10 +310,11 @@ namespace Infinity.Server.Services.InfinityApi
 
                         data.MinimumFirmwareVersion = ApplicationConstants.GetMinumumFirmwareVersion();
 
-                        if (this.User != null)
+                        var currentUser = this.User ?? this.securityService.UnathenticatedUser;
+                        if (currentUser != null)
                         {
                             var cleanUtil = new InfinityApiSecurityHelper(this.securityService);
-                            cleanUtil.CleanDataByUserAndScene(data, sceneId, this.User);
+                            cleanUtil.CleanDataByUserAndScene(data, sceneId, currentUser);
                         }
 
                         var compressed = Compression.Compress(data);
