@@ -216,7 +216,7 @@ namespace Infinity.Server.Services.LivewireAdvertisement
         {
             if (!seenAdverts.ContainsKey(remoteAddress.ToString()))
             {
-                seenAdverts.Add(remoteAddress.ToString(), new AdvertRecord { Count = 0, LastSeen = DateTime.Now });
+                seenAdverts.TryAdd(remoteAddress.ToString(), new AdvertRecord { Count = 0, LastSeen = DateTime.Now });
             }
 
             AdvertRecord record = seenAdverts[remoteAddress.ToString()];
