@@ -54,7 +54,14 @@ namespace Infinity.Server.Services.LivewireAdvertisement
                 var remoteEP = item.remoteEP;
 
                 // Fire the event
-                MessageReceived?.Invoke(this, new MulticastListenerManagerMessageReceivedEventArgs(listener, message, remoteEP));
+                try
+                {
+                    MessageReceived?.Invoke(this, new MulticastListenerManagerMessageReceivedEventArgs(listener, message, remoteEP));
+                }
+                catch (Exception ex)
+                {
+                    log.LogError($"Error: {nameof(ProcessMessageQueue)} {{error}}.", ex.Message);
+                }
             }
         }
 

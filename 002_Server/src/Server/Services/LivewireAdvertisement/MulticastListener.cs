@@ -131,9 +131,9 @@ namespace Infinity.Server.Services.LivewireAdvertisement;
 
     private void ListenForMessages()
     {
-        try
+        while (this.listening)
         {
-            while (this.listening)
+            try
             {
                 if (this.udpClient == null)
                 {
@@ -148,10 +148,17 @@ namespace Infinity.Server.Services.LivewireAdvertisement;
                 // Signal to the main thread that a message was received.
                 this.OnMessageReceived(new MessageReceivedEventArgs(remoteEndPoint, data));
             }
-        }
-        catch (Exception)
-        {
-            // Do nothing.
+            catch (ObjectDisposedException)
+            {
+                break;
+            }
+            catch (Exception ex)
+            {
+                if (this.listening)
+                {
+                    Log.Warning(ex, "Error while receiving a multicast message; continuing to listen.");
+                }
+            }
         }
     }
 
