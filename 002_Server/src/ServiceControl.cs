@@ -17,7 +17,16 @@ public static class ServiceControl
     public static void ReinstallService()
     {
         UninstallService();
+        WaitForServiceRemoval(serviceName);
         InstallService();
+    }
+
+    private static void WaitForServiceRemoval(string name)
+    {
+        for (int i = 0; i < 120 && IsServiceInstalled(name); i++)
+        {
+            System.Threading.Thread.Sleep(500);
+        }
     }
 
     public static void InstallService()
@@ -29,7 +38,7 @@ public static class ServiceControl
         {
             FileName = "sc",
             WindowStyle = ProcessWindowStyle.Hidden,
-            Arguments = $"create \"{serviceName}\" binPath= \"{exePath}\" start= auto",
+            Arguments = $"create \"{serviceName}\" binPath= \"\\\"{exePath}\\\"\" start= auto",
             UseShellExecute = false,
             RedirectStandardOutput = true,
             RedirectStandardError = true
