@@ -114,7 +114,13 @@ namespace Infinity.Server.Services.CommandPipeline
             {
                 command.Id = Data.GenerateId();
             }
-            commandCompletionSources.TryAdd(command.Id, completionSource);
+            while (!commandCompletionSources.TryAdd(command.Id, completionSource))
+            {
+                if (commandCompletionSources.TryGetValue(command.Id, out var pending))
+                {
+                    await Task.WhenAny(pending.Task);
+                }
+            }
 
             EnqueueCommand(command, origin);
 
@@ -225,7 +231,12 @@ namespace Infinity.Server.Services.CommandPipeline
             }
             catch (Exception ex)
             {
-                log.LogError("Command processor service quit {message}", ex.Message);
+                log.LogError("Command processing failed {message}", ex.Message);
+                if (command != null && !String.IsNullOrEmpty(command.Id)
+                    && this.commandCompletionSources.TryRemove(command.Id, out var failedSource))
+                {
+                    failedSource.TrySetException(ex);
+                }
             }
         }
 
