@@ -93,7 +93,15 @@ public static class ApiClient
 			Serilog.Log.Warning("Retried {attempts} times to get firmware for {intercomIp}", attemptCount, intercom.IpAddress);
 		}
 
-		ApiFirmware? apiFirmware = JsonSerializer.Deserialize<ApiFirmware>(firmwareJson);
+		ApiFirmware? apiFirmware = null;
+		try
+		{
+			apiFirmware = JsonSerializer.Deserialize<ApiFirmware>(firmwareJson);
+		}
+		catch (JsonException e)
+		{
+			Serilog.Log.Warning("Could not parse firmware for {intercomIp}: {message}", intercom.IpAddress, e.Message);
+		}
 
 		if (apiFirmware != null)
 		{
@@ -401,6 +409,7 @@ public static class ApiClient
             {
                 if (wresp != null)
                     wresp.Close();
+                throw;
             }
         }
 
