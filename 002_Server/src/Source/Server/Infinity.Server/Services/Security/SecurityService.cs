@@ -158,7 +158,7 @@ public class SecurityService
 
 				if (currentUserGroups != null && currentUserGroups.Any())
 				{
-					if (command.CommandString == CommandStrings.System && command.Id == "SETSCENE")
+					if ((command.CommandString == CommandStrings.SceneRecall || command.CommandString == CommandStrings.System) && command.Id == "SETSCENE")
 					{
 						return currentUserGroups.Any(x => x != null && x.CanSetScenes == true);
 					}
