@@ -170,40 +170,40 @@ namespace Infinity.Server.Services.CommandPipeline.CommandProcessors
 
         private void PerformNuke(ICommand command)
         {
-            _dataService.Data.Groups.ToList().ForEach(async x => await NukeSceneItem(command, x));
-            _dataService.Data.Ifbs.ToList().ForEach(async x => await NukeSceneItem(command, x));
-            _dataService.Data.PartyLines.ToList().ForEach(async x => await NukeSceneItem(command, x));
+            _dataService.Data.Groups.ToList().ForEach(x => NukeSceneItem(command, x).GetAwaiter().GetResult());
+            _dataService.Data.Ifbs.ToList().ForEach(x => NukeSceneItem(command, x).GetAwaiter().GetResult());
+            _dataService.Data.PartyLines.ToList().ForEach(x => NukeSceneItem(command, x).GetAwaiter().GetResult());
             _dataService.Data.Intercoms.ToList()
                 .Where(x => x.IsManual)
                 .ToList()
-                .ForEach(async x => await NukeSceneItem(command, x));
+                .ForEach(x => NukeSceneItem(command, x).GetAwaiter().GetResult());
             _dataService.Data.ExpansionPanels.ToList()
                 .Where(x => x.IsManual)
                 .ToList()
-                .ForEach(async x => await NukeItem(command, x));
+                .ForEach(x => NukeItem(command, x).GetAwaiter().GetResult());
             _dataService.Data.Nodes.ToList()
                 .Where(x => x.IsManual)
                 .ToList()
-                .ForEach(async x => await NukeItem(command, x));
+                .ForEach(x => NukeItem(command, x).GetAwaiter().GetResult());
             _dataService.Data.Sources.ToList()
                 .Where(x => x.IsManual)
                 .ToList()
-                .ForEach(async x => await NukeSceneItem(command, x));
+                .ForEach(x => NukeSceneItem(command, x).GetAwaiter().GetResult());
             _dataService.Data.Destinations.ToList()
                 .Where(x => x.IsManual)
                 .ToList()
-                .ForEach(async x => await NukeSceneItem(command, x));
+                .ForEach(x => NukeSceneItem(command, x).GetAwaiter().GetResult());
             _dataService.Data.GpiPorts.ToList()
                 .Where(x => x.IsManual)
                 .ToList()
-                .ForEach(async x => await NukeSceneItem(command, x));
+                .ForEach(x => NukeSceneItem(command, x).GetAwaiter().GetResult());
             _dataService.Data.GpoPorts.ToList()
                 .Where(x => x.IsManual)
                 .ToList()
-                .ForEach(async x => await NukeSceneItem(command, x));
+                .ForEach(x => NukeSceneItem(command, x).GetAwaiter().GetResult());
             _dataService.Data.Keys
                 .ToList()
-                .ForEach(async x => await NukeSceneItem(command, x));
+                .ForEach(x => NukeSceneItem(command, x).GetAwaiter().GetResult());
         }
 
         private async Task NukeItem<T>(ICommand command, T x) where T : ICommandStringMappable, IDataObject
@@ -707,7 +707,7 @@ namespace Infinity.Server.Services.CommandPipeline.CommandProcessors
 					{
 						if (!zoneMembership.Any(x => x.Members.Any(b => b.CommandString == ((ICommandStringMappable)newValue).CommandString && b.MemberId == newValue.Id)))
 						{
-							return;
+							continue;
 						}
 					}
 				}
@@ -769,7 +769,7 @@ namespace Infinity.Server.Services.CommandPipeline.CommandProcessors
 					{
 						if (!zoneMembership.Any(x => x.Members.Any(b => b.CommandString == ((ICommandStringMappable)newValue).CommandString && b.MemberId == newValue.Id)))
 						{
-							return;
+							continue;
 						}
 					}
 				}
@@ -825,7 +825,7 @@ namespace Infinity.Server.Services.CommandPipeline.CommandProcessors
 					{
 						if (!zoneMembership.Any(x => x.Members.Any(b => b.CommandString == ((ICommandStringMappable)newValue).CommandString && b.MemberId == newValue.Id)))
 						{
-							return;
+							continue;
 						}
 					}
 				}
@@ -889,7 +889,7 @@ namespace Infinity.Server.Services.CommandPipeline.CommandProcessors
 					{
 						if (!zoneMembership.Any(x => x.Members.Any(b => b.CommandString == ((ICommandStringMappable)newValue).CommandString && b.MemberId == newValue.Id)))
 						{
-							return;
+							continue;
 						}
 					}
 				}
@@ -952,7 +952,7 @@ namespace Infinity.Server.Services.CommandPipeline.CommandProcessors
 						{
 							if (!zoneMembership.Any(x => x.Members.Any(b => b.CommandString == ((ICommandStringMappable)newValue).CommandString && b.MemberId == newValue.Id)))
 							{
-								return;
+								continue;
 							}
 						}
 					}
@@ -1000,7 +1000,7 @@ namespace Infinity.Server.Services.CommandPipeline.CommandProcessors
 						{
 							if (!zoneMembership.Any(x => x.Members.Any(b => b.CommandString == ((ICommandStringMappable)newValue as ICommandStringMappable)?.CommandString && b.MemberId == newValue.Id)))
 							{
-								return;
+								continue;
 							}
 						}
 					}
