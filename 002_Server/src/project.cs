@@ -44,7 +44,7 @@ namespace Infinity.Server.Services.CommandPipeline.CommandProcessors
         public async Task ProcessCommandAsync(ICommand command)
         {
             var id = command.Id;
-            var ipAddress = string.IsNullOrEmpty(id) ? null : dataService.Data.Intercoms.GetIntercom(id)?.IpAddress;
+            var ipAddress = string.IsNullOrEmpty(id) ? null : dataService.Data.ExpansionPanels.GetExpansionPanel(id)?.IpAddress;
             string sceneId = command.GetParameter<string>("SCENEID");
 
             var targetExpansion = dataService.Data.ExpansionPanels.GetExpansionPanel(id);
