@@ -789,7 +789,7 @@ namespace Infinity.Server.Services.IntercomApi
                 hash = (hash * 23) + (ApiFirmware != null ? ApiFirmware.GetHashCode() : 0);
                 hash = (hash * 23) + IsFirmwareValid.GetHashCode();
                 hash = (hash * 23) + (Memory != null ? Memory.GetHashCode() : 0);
-                hash = (hash * 23) + (Mem != null ? Mem.GetHashCode() : 0);
+                hash = (hash * 23) + (Mem != null ? Mem.Count : 0);
 
                 return hash;
             }

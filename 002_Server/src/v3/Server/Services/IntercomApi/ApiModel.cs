@@ -61,9 +61,9 @@ namespace Infinity.Server.Services.IntercomApi
             unchecked // Overflow is fine, just wrap
             {
                 int hash = 17;
-                hash = hash * 23 + (this.Name != null ? this.Name.GetHashCode() : 0);
-                hash = hash * 23 + (this.OutputChannels != null ? this.OutputChannels.GetHashCode() : 0);
-                hash = hash * 23 + (this.RendererCUs != null ? this.RendererCUs.GetHashCode() : 0);
+                hash = hash * 23 + (String.IsNullOrEmpty(this.Name) ? 0 : this.Name.GetHashCode());
+                hash = hash * 23 + (this.OutputChannels != null ? this.OutputChannels.Aggregate(17, (h, s) => h * 23 + (s?.GetHashCode() ?? 0)) : 0);
+                hash = hash * 23 + (this.RendererCUs != null ? this.RendererCUs.Aggregate(0, (h, kv) => h ^ (kv.Key.GetHashCode() * 31 + (kv.Value != null ? kv.Value.Aggregate(17, (lh, s) => lh * 23 + (s?.GetHashCode() ?? 0)) : 0))) : 0);
                 hash = hash * 23 + this.SAPEnable.GetHashCode();
                 hash = hash * 23 + this.EnableRendererAdvertisement.GetHashCode();
                 return hash;
@@ -236,10 +236,10 @@ namespace Infinity.Server.Services.IntercomApi
             unchecked // Overflow is fine, just wrap
             {
                 int hash = 17;
-                hash = hash * 23 + (this.BackgroundColour != null ? this.BackgroundColour.GetHashCode() : 0);
-                hash = hash * 23 + (this.ForegroundColour != null ? this.ForegroundColour.GetHashCode() : 0);
-                hash = hash * 23 + (this.Label != null ? this.Label.GetHashCode() : 0);
-                hash = hash * 23 + (this.ListenLWP != null ? this.ListenLWP.GetHashCode() : 0);
+                hash = hash * 23 + (String.IsNullOrEmpty(this.BackgroundColour) ? 0 : this.BackgroundColour.GetHashCode());
+                hash = hash * 23 + (String.IsNullOrEmpty(this.ForegroundColour) ? 0 : this.ForegroundColour.GetHashCode());
+                hash = hash * 23 + (String.IsNullOrEmpty(this.Label) ? 0 : this.Label.GetHashCode());
+                hash = hash * 23 + (this.ListenLWP != null ? this.ListenLWP.Aggregate(0, (h, kv) => h ^ (kv.Key.GetHashCode() * 31 + (kv.Value?.GetHashCode() ?? 0))) : 0);
 
                 return hash;
             }
