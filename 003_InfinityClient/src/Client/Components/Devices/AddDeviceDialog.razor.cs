@@ -446,7 +446,8 @@ namespace Infinity.Client.Components.Devices
                 command.Id = Infinity.Shared.Dtos.Data.GenerateId();
                 command.Parameters["Meta"] = null;
 
-                if (selectedDockerServer != null && !string.IsNullOrEmpty(selectedDockerServer.Id))
+                if (selectedDockerServer != null && !string.IsNullOrEmpty(selectedDockerServer.Id)
+                    && SelectedItem is Shared.Dtos.Intercom dockerIntercom && (dockerIntercom.Type == 6 || dockerIntercom.Type == 7))
                 {
                     command.AddParameter("DockerServer", selectedDockerServer.Id);
                     command.AddParameter("ProvisionOnDocker", true);
