@@ -98,6 +98,12 @@ public class EditExpansionPanelDialog : ComponentBase
         __builder.CloseElement();
     }
 
+    protected override void OnInitialized()
+    {
+        stateService.SelectedFirmware = null;
+        base.OnInitialized();
+    }
+
     private void OnCancelClick()
     {
     }
@@ -108,7 +114,7 @@ public class EditExpansionPanelDialog : ComponentBase
         {
             await apiService.SendCommandAsync((ICommand)ApiCommandHelpers.Update(ApiCommandHelpers.ExpansionPanel(ApiCommand.Create(), Data.Id), (IDataObject)Data));
             Shared.Dtos.Firmware dataObject = stateService.SelectedFirmware as Shared.Dtos.Firmware;
-            if (Data.Firmware != dataObject?.Version)
+            if (dataObject != null && Data.Firmware != dataObject.Version)
                 await apiService.SendCommandAsync((ICommand)ApiCommandHelpers.AddParameters(ApiCommandHelpers.System(ApiCommand.Create(), "SETFIRMWARE"), "EXPANSIONPANEL", (object)Data.Id, "VERSION", (object)dataObject?.Version));
         }
     }
