@@ -243,6 +243,10 @@ namespace Infinity.Client.Components
 
         private IDataObject? previousData;
 
+        private string? copiedBackgroundColour;
+
+        private string? copiedForegroundColour;
+
         private bool hasInitialised = false;
 
         protected override void OnParametersSet()
@@ -269,8 +273,12 @@ namespace Infinity.Client.Components
             // Colour logic. Always use the backgournd and foreground colours set by parameter from the older members
             if (this.Data is IColoured coloured)
             {
-                this.BackgroundColour = String.IsNullOrEmpty(BackgroundColour) ? coloured.BackgroundColour : BackgroundColour;
-                this.ForegroundColour = String.IsNullOrEmpty(ForegroundColour) ? coloured.ForegroundColour : ForegroundColour;
+                bool copyBackground = String.IsNullOrEmpty(BackgroundColour) || BackgroundColour == this.copiedBackgroundColour;
+                bool copyForeground = String.IsNullOrEmpty(ForegroundColour) || ForegroundColour == this.copiedForegroundColour;
+                this.BackgroundColour = copyBackground ? coloured.BackgroundColour : BackgroundColour;
+                this.ForegroundColour = copyForeground ? coloured.ForegroundColour : ForegroundColour;
+                this.copiedBackgroundColour = copyBackground ? this.BackgroundColour : null;
+                this.copiedForegroundColour = copyForeground ? this.ForegroundColour : null;
             }
 
             if (this.Data is ICommandStringMappable mappable)
