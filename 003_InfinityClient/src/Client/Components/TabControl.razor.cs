@@ -132,7 +132,7 @@ namespace Infinity.Client.Components
         internal void AddPage(TabPage tabPage)
         {
             Pages.Add(tabPage);
-            if (Pages.Count == 1)
+            if (Pages.Count == 1 || (SelectedTab != null && tabPage.Title == SelectedTab))
             {
                 ActivePage = tabPage;
             }
