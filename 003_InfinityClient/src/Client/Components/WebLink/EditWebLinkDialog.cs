@@ -120,12 +120,9 @@ namespace Infinity.Client.Components.WebLink
             ));
             __builder.CloseComponent();
         }
-        private void Add()
+        private async Task Add()
         {
-            Task.Run(async () =>
-            {
-                await apiService.SendCommandAsync(ApiCommandHelpers.Update(ApiCommandHelpers.WebLink(ApiCommand.Create(), Data?.Id), Data));
-            });
+            await apiService.SendCommandAsync(ApiCommandHelpers.Update(ApiCommandHelpers.WebLink(ApiCommand.Create(), Data?.Id), Data));
         }
 
         private void OnForegroundColourChanged(string value)
