@@ -42,7 +42,7 @@ namespace Infinity.Client.Components.WebLink
                     __builder2.OpenComponent<VirtualList>(8);
                     __builder2.AddComponentParameter(9, "Items", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<IEnumerable<IDataObject>>((IEnumerable<IDataObject>)webLinks));
                     __builder2.AddComponentParameter(10, "SelectedItem", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<IDataObject>(SelectedItem));
-                    __builder2.AddComponentParameter(11, "SelectedItemChanged", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<EventCallback<IDataObject>>(EventCallback.Factory.Create<IDataObject>(this, Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.CreateInferredEventCallback(this, __value => SelectedItem = __value, SelectedItem))));
+                    __builder2.AddComponentParameter(11, "SelectedItemChanged", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<EventCallback<IDataObject>>(EventCallback.Factory.Create<IDataObject>(this, Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.CreateInferredEventCallback(this, OnSelectedSceneChanged, SelectedItem))));
                     __builder2.CloseComponent();
                 }
             }
