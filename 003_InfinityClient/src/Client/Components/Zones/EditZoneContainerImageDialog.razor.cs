@@ -81,7 +81,7 @@ public class EditZoneContainerImageDialog : ComponentBase
     private List<IDataObject> devices = [];
 
 
-    protected override async void OnInitialized()
+    protected override async Task OnInitializedAsync()
     {
         await GetImages();
         if (stateService.SelectedZone?.OfType<Shared.Dtos.Zone>().ToList() is List<Shared.Dtos.Zone> zones && zones.Any())
