@@ -55,9 +55,9 @@ namespace Infinity.Client.Components.Dialogs
             builder.CloseComponent();
         }
 
-        private void Add()
+        private async Task Add()
         {
-            OnAddClick.InvokeAsync();
+            await OnAddClick.InvokeAsync();
 
             if (AutoCloseOnUpdate)
             {
