@@ -73,14 +73,14 @@ namespace Infinity.Client.Components.Dialogs
             builder.CloseElement();
         }
 
-        private void Update()
+        private async Task Update()
         {
             if (AutoCloseOnUpdate)
             {
                 dialogService.CloseTopDialog();
             }
 
-            OnUpdateClick.InvokeAsync();
+            await OnUpdateClick.InvokeAsync();
         }
 
         private void Cancel()
@@ -93,11 +93,11 @@ namespace Infinity.Client.Components.Dialogs
             OnCancelClick.InvokeAsync();
         }
 
-        void HandleKeyDown(KeyboardEventArgs e)
+        async Task HandleKeyDown(KeyboardEventArgs e)
         {
             if (e.Key == "Enter")
             {
-                Update();
+                await Update();
             }
             else if (e.Key == "Escape")
             {
