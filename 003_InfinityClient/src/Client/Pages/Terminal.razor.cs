@@ -182,7 +182,7 @@ public class Terminal : ComponentBase
                     lines.RemoveRange(selectedIndex, lines.Count - selectedIndex);
                 }
 
-                if (selectedIndex == (lines.Count + 1))
+                if (selectedIndex == lines.Count)
                 {
                     lines.Add(RelayCommand.Empty);
                 }
