@@ -50,7 +50,7 @@ namespace Infinity.Client.Services
             this.dataService = dataService;
             this.stateService = stateService;
             this.log = log;
-            hubConnectionTask = Task.Factory.StartNew(async () => await SetupHubConnection());
+            hubConnectionTask = Task.Run(() => SetupHubConnection());
         }
         #endregion Construction...
         #region Methods...
@@ -307,7 +307,13 @@ namespace Infinity.Client.Services
                         await HubConnection.SendAsync("PerformCommands", commands, 0);
                     }
                 }
-                catch { }
+                catch (Exception ex)
+                {
+                    log.Write($"Error while sending commands: {ex.Message}");
+                    foreach (var command in commands)
+                        OutstandingTransactions.TryRemove(command.GetParameter<string>("TRANSACTION") ?? string.Empty, out _);
+                    StateChanged();
+                }
             }
         }
         public async Task SendCommandAsync(ICommand command)
@@ -332,7 +338,12 @@ namespace Infinity.Client.Services
                                 await SendCommandAsync(ApiCommand.Create().Zone(item.Id).Adopt(command.CommandString.ToString(), command.Id));
                     }
                 }
-                catch { }
+                catch (Exception ex)
+                {
+                    log.Write($"Error while sending command: {ex.Message}");
+                    OutstandingTransactions.TryRemove(command?.GetParameter<string>("TRANSACTION") ?? string.Empty, out _);
+                    StateChanged();
+                }
             }
         }
         #endregion Interop...
