@@ -25,7 +25,7 @@ namespace Infinity.Client.Services
         {
             this.navigationManager = navigationManager;
             this.js = js;
-            hubConnectionTask = Task.Factory.StartNew(async () => await SetupHubConnection());
+            hubConnectionTask = Task.Factory.StartNew(async () => await SetupHubConnection()).Unwrap();
         }
         #endregion Construction...
 
