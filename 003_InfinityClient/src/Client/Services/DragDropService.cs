@@ -168,11 +168,11 @@ namespace Infinity.Client.Services
                 case Key key:
                     await this.HandleClearKey(key);
                 break;
-                case GpiPin gpi:
+                case GpiPin gpi when intercom != null:
                     await this.apiService.SendCommandAsync(ApiCommandHelpers.GpiFunction(ApiCommand.Create(), gpi.Id)
                         .SceneId(intercom.SceneId).Remove());
                     break;
-                case GpoPin gpo:
+                case GpoPin gpo when intercom != null:
                     await this.apiService.SendCommandAsync(ApiCommandHelpers.GpoFunction(ApiCommand.Create(), gpo.Id)
                         .SceneId(intercom.SceneId).Remove());
                     break;
