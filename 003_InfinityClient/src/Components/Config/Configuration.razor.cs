@@ -640,6 +640,7 @@ namespace Infinity.Client.Components.Config
             this.ExtractNodes(jsonDict);
             this.ExtractExpansions(jsonDict);
             this.ExtractDatabase(jsonDict);
+            this.ExtractAllowedHosts(jsonDict);
 
             await InvokeAsync(StateHasChanged);
         }
@@ -1006,7 +1007,7 @@ namespace Infinity.Client.Components.Config
             {
                 var innerJson = jsonDict[key];
 
-                innerJson.TryGetProperty(key, out var allowedHosts);
+                var allowedHosts = innerJson;
 
                 AllowedHosts = allowedHosts.GetString();
             }
@@ -1156,12 +1157,12 @@ namespace Infinity.Client.Components.Config
                     Livewire = Livewire,
                     Api = Api,
                     IngestLivewireAdverts = IngestLivewireAdverts,
-                    LwrpConnectionTimeout = int.Parse(LwrpConnectionTimeout),
-                    LwrpReceiveTimeout = int.Parse(LwrpReceiveTimeout),
-                    LwrpSendTimeout = int.Parse(LwrpSendTimeout),
-                    LwrpSendDelay = int.Parse(LwrpSendDelay),
-                    PingFrequency = int.Parse(PingFrequency),
-                    PingTimeout = int.Parse(PingTimeout),
+                    LwrpConnectionTimeout = int.Parse(LwrpConnectionTimeout ?? "5000"),
+                    LwrpReceiveTimeout = int.Parse(LwrpReceiveTimeout ?? "5000"),
+                    LwrpSendTimeout = int.Parse(LwrpSendTimeout ?? "5000"),
+                    LwrpSendDelay = int.Parse(LwrpSendDelay ?? "100"),
+                    PingFrequency = int.Parse(PingFrequency ?? "5000"),
+                    PingTimeout = int.Parse(PingTimeout ?? "5000"),
                     DefaultUsername = NetworkingDefaultUsername,
                     DefaultPassword = NetworkingDefaultPassword,
                     AllowedIpRange = AllowedIpRange,
@@ -1173,13 +1174,13 @@ namespace Infinity.Client.Components.Config
                 {
                     DefaultUsername = PanelsDefaultUsername,
                     DefaultPassword = PanelsDefaultPassword,
-                    IngestPeriod = int.Parse(IngestPeriod),
+                    IngestPeriod = int.Parse(IngestPeriod ?? "60000"),
                     EnableRendererAdverts = EnableRendererAdverts,
                     UseBackupRenderers = UseBackupRenderers,
                     RendererChannelRange = new
                     {
-                        Start = int.Parse(RendererChannelRangeStart),
-                        End = int.Parse(RendererChannelRangeEnd)
+                        Start = int.Parse(RendererChannelRangeStart ?? "29000"),
+                        End = int.Parse(RendererChannelRangeEnd ?? "30000")
                     }
                 };
 
