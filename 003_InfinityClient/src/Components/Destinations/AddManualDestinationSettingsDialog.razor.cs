@@ -200,7 +200,8 @@ namespace Infinity.Client.Components.Destinations
                         }
                         if (addb.Length > 0)
                         {
-                            Data.MulticastAddress = addb.ToString();
+                            OnAddressChanged(new ChangeEventArgs { Value = addb.ToString() });
+                            multicastAddress = Data.MulticastAddress;
                         }
                     }
                     if (!string.IsNullOrEmpty(sectionString))

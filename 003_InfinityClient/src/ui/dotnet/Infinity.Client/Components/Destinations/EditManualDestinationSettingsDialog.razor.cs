@@ -232,7 +232,8 @@ namespace Infinity.Client.Components.Destinations
                         }
                         if (ipaddress.Length > 0)
                         {
-                            Data.MulticastAddress = ipaddress.ToString();
+                            OnAddressChanged(new ChangeEventArgs { Value = ipaddress.ToString() });
+                            multicastAddress = Data.MulticastAddress;
                         }
                     }
 
