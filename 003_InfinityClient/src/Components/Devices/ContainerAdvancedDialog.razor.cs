@@ -84,13 +84,13 @@ public partial class ContainerAdvancedDialog : IDisposable
 		dataService.StateChange -= StateChanged;
 	}
 
-	private void StateChanged()
+	private async void StateChanged()
 	{
-		Task.Run(async () =>
+		await InvokeAsync(async () =>
 		{
 			await GetCPUInfo();
-		}).Wait();
-		StateHasChanged();
+			StateHasChanged();
+		});
 	}
 
 	private async Task GetCPUInfo()
@@ -115,7 +115,7 @@ public partial class ContainerAdvancedDialog : IDisposable
 		if (response.IsSuccessStatusCode)
 		{
 			intercomCoreList =
-				intercomCoreList ?? await response.Content.ReadFromJsonAsync<Dictionary<string, DockerIntercomCoreList>>();
+				await response.Content.ReadFromJsonAsync<Dictionary<string, DockerIntercomCoreList>>();
 			if (intercomCoreList != null)
 			{
 				foreach (KeyValuePair<string, DockerIntercomCoreList?> item in intercomCoreList)
@@ -172,7 +172,7 @@ public partial class ContainerAdvancedDialog : IDisposable
 
 
 		int? sourceIndex = Data?.DockerCoreIndex;
-		if (sourceIndex != null)
+		if (isFirstRun && sourceIndex != null)
 		{
 			SelectedCPU = sourceIndex;
 		}
