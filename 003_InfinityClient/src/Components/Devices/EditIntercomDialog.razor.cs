@@ -94,7 +94,7 @@ public partial class EditIntercomDialog
                 }
                 await apiService.SendCommandAsync(command);
                 Shared.Dtos.Firmware firmware = stateService.SelectedFirmware as Shared.Dtos.Firmware;
-                if (Data.Firmware != firmware?.Version)
+                if (firmware != null && Data.Firmware != firmware.Version)
                 {
                     await apiService.SendCommandAsync(
                             ApiCommand.Create()
