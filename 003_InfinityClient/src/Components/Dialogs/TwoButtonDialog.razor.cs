@@ -47,11 +47,11 @@ namespace Infinity.Client.Components.Dialogs
 
         private async Task OnKeyPress(KeyboardEventArgs e)
         {
-            if (ClickButton1OnEnter && e.Key == "Enter")
+            if (ClickButton1OnEnter && IsButton1Enabled && e.Key == "Enter")
             {
                 await Button1();
             }
-            else if (e.Key == "Escape")
+            else if (IsButton2Enabled && e.Key == "Escape")
             {
                 await Button2();
             }
