@@ -37,9 +37,9 @@ namespace Infinity.Client.Components.Dialogs
         [Parameter]
         public EventCallback<Task> OnCancelClick { get; set; }
 
-        private void Add()
+        private async Task Add()
         {
-            OnAddClick.InvokeAsync();
+            await OnAddClick.InvokeAsync();
 
             if (AutoCloseOnUpdate)
             {
