@@ -32,7 +32,7 @@ namespace Infinity.Client.Components.Groups {
         }
 
         private async Task Add() {
-            if (Group != null) {
+            if (Group != null && IsInputFieldValid) {
                 Group.BackgroundColour = backgroundColour;
                 Group.ForegroundColour = foregroundColour;
 
