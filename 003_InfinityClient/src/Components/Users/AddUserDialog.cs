@@ -21,7 +21,7 @@ namespace Infinity.Client.Components.Users {
             __builder.AddComponentParameter(2, "Button1Text", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.String>($"{localizer[ IsNewUser() ? Resource.add : Resource.update]}")
 );
             __builder.AddComponentParameter(3, "Button2Text", "Cancel");
-            __builder.AddComponentParameter(4, "IsButton1Enabled", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Boolean>(!string.IsNullOrEmpty(password) && password == confirmPassword)
+            __builder.AddComponentParameter(4, "IsButton1Enabled", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Boolean>((!IsNewUser() || !string.IsNullOrEmpty(password)) && password == confirmPassword)
 );
             __builder.AddComponentParameter(5, "OnButton1Click", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Microsoft.AspNetCore.Components.EventCallback<System.Threading.Tasks.Task>>(Microsoft.AspNetCore.Components.EventCallback.Factory.Create<System.Threading.Tasks.Task>(this, new System.Func<System.Threading.Tasks.Task>(this.SaveClicked))
 ));
