@@ -58,7 +58,7 @@ namespace Infinity.Client.Components.Devices.DeviceKeys
             {
                 Value.Add(mode);
             }
-
+            _ = ValueChanged.InvokeAsync(Value);
         }
 
         private List<int> GetAvailableLatchings(int keyMode)
