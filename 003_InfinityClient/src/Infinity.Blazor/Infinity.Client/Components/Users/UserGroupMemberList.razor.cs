@@ -58,6 +58,7 @@ namespace Infinity.Client.Components.Users
                 __builder.AddComponentParameter(5, "ItemDoubleClicked", (EventCallback<IDataObject>)(global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<global::Infinity.Shared.Dtos.IDataObject>(this, OnItemDoubleClicked)));
                 __builder.AddComponentParameter(6, "MultiItemsSelected", (bool)(global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck(IsMultiSelect)));
                 __builder.AddComponentParameter(7, "MultiItemsSelectedChanged", (EventCallback<bool>)(global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<bool>(this, global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.CreateInferredEventCallback(this, __value => IsMultiSelect = __value, IsMultiSelect))));
+                __builder.AddComponentParameter(8, "SelectedItems", (List<IDataObject>?)(global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<List<IDataObject>?>(SelectedItems)));
                 __builder.CloseComponent();
             }
         }
