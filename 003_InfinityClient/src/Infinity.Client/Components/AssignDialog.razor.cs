@@ -167,7 +167,7 @@ namespace Infinity.Client.Components
 
         private void Refresh()
         {
-            RefreshSceneMembership().Wait();
+            _ = InvokeAsync(RefreshSceneMembership);
         }
 
         private async Task RefreshSceneMembership()
