@@ -40,6 +40,7 @@ public class ColourSelector : ComponentBase
         builder.OpenElement(0, "div");
         builder.AddAttribute(1, "data-type", "colourpicker");
         builder.AddAttribute(2, "class", "flex flex-wrap gap-1");
+        isCustomColour = true;
 
         if (string.IsNullOrEmpty(Value))
         {
