@@ -174,7 +174,14 @@ namespace Infinity.Client.Components.Debug
         
         protected override async void OnInitialized()
         {
-            await SetJson();
+            try
+            {
+                await SetJson();
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine("Failed to load JSON: " + ex.Message);
+            }
             base.OnInitialized();
         }
 
