@@ -352,7 +352,10 @@ public class Devices : ComponentBase, IDisposable
 
         if (!string.IsNullOrEmpty(searchCritera))
         {
-            filteredDevices.AddRange(dataService.Data.ExpansionPanels.Where(x => (x.Name ?? "").ToLower().Contains(searchCritera.ToLower())));
+            filteredDevices.AddRange(dataService.Data.ExpansionPanels.Where(x => (x.Name ?? "").ToLower().Contains(searchCritera.ToLower()))
+                .Where(x => zones is null ||
+                            !zones.Any() ||
+                            zones.Any(zone => zone.CheckZoneMembership(x.CommandString, x.Id))));
         }
         else
         {
