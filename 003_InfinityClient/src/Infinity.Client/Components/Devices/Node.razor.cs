@@ -15,7 +15,7 @@ namespace Infinity.Client.Components.Devices
 
             builder.OpenElement(0, "div");
             builder.AddAttribute(1, "class", "text-dashboard-text relative h-full");
-            builder.AddAttribute(2, "style", "opacity:" + (node.IsIpExcluded ? 0.5 : 1d).ToString());
+            builder.AddAttribute(2, "style", "opacity:" + (node.IsIpExcluded ? 0.5 : 1d).ToString(System.Globalization.CultureInfo.InvariantCulture));
             builder.AddAttribute(3, "data-devicetype", "Node");
 
             builder.OpenComponent<ItemIcon>(4);
