@@ -210,6 +210,8 @@ namespace Infinity.Client.Components.Firmware
                         catch
                         {
                             await apiService.SendCommandAsync(ApiCommandHelpers.Remove(ApiCommandHelpers.Firmware(ApiCommand.Create(), file.Name)));
+                            startIndex++;
+                            continue;
                         }
                         await apiService.SendCommandAsync(ApiCommandHelpers.AddUpdate(ApiCommandHelpers.Firmware(ApiCommand.Create(), file.Name)));
                     }
