@@ -146,7 +146,7 @@ public class AddIfbDialog : ComponentBase
 
     private async Task Add()
     {
-        if (Ifb is not null)
+        if (Ifb is not null && IsInputFieldValid)
         {
             Ifb.BackgroundColour = backgroundColour;
             Ifb.ForegroundColour = foregroundColour;
