@@ -107,7 +107,7 @@ public class AddPartylineDialog : ComponentBase
 
     private async Task Add()
     {
-        if (partyLine is not null)
+        if (partyLine is not null && IsInputFieldValid)
         {
             partyLine.BackgroundColour = backgroundColour;
             partyLine.ForegroundColour = foregroundColour;
