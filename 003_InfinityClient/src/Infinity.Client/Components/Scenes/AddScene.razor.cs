@@ -93,6 +93,11 @@ namespace Infinity.Client.Components.Scenes
 
         private void Add()
         {
+            if (!IsInputFieldValid)
+            {
+                return;
+            }
+
             Task.Run(async () => 
             {
                 await apiService.SendCommandAsync(ApiCommandHelpers.Add(ApiCommandHelpers.Scene(ApiCommand.Create(), scene.Id), scene));
