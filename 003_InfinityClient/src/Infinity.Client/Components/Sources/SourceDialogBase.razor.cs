@@ -67,6 +67,7 @@ namespace Infinity.Client.Components.Sources
             {
                 if (int.TryParse(e.Value?.ToString(), out var channel) == true)
                 {
+                    Data.Channel = channelInput = channel;
                     Data.MulticastAddress = multicastAddress = channel.ToLivewireAddress().ToString();
                 }
             }
