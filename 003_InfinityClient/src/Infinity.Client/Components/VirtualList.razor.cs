@@ -315,7 +315,7 @@ namespace Infinity.Client.Components
                         {
                             var current = Items.ElementAt(x);
                             
-                            if (current == item || current == SelectedItem)
+                            if ((current == item) != (current == SelectedItem))
                             {
                                 reverse = !reverse;
                             }
