@@ -230,6 +230,10 @@ namespace Infinity.Client.Components.Zones
         }
         protected override void OnParametersSet()
             {
+                if (dataService.Data == null)
+                {
+                    return;
+                }
                 LoadDevices();
                 LoadSources();
                 LoadDestinations();
