@@ -88,7 +88,15 @@ namespace Infinity.Client.Services {
                 return Task.CompletedTask;
             };
 
-            await HubConnection.StartAsync();
+            try
+            {
+                await HubConnection.StartAsync();
+            }
+            catch (Exception)
+            {
+                StateChanged();
+                return;
+            }
             StateChanged();
 
             if (Connected != null) Connected();
