@@ -1710,14 +1710,14 @@ public class CommandPipelineService
             var found = collection.FirstOrDefault(x => ((IDataObject)x).Id == command.Id && x.SceneId == sceneId);
             if (found is Intercom intercom)
             {
-                if (intercom.IsOnline == command.GetParameter<bool>("IsOnline"))
+                if (intercom.IsOnline != command.GetParameter<bool>("IsOnline"))
                 {
                     dataService.ProcessGlobalStateChange();
                 }
             }
             else if (found is Node node)
             {
-                if (node.IsOnline == command.GetParameter<bool>("IsOnline"))
+                if (node.IsOnline != command.GetParameter<bool>("IsOnline"))
                 {
                     dataService.ProcessGlobalStateChange();
                 }
@@ -1725,7 +1725,7 @@ public class CommandPipelineService
             }
             else if (found is ExpansionPanel expansionPanel)
             {
-                if (expansionPanel.IsOnline == command.GetParameter<bool>("IsOnline"))
+                if (expansionPanel.IsOnline != command.GetParameter<bool>("IsOnline"))
                 {
                     dataService.ProcessGlobalStateChange();
                 }
