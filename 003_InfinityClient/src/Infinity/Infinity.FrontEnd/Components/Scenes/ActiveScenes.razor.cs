@@ -60,11 +60,9 @@ namespace Infinity.Client.Components.Scenes
             stateService.UnsetSceneCompleted -= UnsetSceneComplete;
         }
 
-        protected override async void OnInitialized()
+        protected override async Task OnInitializedAsync()
         {
             stateService.UnsetSceneCompleted += UnsetSceneComplete;
-
-            await PopulateItems();
 
             contextButtons = new Dictionary<Type, List<ContextButton>>
             {
@@ -75,6 +73,8 @@ namespace Infinity.Client.Components.Scenes
                     }
                 },
             };
+
+            await PopulateItems();
         }
 
         private async Task OnSelectedSceneChanged(IDataObject item)
