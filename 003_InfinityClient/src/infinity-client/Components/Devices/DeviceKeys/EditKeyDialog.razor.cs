@@ -276,6 +276,7 @@ public class EditKeyDialog : ComponentBase
             }
 
             backgroundColour = Data.BackgroundColour;
+            foregroundColour = Data.ForegroundColour;
 
             if (assignedDataObject is IColoured assignedColoured)
             {
