@@ -133,7 +133,10 @@ public class ZoneFirmwareDialog : ComponentBase
 
                 (Data.Id == "ALL" ? dataService.Data.ExpansionPanels.Select(x => new ZoneMember { CommandString = CommandStrings.ExpansionPanel, MemberId = x.Id }).ToList() : Data.Members.Where(x => x.CommandString == CommandStrings.ExpansionPanel).ToList()).ForEach(x =>
                 {
-                    commands.Add(ApiCommandHelpers.System(ApiCommand.Create(), "SETFIRMWARE").AddParameters("ExpansionPanel", x.MemberId, "VERSION", firmware?.Version));
+                    if (!members.Any(m => m.CommandString == x.CommandString && m.MemberId == x.MemberId))
+                    {
+                        commands.Add(ApiCommandHelpers.System(ApiCommand.Create(), "SETFIRMWARE").AddParameters("ExpansionPanel", x.MemberId, "VERSION", firmware?.Version));
+                    }
                 });
 
                 await apiService.SendCommandAsync(commands);
