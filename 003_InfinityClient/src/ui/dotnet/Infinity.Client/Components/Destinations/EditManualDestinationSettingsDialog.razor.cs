@@ -199,6 +199,7 @@ namespace Infinity.Client.Components.Destinations
             {
                 if (int.TryParse(e.Value?.ToString(), out var channel))
                 {
+                    Data.Channel = channelInput = channel;
                     Data.MulticastAddress = multicastAddress = channel.ToLivewireAddress().ToString();
                 }
             }
