@@ -159,7 +159,7 @@ namespace Infinity.Shared
 
                 foreach (var item in enumerator)
                 {
-                    var convertedValue = Convert.ChangeType(item.GetString(), arrayType);
+                    var convertedValue = Convert.ChangeType(item.ValueKind == JsonValueKind.String ? item.GetString() : item.ToString(), arrayType);
 
                     if (convertedValue != null)
                     {
