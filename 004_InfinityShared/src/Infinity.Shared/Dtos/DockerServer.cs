@@ -7,7 +7,7 @@ public class DockerServerList : List<DockerServer>, ICommandStringMappable
 {
     [JsonIgnore]
     [Ignore]
-    public CommandStrings CommandString => CommandStrings.PartyLine;
+    public CommandStrings CommandString => CommandStrings.DockerService;
 
     public DockerServer GetDockerServer(string id)
     {
