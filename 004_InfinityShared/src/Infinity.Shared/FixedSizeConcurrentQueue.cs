@@ -41,9 +41,9 @@ namespace Infinity.Shared
         /// <returns></returns>
         public List<T> GetItems()
         {
-            var deList = queue;
+            var deList = queue.ToArray();
 
-            int count = deList.Count;
+            int count = deList.Length;
             var list = new List<T>(count);
             CollectionsMarshal.SetCount(list, count);
 
