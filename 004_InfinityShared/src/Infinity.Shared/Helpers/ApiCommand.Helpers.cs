@@ -238,6 +238,7 @@ namespace Infinity.Shared.Helpers
         }
         public static ApiCommand SceneId(this ApiCommand apiCommand, string sceneId)
         {
+            apiCommand.Parameters ??= [];
             apiCommand.Parameters.AddOrUpdate("SCENEID", sceneId);
             return apiCommand;
         }
