@@ -18,7 +18,7 @@ namespace Infinity.Shared.Helpers
             }
             else
             {
-                dictionary.Add(key, value);
+                dictionary[key] = value;
             }
         }
 
@@ -41,7 +41,7 @@ namespace Infinity.Shared.Helpers
             
                 if (dictionary.ContainsKey(key))
                 {
-                    break;
+                    throw new ArgumentException($"dictionary already contains key {key}");
                 }
             }
             
