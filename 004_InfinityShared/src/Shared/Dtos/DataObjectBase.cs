@@ -346,7 +346,14 @@ public abstract partial class DataObjectBase : IDataObject, INamed
                             {
                                 if (pi.PropertyType.IsEnum || name == "T" || name == "L")
                                 {
-                                    pi.SetValue(this, (RoleTL)value);
+                                    try
+                                    {
+                                        pi.SetValue(this, (RoleTL)value);
+                                    }
+                                    catch
+                                    {
+                                        continue;
+                                    }
                                 }
                                 else
                                 {
@@ -369,9 +376,16 @@ public abstract partial class DataObjectBase : IDataObject, INamed
                                     {
                                         if (Nullable.GetUnderlyingType(pi.PropertyType) != null)
                                         {
-                                            var t = Nullable.GetUnderlyingType(pi.PropertyType) ?? pi.PropertyType;
-                                            var value1 = Convert.ChangeType(value, t);
-                                            pi.SetValue(this, value1);
+                                            try
+                                            {
+                                                var t = Nullable.GetUnderlyingType(pi.PropertyType) ?? pi.PropertyType;
+                                                var value1 = Convert.ChangeType(value, t);
+                                                pi.SetValue(this, value1);
+                                            }
+                                            catch
+                                            {
+                                                continue;
+                                            }
                                         }
                                     }
                                 }
