@@ -122,7 +122,14 @@ namespace Infinity.Shared.Dtos
             get => channelNumber;
             set
             {
-                channelNumber = value;
+                if (value.HasValue && value != channelNumber)
+                {
+                    SetMulticastAddress(value);
+                }
+                else
+                {
+                    channelNumber = value;
+                }
             }
         }
 
