@@ -3,11 +3,13 @@ using Infinity.Client;
 using Infinity.Client.Pages;
 using Infinity.Client.Js;
 using Infinity.Client.Services;
+using Infinity.Client.Components;
 using Infinity.Client.Components.ApplicationBar;
 using Infinity.Shared;
 using Infinity.Shared.Helpers;
 using System.Text.Json;
 using Infinity.Shared.Dtos;
+using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 
@@ -59,5 +61,22 @@ public class ClientTests
 
         Assert.Equal("admin", context.Services.GetRequiredService<ApiService>().CurrentUser.Username);
         tabs.WaitForAssertion(() => Assert.Equal(["System", "Users", "Zones", "Settings", "Logout"], tabs.FindAll("span").Select(x => x.TextContent.Trim())));
+    }
+
+    [Fact]
+    public void ShiftClickingTheSelectedItemAgainKeepsOnlyThatItemSelected()
+    {
+        using var context = new BunitContext();
+        context.JSInterop.Mode = JSRuntimeMode.Loose;
+        context.JSInterop.Setup<BoundingClientRect>("getBoundingRect", _ => true).SetResult(new BoundingClientRect { Width = 800, Height = 600 });
+        context.Services.AddSingleton(new HttpClient { BaseAddress = new Uri("http://localhost/") });
+        context.Services.AddClientServices();
+        IDataObject[] items = [new Source { Id = "s1", Name = "Mic 1" }, new Source { Id = "s2", Name = "Mic 2" }, new Source { Id = "s3", Name = "Mic 3" }];
+        var list = context.Render<VirtualList>(p => p.Add(x => x.Items, items).Add(x => x.MultiSelect, true));
+
+        list.FindAll("div[style^='position: absolute']")[0].Click();
+        list.FindAll("div[style^='position: absolute']")[0].Click(new MouseEventArgs { ShiftKey = true });
+
+        Assert.Equal(["s1"], list.Instance.SelectedItems.Select(x => x.Id));
     }
 }

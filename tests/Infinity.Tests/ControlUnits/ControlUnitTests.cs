@@ -115,4 +115,28 @@ public class ControlUnitTests : ServerTestBase
         await SendAsync(ApiCommand.Create().WebLink("w1").Remove());
         Assert.Empty(Data.WebLinks);
     }
+
+    [Fact]
+    public async Task SceneIfbIntercomMovedToAnotherPriorityLeavesTheFirst()
+    {
+        await SendAsync(ApiCommand.Create().Ifb("f1").Add(new Ifb { Id = "f1", Name = "IFB" }, "sc1"));
+        await SendAsync(ApiCommand.Create().Ifb("f1").Adopt("Intercom", "vip-1", "sc1").AddParameter("PRIORITY", 1));
+        await SendAsync(ApiCommand.Create().Ifb("f1").Adopt("Intercom", "vip-1", "sc1").AddParameter("PRIORITY", 2));
+
+        var ifb = Data.Ifbs.GetIfb("f1", "sc1");
+        Assert.Equal(["vip-1"], ifb.Intercoms.SelectMany(x => x.Value));
+        Assert.Equal(["vip-1"], ifb.Intercoms[2]);
+    }
+
+    [Fact]
+    public async Task RemovingAVirtualPortReleasesItFromItsPartyLine()
+    {
+        await SendAsync(ApiCommand.Create().PartyLine("p1").Add(new PartyLine { Id = "p1", Name = "PL" }));
+        await SendAsync(ApiCommand.Create().PartyLine("p1").Adopt("VirtualPort", "vp1"));
+        Assert.Equal(["vp1"], Data.PartyLines.GetPartyLine("p1").VirtualPorts);
+
+        await SendAsync(ApiCommand.Create().VirtualPort("vp1").Remove());
+
+        Assert.Empty(Data.PartyLines.GetPartyLine("p1").VirtualPorts);
+    }
 }

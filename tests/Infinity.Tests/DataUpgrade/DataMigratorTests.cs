@@ -19,7 +19,7 @@ public class DataMigratorTests : IDisposable
 
     public void Dispose()
     {
-        foreach (var file in new[] { paths.PrimaryDatabasePath, paths.PrimaryDatabasePath + ".damaged" })
+        foreach (var file in new[] { paths.PrimaryDatabasePath, paths.PrimaryDatabasePath + ".damaged", paths.BackupDatabasePath })
         {
             File.Delete(file);
         }
@@ -54,6 +54,14 @@ public class DataMigratorTests : IDisposable
         Assert.True(zone.CheckZoneMembership(CommandStrings.Intercom, "ic1"));
         Assert.True(zone.CheckZoneMembership(CommandStrings.ExpansionPanel, "ex1"));
         Assert.True(zone.CheckZoneMembership(CommandStrings.User, "u1"));
+    }
+
+    [Fact]
+    public void BackupDatabaseIsMigratedWhenThePrimaryIsMissing()
+    {
+        File.Copy(Path.Combine(AppContext.BaseDirectory, "DataUpgrade", "db.dat"), paths.BackupDatabasePath);
+
+        Assert.Equal(["Studio 1", "Studio 2"], DataMigrator.Migrate2x2Database(true)?.Intercoms.Select(x => x.Name));
     }
 
     [Fact]

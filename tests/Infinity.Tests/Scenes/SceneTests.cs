@@ -81,4 +81,20 @@ public class SceneTests : PipelineTestBase
         await SendAsync(ApiCommand.Create().Zone("z1").Remove());
         Assert.Null(Data.Zones.GetZone("z1"));
     }
+
+    [Fact]
+    public async Task ZonedSceneRestoresTheZonesMembersAfterOneOutsideTheZone()
+    {
+        await AddGroupAsync("g1", "One");
+        await AddGroupAsync("g2", "Two");
+        await SnapshotAsync("s1", "Show");
+        await SendAsync(ApiCommand.Create().Zone("z1").Add(new Zone { Id = "z1", Name = "North", Members = [] }));
+        await SendAsync(ApiCommand.Create().Zone("z1").Adopt(nameof(Scene), "s1"));
+        await SendAsync(ApiCommand.Create().Zone("z1").Adopt(nameof(Group), "g2"));
+        await SendAsync(ApiCommand.Create().Group("g2").Update().AddParameters(("Name", "Other")));
+
+        await SendAsync(ApiCommand.Create().System("SETSCENE").AddParameter("SCENE", "s1"));
+
+        Assert.Equal("Two", Data.Groups.GetGroup("g2").Name);
+    }
 }

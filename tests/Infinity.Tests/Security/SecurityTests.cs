@@ -127,4 +127,20 @@ public class SecurityTests : PipelineTestBase
 
         Assert.Contains(sent, x => x is ApiCommand reply && reply.GetParameter<string>(ApiCommand.ERROR_PARAMETER) == "Unauthorized");
     }
+
+    [Fact]
+    public async Task GroupRemovedByTheUserWhoAddedItLeavesTheirUserGroup()
+    {
+        await SendAsync(AddUser("operator"));
+        var user = Data.Users.GetUserByUsername("operator");
+        var group = await AddUserGroupAsync("ug1", ("CanAddGroups", true));
+        await SendAsync(ApiCommand.Create().UserGroup("ug1").Adopt(nameof(User), user.Id));
+
+        await SendAsync(ApiCommand.Create().Group("g1").Add().AddParameters(("Name", "Studio")), user);
+        Assert.Equal(["g1"], group.Groups);
+        await SendAsync(ApiCommand.Create().Group("g1").Remove(), user);
+
+        Assert.Null(Data.Groups.GetGroup("g1"));
+        Assert.DoesNotContain("g1", group.Groups);
+    }
 }

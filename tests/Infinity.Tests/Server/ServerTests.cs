@@ -42,6 +42,43 @@ public class ServerTests : ServerTestBase
     }
 
     [Fact]
+    public async Task DatabaseLeftOnlyInTheTempFileLoadsBackAfterRestart()
+    {
+        await SendAsync(AddWebLink("wl1"));
+        await DataService.SaveAsync();
+        await StopServerAsync();
+        File.Move(Path.Combine(dataPath, "db.dat"), Path.Combine(dataPath, "db.dat.temp"));
+
+        await StartServerAsync();
+
+        Assert.Contains(DataService.Data.WebLinks, x => x.Id == "wl1");
+    }
+
+    [Fact]
+    public async Task TwoWaitingCommandsForTheSameIdBothComplete()
+    {
+        await SendAsync(AddWebLink("wl1"));
+
+        var first = SendAsync(ApiCommand.Create().WebLink("wl1").Update().AddParameter("Name", "One"));
+        var second = SendAsync(ApiCommand.Create().WebLink("wl1").Update().AddParameter("Name", "Two"));
+
+        await Task.WhenAll(first, second).WaitAsync(TimeSpan.FromSeconds(10));
+        Assert.Equal("Two", DataService.Data.WebLinks.Single(x => x.Id == "wl1").Name);
+    }
+
+    [Fact]
+    public async Task ServerStartsWhenTheLogLevelIsCritical()
+    {
+        await StopServerAsync();
+
+        app = Program.Build([$"--DataPath={dataPath}", "--urls=http://127.0.0.1:0", "--Logging:LogLevel:Default=Critical"]);
+        await Program.StartAsync(app);
+        await app.StartAsync();
+
+        Assert.False((await SendAsync(AddWebLink("wl1"))).HasError);
+    }
+
+    [Fact]
     public async Task StopWhileThePipelineIsSavingLeavesAWholeDatabase()
     {
         Data.IsIngestComplete = true;

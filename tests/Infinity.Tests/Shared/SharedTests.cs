@@ -90,4 +90,13 @@ public class SharedTests
         Assert.True(ranges[1].IsInRange(IPAddress.Parse("127.0.0.99")));
         Assert.Throws<Exception>(() => IpAddressRange.Parse("127.0.0.1-127.0.0.2-127.0.0.3"));
     }
+
+    [Fact]
+    public void SourceGivenOnlyAChannelGetsItsLivewireAddressAndAnOtherAddressSurvivesSaving()
+    {
+        Assert.Equal("239.192.0.5", new Source { Channel = 5 }.MulticastAddress);
+
+        var json = JsonSerializer.Serialize(new Source { Id = "s1", MulticastAddress = "239.69.1.2" }, DataSourceGen.Default.Source);
+        Assert.Equal("239.69.1.2", JsonSerializer.Deserialize(json, DataSourceGen.Default.Source).MulticastAddress);
+    }
 }

@@ -126,4 +126,22 @@ public class SystemTabClientTests
         Assert.Contains("PORT: 2 PIN: 5", gpis.Markup);
         Assert.Contains("PORT: 2 PIN: 5", gpos.Markup);
     }
+
+    [Fact]
+    public async Task DroppingAGpiOrGpoPinOnTheBackgroundWithNoIntercomSelectedDoesNotThrow()
+    {
+        var data = new Data();
+        data.Nodes.Add(new Node { Id = "n1", Name = "Node 1" });
+        data.GpiPorts.Add(new GpiPort { Id = "gi1", Node = "n1", Index = 1 });
+        data.GpoPorts.Add(new GpoPort { Id = "go1", Node = "n1", Index = 1 });
+        using var context = CreateContext(data);
+        context.Services.GetRequiredService<StateService>().CurrentApplicationTab = ApplicationTabs.System;
+        var pins = context.Services.GetRequiredService<DataService>();
+        var dragDrop = context.Services.GetRequiredService<DragDropService>();
+
+        dragDrop.DraggedItem = pins.GpiPins[0];
+        Assert.Null(await Record.ExceptionAsync(() => dragDrop.Dropped()));
+        dragDrop.DraggedItem = pins.GpoPins[0];
+        Assert.Null(await Record.ExceptionAsync(() => dragDrop.Dropped()));
+    }
 }
