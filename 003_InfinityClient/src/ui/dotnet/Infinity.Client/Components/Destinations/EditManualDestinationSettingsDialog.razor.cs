@@ -199,6 +199,7 @@ namespace Infinity.Client.Components.Destinations
             {
                 if (int.TryParse(e.Value?.ToString(), out var channel))
                 {
+                    Data.Channel = channelInput = channel;
                     Data.MulticastAddress = multicastAddress = channel.ToLivewireAddress().ToString();
                 }
             }
@@ -232,7 +233,8 @@ namespace Infinity.Client.Components.Destinations
                         }
                         if (ipaddress.Length > 0)
                         {
-                            Data.MulticastAddress = ipaddress.ToString();
+                            OnAddressChanged(new ChangeEventArgs { Value = ipaddress.ToString() });
+                            multicastAddress = Data.MulticastAddress;
                         }
                     }
 
