@@ -24,8 +24,8 @@ public static class CommandProcessorHelpers
 
     private static async Task AdoptGroupIntoUserGroups<T>(ICommand command, DataService dataService, SecurityService securityService, CommandPipelineService commandPipelineService, T newObject) where T : IDataObject, ICommandStringMappable
     {
-        var isSuperAdmin = securityService.IsAuthorized(new ApiCommand { Id = command.Id, CommandOperator = CommandOperators.Update, CommandString = command.CommandString, Origin = command.Origin, CurrentUser = command.CurrentUser, Parameters = (Dictionary<string, object>)command.Parameters, IsTransactionCommand = command.IsTransactionCommand, Meta = command.Meta, HasError = command.HasError, RequiresDataRefresh = command.RequiresDataRefresh, SupressBroadcast = command.SupressBroadcast });
-        if (!isSuperAdmin && !string.IsNullOrEmpty(command.CurrentUser?.Id))
+        var canUpdate = securityService.IsAuthorized(new ApiCommand { Id = command.Id, CommandOperator = CommandOperators.Update, CommandString = command.CommandString, Origin = command.Origin, CurrentUser = command.CurrentUser, Parameters = (Dictionary<string, object>)command.Parameters, IsTransactionCommand = command.IsTransactionCommand, Meta = command.Meta, HasError = command.HasError, RequiresDataRefresh = command.RequiresDataRefresh, SupressBroadcast = command.SupressBroadcast });
+        if (!canUpdate && !string.IsNullOrEmpty(command.CurrentUser?.Id))
         {
             var existingGroups = dataService.Data.UserGroups.GetUserGroupsByUserId(command.CurrentUser.Id).ToHashSet();
             if (existingGroups != null && existingGroups.Count > 0)
@@ -226,8 +226,8 @@ public static class CommandProcessorHelpers
 
     private static async Task ReleaseGroupFromUserGroups<T>(ICommand command, DataService dataService, SecurityService securityService, CommandPipelineService commandPipelineService, T newObject) where T : IDataObject
     {
-        var isSuperAdmin = securityService.IsAuthorized(new ApiCommand { Id = command.Id, CommandOperator = CommandOperators.Update, CommandString = command.CommandString, Origin = command.Origin, CurrentUser = command.CurrentUser, Parameters = (Dictionary<string, object>)command.Parameters, IsTransactionCommand = command.IsTransactionCommand, Meta = command.Meta, HasError = command.HasError, RequiresDataRefresh = command.RequiresDataRefresh, SupressBroadcast = command.SupressBroadcast });
-        if (isSuperAdmin && !string.IsNullOrEmpty(command.CurrentUser?.Id))
+        var canUpdate = securityService.IsAuthorized(new ApiCommand { Id = command.Id, CommandOperator = CommandOperators.Update, CommandString = command.CommandString, Origin = command.Origin, CurrentUser = command.CurrentUser, Parameters = (Dictionary<string, object>)command.Parameters, IsTransactionCommand = command.IsTransactionCommand, Meta = command.Meta, HasError = command.HasError, RequiresDataRefresh = command.RequiresDataRefresh, SupressBroadcast = command.SupressBroadcast });
+        if (canUpdate && !string.IsNullOrEmpty(command.CurrentUser?.Id))
         {
             var existingGroups = dataService.Data.UserGroups.GetUserGroupsByUserId(command.CurrentUser.Id).ToHashSet();
             if (existingGroups != null && existingGroups.Count > 0)
