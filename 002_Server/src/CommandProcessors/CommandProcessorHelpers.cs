@@ -24,7 +24,7 @@ public static class CommandProcessorHelpers
 
     private static async Task AdoptGroupIntoUserGroups<T>(ICommand command, DataService dataService, SecurityService securityService, CommandPipelineService commandPipelineService, T newObject) where T : IDataObject, ICommandStringMappable
     {
-        var canUpdate = securityService.IsAuthorized(new ApiCommand { Id = command.Id, CommandOperator = CommandOperators.Update, CommandString = command.CommandString, Origin = command.Origin, CurrentUser = command.CurrentUser, Parameters = (Dictionary<string, object>)command.Parameters, IsTransactionCommand = command.IsTransactionCommand, Meta = command.Meta, HasError = command.HasError, RequiresDataRefresh = command.RequiresDataRefresh, SupressBroadcast = command.SupressBroadcast });
+        var canUpdate = securityService.IsAuthorized(new ApiCommand { Id = command.Id, CommandOperator = CommandOperators.Update, CommandString = command.CommandString, Origin = command.Origin, CurrentUser = command.CurrentUser, Parameters = command.Parameters, IsTransactionCommand = command.IsTransactionCommand, Meta = command.Meta, HasError = command.HasError, RequiresDataRefresh = command.RequiresDataRefresh, SupressBroadcast = command.SupressBroadcast });
         if (!canUpdate && !string.IsNullOrEmpty(command.CurrentUser?.Id))
         {
             var existingGroups = dataService.Data.UserGroups.GetUserGroupsByUserId(command.CurrentUser.Id).ToHashSet();
@@ -226,7 +226,7 @@ public static class CommandProcessorHelpers
 
     private static async Task ReleaseGroupFromUserGroups<T>(ICommand command, DataService dataService, SecurityService securityService, CommandPipelineService commandPipelineService, T newObject) where T : IDataObject
     {
-        var canUpdate = securityService.IsAuthorized(new ApiCommand { Id = command.Id, CommandOperator = CommandOperators.Update, CommandString = command.CommandString, Origin = command.Origin, CurrentUser = command.CurrentUser, Parameters = (Dictionary<string, object>)command.Parameters, IsTransactionCommand = command.IsTransactionCommand, Meta = command.Meta, HasError = command.HasError, RequiresDataRefresh = command.RequiresDataRefresh, SupressBroadcast = command.SupressBroadcast });
+        var canUpdate = securityService.IsAuthorized(new ApiCommand { Id = command.Id, CommandOperator = CommandOperators.Update, CommandString = command.CommandString, Origin = command.Origin, CurrentUser = command.CurrentUser, Parameters = command.Parameters, IsTransactionCommand = command.IsTransactionCommand, Meta = command.Meta, HasError = command.HasError, RequiresDataRefresh = command.RequiresDataRefresh, SupressBroadcast = command.SupressBroadcast });
         if (canUpdate && !string.IsNullOrEmpty(command.CurrentUser?.Id))
         {
             var existingGroups = dataService.Data.UserGroups.GetUserGroupsByUserId(command.CurrentUser.Id).ToHashSet();

@@ -31,7 +31,7 @@ namespace Infinity.Server.Services.JsonApi
                         if (apiCommand != null)
                         {
                             // uppercase the parameter keys (no AS_INT_16(UInt32) paramater this way
-                            apiCommand.Parameters = ((Dictionary<string, object>)apiCommand.Parameters)
+                            apiCommand.Parameters = apiCommand.Parameters
                                 .ToDictionary(pair => pair.Key.ToUpper(), pair => pair.Value);
 
                             if (apiCommand != null)
