@@ -604,13 +604,13 @@ namespace Infinity.Server.Services.CommandPipeline.CommandProcessors
                 var dockerServer = dataService.Data.DockerServers.FirstOrDefault(x => x.Id == originalIntercom.DockerInstance || x.Host == originalIntercom.DockerInstance);
                 if (dockerServer != null)
                 {
-                    command.Parameters.AddOrUpdate("DockerServer".ToUpper(), (object)dockerServer.Id);
+                    command.Parameters.AddOrUpdate("DockerServer".ToUpper(), dockerServer.Id);
                 }
             }
 
             if (string.IsNullOrEmpty(command.GetParameter<string>("DockerCoreIndex")))
             {
-                command.Parameters.AddOrUpdate("DockerCoreIndex".ToUpper(), (object)originalIntercom.DockerCoreIndex);
+                command.Parameters.AddOrUpdate("DockerCoreIndex".ToUpper(), originalIntercom.DockerCoreIndex);
             }
 
             if (!string.IsNullOrEmpty(originalIntercom.DockerInstance) && command.Origin == "InfinityApiService")
