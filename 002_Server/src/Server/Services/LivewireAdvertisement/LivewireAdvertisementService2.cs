@@ -327,7 +327,7 @@ namespace Infinity.Server.Services.LivewireAdvertisement
             if(config != null && config.LivewireNICs!=null)
             {
                 
-                multicastListenerManager = new MulticastListenerManager(config.LivewireNICs, "239.192.255.3", 4001, _log, _environmentService);
+                multicastListenerManager = new MulticastListenerManager(config.LivewireNICs, LivewireAdvertisementConfiguration.LIVEWIRE_ADVERT_ADDRESS, LivewireAdvertisementConfiguration.ADVERT_PORT, _log, _environmentService);
                 multicastListenerManager.MessageReceived += MulticastListenerManager_MessageReceived;
                 multicastListenerManager.InterfaceAvailable += MulticastListenerManager_InterfaceAvailable;
                 multicastListenerManager.InterfaceLost += MulticastListenerManager_InterfaceLost;
