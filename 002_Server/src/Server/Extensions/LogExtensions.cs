@@ -33,10 +33,7 @@ namespace Infinity.Server
                 return LevelAlias.Off;
             }
 
-            var t = Enum.Parse(typeof(LogEventLevel), logLevel);
-            var enumLogLevel = (LogEventLevel)t;
-
-            return enumLogLevel;
+            return (LogEventLevel)Enum.Parse(typeof(LogEventLevel), logLevel);
         }
     }
 }

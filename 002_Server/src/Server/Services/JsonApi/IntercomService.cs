@@ -52,9 +52,7 @@ namespace Infinity.Server.Services.JsonApi
 
         private async Task<object?> ActionCommand(ApiCommand command)
         {
-            var c = await commandPipelineService.EnqueueAndWaitForCompletionAsync(command, this);
-            
-            return c;
+            return await commandPipelineService.EnqueueAndWaitForCompletionAsync(command, this);
         }        
     }
 }

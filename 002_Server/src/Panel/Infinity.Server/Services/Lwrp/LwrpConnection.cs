@@ -389,8 +389,7 @@ namespace Infinity.Server.Services.Lwrp
 
         static string ProcessString(byte[] data)
         {
-            string str = Encoding.UTF8.GetString(data);
-            return str.Trim().Replace("\r", string.Empty).Replace("\n", string.Empty);
+            return Encoding.UTF8.GetString(data).Trim().Replace("\r", string.Empty).Replace("\n", string.Empty);
         }
     }
 }

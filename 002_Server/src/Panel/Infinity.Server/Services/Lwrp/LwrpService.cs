@@ -249,8 +249,7 @@ namespace Infinity.Server.Services.Lwrp
 
         public void RemoveLwrpClient(IPAddress ipAddress, int port)
         {
-            string str = ipAddress.ToString();
-            RemoveLwrpClient((str, port));
+            RemoveLwrpClient((ipAddress.ToString(), port));
         }
 
         public void RemoveLwrpClient((string, int) endpoint)
