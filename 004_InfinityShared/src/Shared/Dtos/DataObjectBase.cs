@@ -272,8 +272,7 @@ public abstract partial class DataObjectBase : IDataObject, INamed
                                             t.GetGenericTypeDefinition() == typeof(List<>)
                                             && value3.StartsWith('[') && value3.EndsWith(']'))
                                         {
-                                            var value2 = value3;
-                                            value3 = value2.Substring(1, value2.Length - 2);
+                                            value3 = value3.Substring(1, value3.Length - 2);
                                             string[] values5 =
                                                 value3.Split(',', StringSplitOptions.RemoveEmptyEntries);
                                             if (pi.GetValue(this) is List<string> l && values5 is { Length: > 0 })
@@ -292,8 +291,7 @@ public abstract partial class DataObjectBase : IDataObject, INamed
                                                  "System.Collections.Generic.Dictionary`2"
                                                  && value3.StartsWith('{') && value3.EndsWith('}'))
                                         {
-                                            var value2 = value3;
-                                            value3 = value2.Substring(1, value2.Length - 2);
+                                            value3 = value3.Substring(1, value3.Length - 2);
                                             string[] values7 =
                                                 value3.Split(',', StringSplitOptions.RemoveEmptyEntries);
                                             if (pi.GetValue(this) is List<string> l && values7 is { Length: > 0 })
