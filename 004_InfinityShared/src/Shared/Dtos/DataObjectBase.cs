@@ -97,12 +97,12 @@ public abstract partial class DataObjectBase : IDataObject, INamed
                 requiredProperties.Add(type,
                     type.GetProperties().Where(prop =>
                         prop.IsDefined(typeof(Required), false)).ToArray());
-                var toArray = type.GetProperties().Where(prop => prop.IsDefined(typeof(GreaterThan), false))
+                var propertiesWithGreaterThan = type.GetProperties().Where(prop => prop.IsDefined(typeof(GreaterThan), false))
                     .ToArray();
-                if (toArray is { Length: > 0 })
+                if (propertiesWithGreaterThan is { Length: > 0 })
                 {
                     var gtas = new List<(PropertyInfo, int)>();
-                    foreach (var prop in toArray)
+                    foreach (var prop in propertiesWithGreaterThan)
                     {
                         if (prop.GetCustomAttribute<GreaterThan>() is { } attribute)
                         {
