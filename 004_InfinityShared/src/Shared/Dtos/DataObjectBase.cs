@@ -120,9 +120,9 @@ public abstract partial class DataObjectBase : IDataObject, INamed
             typeRequiredProperties = requiredProperties[type];
         }
 
-        if (greaterThanProperties.TryGetValue(type, out var value1))
+        if (greaterThanProperties.TryGetValue(type, out var propertiesForType))
         {
-            typeGreaterThanProperties = value1;
+            typeGreaterThanProperties = propertiesForType;
         }
     }
 
