@@ -221,9 +221,9 @@ public abstract partial class DataObjectBase : IDataObject, INamed
                     {
                         if (value.GetType() == typeof(System.Text.Json.JsonElement))
                         {
-                            if (value is System.Text.Json.JsonElement value1)
+                            if (value is System.Text.Json.JsonElement jsonElement)
                             {
-                                var value3 = value1.ToString();
+                                var value3 = jsonElement.ToString();
                                 value3 = value3.Replace("\"", string.Empty);
                                 if (pi.PropertyType.IsEnum || name == "T" || name == "L")
                                 {
