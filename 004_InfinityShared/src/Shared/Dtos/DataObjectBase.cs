@@ -223,17 +223,17 @@ public abstract partial class DataObjectBase : IDataObject, INamed
                         {
                             if (value is System.Text.Json.JsonElement jsonElement)
                             {
-                                var value3 = jsonElement.ToString();
-                                value3 = value3.Replace("\"", string.Empty);
+                                var jsonText = jsonElement.ToString();
+                                jsonText = jsonText.Replace("\"", string.Empty);
                                 if (pi.PropertyType.IsEnum || name == "T" || name == "L")
                                 {
                                     try
                                     {
-                                        if (!string.IsNullOrEmpty(value3))
+                                        if (!string.IsNullOrEmpty(jsonText))
                                         {
                                             if (Nullable.GetUnderlyingType(pi.PropertyType) == null)
                                             {
-                                                var i = Convert.ChangeType(value3,
+                                                var i = Convert.ChangeType(jsonText,
                                                     pi.PropertyType.GetEnumUnderlyingType());
                                                 if (i != null)
                                                 {
@@ -244,7 +244,7 @@ public abstract partial class DataObjectBase : IDataObject, INamed
                                             {
                                                 if (name == "T" || name == "L")
                                                 {
-                                                    var x = (RoleTL)Enum.Parse(typeof(RoleTL), value3);
+                                                    var x = (RoleTL)Enum.Parse(typeof(RoleTL), jsonText);
                                                     pi.SetValue(this,
                                                         x,
                                                         null);
@@ -252,7 +252,7 @@ public abstract partial class DataObjectBase : IDataObject, INamed
                                                 else
                                                 {
                                                     pi.SetValue(this,
-                                                        value3);
+                                                        jsonText);
                                                 }
                                             }
                                         }
@@ -270,11 +270,11 @@ public abstract partial class DataObjectBase : IDataObject, INamed
 
                                         if (t.IsGenericType &&
                                             t.GetGenericTypeDefinition() == typeof(List<>)
-                                            && value3.StartsWith('[') && value3.EndsWith(']'))
+                                            && jsonText.StartsWith('[') && jsonText.EndsWith(']'))
                                         {
-                                            value3 = value3.Substring(1, value3.Length - 2);
+                                            jsonText = jsonText.Substring(1, jsonText.Length - 2);
                                             string[] values5 =
-                                                value3.Split(',', StringSplitOptions.RemoveEmptyEntries);
+                                                jsonText.Split(',', StringSplitOptions.RemoveEmptyEntries);
                                             if (pi.GetValue(this) is List<string> l && values5 is { Length: > 0 })
                                             {
                                                 foreach (var item in values5)
@@ -289,11 +289,11 @@ public abstract partial class DataObjectBase : IDataObject, INamed
                                         }
                                         else if (t.IsGenericType && t.GetGenericTypeDefinition().FullName ==
                                                  "System.Collections.Generic.Dictionary`2"
-                                                 && value3.StartsWith('{') && value3.EndsWith('}'))
+                                                 && jsonText.StartsWith('{') && jsonText.EndsWith('}'))
                                         {
-                                            value3 = value3.Substring(1, value3.Length - 2);
+                                            jsonText = jsonText.Substring(1, jsonText.Length - 2);
                                             string[] values7 =
-                                                value3.Split(',', StringSplitOptions.RemoveEmptyEntries);
+                                                jsonText.Split(',', StringSplitOptions.RemoveEmptyEntries);
                                             if (pi.GetValue(this) is List<string> l && values7 is { Length: > 0 })
                                             {
                                                 foreach (var item in values7)
@@ -310,7 +310,7 @@ public abstract partial class DataObjectBase : IDataObject, INamed
                                                 if (pi.GetValue(this) is Dictionary<int, List<string>> d &&
                                                     values7 is { Length: > 0 })
                                                 {
-                                                    foreach (Match match in MyRegex().Matches(value3))
+                                                    foreach (Match match in MyRegex().Matches(jsonText))
                                                     {
                                                         int key = int.Parse(match.Groups[1].Value);
                                                         List<string> stringList =
@@ -324,7 +324,7 @@ public abstract partial class DataObjectBase : IDataObject, INamed
                                         }
                                         else
                                         {
-                                            var value4 = value3 == "\"\"" ? null : Convert.ChangeType(value3, t);
+                                            var value4 = jsonText == "\"\"" ? null : Convert.ChangeType(jsonText, t);
                                             if (value4 != null)
                                             {
                                                 pi.SetValue(this, value4);
