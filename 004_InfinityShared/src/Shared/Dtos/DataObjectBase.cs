@@ -273,11 +273,11 @@ public abstract partial class DataObjectBase : IDataObject, INamed
                                             && jsonText.StartsWith('[') && jsonText.EndsWith(']'))
                                         {
                                             jsonText = jsonText.Substring(1, jsonText.Length - 2);
-                                            string[] values5 =
+                                            string[] items =
                                                 jsonText.Split(',', StringSplitOptions.RemoveEmptyEntries);
-                                            if (pi.GetValue(this) is List<string> l && values5 is { Length: > 0 })
+                                            if (pi.GetValue(this) is List<string> l && items is { Length: > 0 })
                                             {
-                                                foreach (var item in values5)
+                                                foreach (var item in items)
                                                 {
                                                     if (!l.Contains(item))
                                                     {
@@ -292,11 +292,11 @@ public abstract partial class DataObjectBase : IDataObject, INamed
                                                  && jsonText.StartsWith('{') && jsonText.EndsWith('}'))
                                         {
                                             jsonText = jsonText.Substring(1, jsonText.Length - 2);
-                                            string[] values7 =
+                                            string[] items =
                                                 jsonText.Split(',', StringSplitOptions.RemoveEmptyEntries);
-                                            if (pi.GetValue(this) is List<string> l && values7 is { Length: > 0 })
+                                            if (pi.GetValue(this) is List<string> l && items is { Length: > 0 })
                                             {
-                                                foreach (var item in values7)
+                                                foreach (var item in items)
                                                 {
                                                     if (!l.Contains(item))
                                                     {
@@ -308,7 +308,7 @@ public abstract partial class DataObjectBase : IDataObject, INamed
                                             else
                                             {
                                                 if (pi.GetValue(this) is Dictionary<int, List<string>> d &&
-                                                    values7 is { Length: > 0 })
+                                                    items is { Length: > 0 })
                                                 {
                                                     foreach (Match match in MyRegex().Matches(jsonText))
                                                     {
