@@ -324,10 +324,10 @@ public abstract partial class DataObjectBase : IDataObject, INamed
                                         }
                                         else
                                         {
-                                            var value4 = jsonText == "\"\"" ? null : Convert.ChangeType(jsonText, t);
-                                            if (value4 != null)
+                                            var convertedValue = jsonText == "\"\"" ? null : Convert.ChangeType(jsonText, t);
+                                            if (convertedValue != null)
                                             {
-                                                pi.SetValue(this, value4);
+                                                pi.SetValue(this, convertedValue);
                                             }
                                         }
                                     }
@@ -361,13 +361,13 @@ public abstract partial class DataObjectBase : IDataObject, INamed
 
                                         if (t.IsEnum)
                                         {
-                                            var value1 = Enum.Parse(t, value.ToString());
-                                            pi.SetValue(this, value1);
+                                            var convertedValue = Enum.Parse(t, value.ToString());
+                                            pi.SetValue(this, convertedValue);
                                         }
                                         else
                                         {
-                                            var value1 = Convert.ChangeType(value, t);
-                                            pi.SetValue(this, value1);
+                                            var convertedValue = Convert.ChangeType(value, t);
+                                            pi.SetValue(this, convertedValue);
                                         }
                                     }
                                     catch
@@ -377,8 +377,8 @@ public abstract partial class DataObjectBase : IDataObject, INamed
                                             try
                                             {
                                                 var t = Nullable.GetUnderlyingType(pi.PropertyType) ?? pi.PropertyType;
-                                                var value1 = Convert.ChangeType(value, t);
-                                                pi.SetValue(this, value1);
+                                                var convertedValue = Convert.ChangeType(value, t);
+                                                pi.SetValue(this, convertedValue);
                                             }
                                             catch
                                             {
