@@ -224,7 +224,7 @@ public static class CommandProcessorHelpers
         return results.Success;
     }
 
-    private static async Task ReleaseGroupFromUserGroups<T>(ICommand command, DataService dataService, SecurityService securityService, CommandPipelineService commandPipelineService, T newObject) where T : IDataObject
+    private static async Task ReleaseGroupFromUserGroups<T>(ICommand command, DataService dataService, SecurityService securityService, CommandPipelineService commandPipelineService, T removedObject) where T : IDataObject
     {
         var canUpdate = securityService.IsAuthorized(new ApiCommand { Id = command.Id, CommandOperator = CommandOperators.Update, CommandString = command.CommandString, Origin = command.Origin, CurrentUser = command.CurrentUser, Parameters = command.Parameters, IsTransactionCommand = command.IsTransactionCommand, Meta = command.Meta, HasError = command.HasError, RequiresDataRefresh = command.RequiresDataRefresh, SupressBroadcast = command.SupressBroadcast });
         if (canUpdate && !string.IsNullOrEmpty(command.CurrentUser?.Id))
@@ -232,12 +232,12 @@ public static class CommandProcessorHelpers
             var existingGroups = dataService.Data.UserGroups.GetUserGroupsByUserId(command.CurrentUser.Id).ToHashSet();
             if (existingGroups != null && existingGroups.Count > 0)
                 foreach (var g in existingGroups)
-                    if (g != null && !string.IsNullOrEmpty(g.Id) && newObject != null && !string.IsNullOrEmpty(newObject.Id))
-                        await commandPipelineService.ExecuteCommandAsync(ApiCommandHelpers.Release(ApiCommandHelpers.UserGroup(ApiCommand.Create(), g.Id), typeof(T).Name, newObject.Id), command.Origin);
+                    if (g != null && !string.IsNullOrEmpty(g.Id) && removedObject != null && !string.IsNullOrEmpty(removedObject.Id))
+                        await commandPipelineService.ExecuteCommandAsync(ApiCommandHelpers.Release(ApiCommandHelpers.UserGroup(ApiCommand.Create(), g.Id), typeof(T).Name, removedObject.Id), command.Origin);
         }
     }
 
-    private static (bool Success, T? newObject) RemoveNonSceneMember<T>(List<T> list, string? id) where T : IDataObject
+    private static (bool Success, T? removedObject) RemoveNonSceneMember<T>(List<T> list, string? id) where T : IDataObject
     {
         bool success = false;
         var obj = list.FirstOrDefault(x => x.Id == id);
@@ -249,7 +249,7 @@ public static class CommandProcessorHelpers
         return (success, obj);
     }
 
-    private static (bool Success, T? newObject) RemoveSceneMember<T>(List<T> list, string? id, string? sceneId) where T : IDataObject
+    private static (bool Success, T? removedObject) RemoveSceneMember<T>(List<T> list, string? id, string? sceneId) where T : IDataObject
     {
         bool success = false;
         var obj = list.FirstOrDefault(x => x.Id == id && ((ISceneMember)x).SceneId == sceneId);
