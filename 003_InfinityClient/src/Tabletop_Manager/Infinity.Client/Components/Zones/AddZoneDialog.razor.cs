@@ -6,14 +6,14 @@ using Infinity.Shared.Helpers;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.Extensions.Localization;
-using zzz = Infinity.Client.ResourceFiles;
+using Infinity.Client.ResourceFiles;
 
 namespace Infinity.Client.Components.Zones
 {
     public class AddZoneDialog : ComponentBase
     {
         [Inject]
-        private IStringLocalizer<zzz.Resource> localizer { get; set; }
+        private IStringLocalizer<Resource> localizer { get; set; }
 
         [Inject]
         private StateService stateService { get; set; }
@@ -31,7 +31,7 @@ namespace Infinity.Client.Components.Zones
         {
             builder.OpenComponent<AddCancelDialog>(0);
             builder.AddComponentParameter(1, "OnAddClick", EventCallback.Factory.Create<Task>(this, Add));
-            builder.AddComponentParameter(2, "Title", $"{localizer[zzz.Resource.add]} {localizer[zzz.Resource.zone]}");
+            builder.AddComponentParameter(2, "Title", $"{localizer[Resource.add]} {localizer[Resource.zone]}");
             builder.AddAttribute(3, "ChildContent", (RenderFragment)(content =>
             {
                 content.OpenElement(4, "div");
@@ -43,7 +43,7 @@ namespace Infinity.Client.Components.Zones
                 content.OpenElement(8, "label");
                 content.AddAttribute(9, "class", "min-w-[180px] text-right pr-4");
                 content.AddAttribute(10, "for", "name");
-                content.AddContent(11, (string)localizer[zzz.Resource.name]);
+                content.AddContent(11, (string)localizer[Resource.name]);
                 content.CloseElement();
 
                 content.AddMarkupContent(12, "\n            ");
