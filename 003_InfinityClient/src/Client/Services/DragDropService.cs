@@ -338,14 +338,14 @@ namespace Infinity.Client.Services
 
     public class LoggingService
     {
-        IJSInProcessRuntime abc;
+        IJSInProcessRuntime jsRuntime;
         public LoggingService(IJSInProcessRuntime js)
         {
-            abc = js;
+            jsRuntime = js;
         }
         public async void Write(string message)
         {
-            await abc.InvokeVoidAsync("console.log", message);
+            await jsRuntime.InvokeVoidAsync("console.log", message);
         }
     }
 
