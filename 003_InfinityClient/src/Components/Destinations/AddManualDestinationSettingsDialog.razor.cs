@@ -185,22 +185,22 @@ namespace Infinity.Client.Components.Destinations
                     var channelString = lines.FirstOrDefault(x => x.ToLower().StartsWith(C_IN_STRING.ToLower()));
                     if (!string.IsNullOrEmpty(channelString))
                     {
-                        var addb = new StringBuilder();
+                        var address = new StringBuilder();
                         for (int i = C_IN_STRING.Length + 1; i < channelString.Length; i++)
                         {
                             var c = channelString[i];
                             if (char.IsNumber(c) || c == '.')
                             {
-                                addb.Append(c);
+                                address.Append(c);
                             }
                             else
                             {
                                 break;
                             }
                         }
-                        if (addb.Length > 0)
+                        if (address.Length > 0)
                         {
-                            OnAddressChanged(new ChangeEventArgs { Value = addb.ToString() });
+                            OnAddressChanged(new ChangeEventArgs { Value = address.ToString() });
                             multicastAddress = Data.MulticastAddress;
                         }
                     }
