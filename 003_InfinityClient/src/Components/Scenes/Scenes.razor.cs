@@ -33,7 +33,7 @@ namespace Infinity.Client.Components.Scenes
             await SelectedItemChanged.InvokeAsync(SelectedItem);
         }
 
-        private async Task UpdateZone()
+        private async Task UpdateScene()
         {
             if (stateService.SelectedScene is not null)
             {

@@ -101,7 +101,7 @@ namespace Infinity.Client.Components.Scenes
             return dataService.Data.Scenes.Where(x => ids.Contains(x.Id)).ToList();
         }
 
-        private async Task UpdateZone()
+        private async Task UpdateScene()
         {
             if (stateService.SelectedScene != null)
             {
