@@ -150,8 +150,7 @@ if(!IsNewUser() && this.User.IsLockedOut) {
 
         private string GetPasswordInputIcon()
         {
-            var icon = passwordInputType == "password" ? "show" : "hide";
-            return icon;
+            return passwordInputType == "password" ? "show" : "hide";
         }
         
         private void TogglePasswordVisibility()

@@ -353,7 +353,6 @@ namespace Infinity.Client.Components
                     }
 
                     SelectedItems = temp.ToList();
-                    var c = SelectedItems.Count;
                 }
                 else if (item != null)
                 {
