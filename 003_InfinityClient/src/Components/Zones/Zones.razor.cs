@@ -428,7 +428,7 @@ namespace Infinity.Client.Components.Zones
 
                             if (stateService.FilterSelectedZone != null)
                             {
-                                if (stateService.FilterSelectedZone is not null) if (stateService.FilterSelectedZone.OfType<Shared.Dtos.Zone>().Any(z => zonesToDelete.Any(x => x.Id == ((Shared.Dtos.Zone)z).Id)))
+                                if (stateService.FilterSelectedZone is not null) if (stateService.FilterSelectedZone.OfType<Shared.Dtos.Zone>().Any(z => zonesToDelete.Any(x => x.Id == z.Id)))
                                         stateService.FilterSelectedZone = null;
                             }
 
@@ -450,7 +450,7 @@ namespace Infinity.Client.Components.Zones
 
                             if (stateService.FilterSelectedZone != null)
                             {
-                                if (stateService.FilterSelectedZone is not null) if (stateService.FilterSelectedZone.OfType<Shared.Dtos.Zone>().Any(z => zonesToDelete.Select(x => x.Id).Contains(((Shared.Dtos.Zone)z).Id)))
+                                if (stateService.FilterSelectedZone is not null) if (stateService.FilterSelectedZone.OfType<Shared.Dtos.Zone>().Any(z => zonesToDelete.Select(x => x.Id).Contains(z.Id)))
                                         stateService.FilterSelectedZone = null;
                             }
 

@@ -188,7 +188,7 @@ namespace Infinity.Client.Components.Devices
 
         async Task OnDrop(DragEventArgs e)
         {
-            if (Data != null && dragDropService.DraggedItem as Shared.Dtos.Intercom is Shared.Dtos.Intercom draggedIntercom)
+            if (Data != null && dragDropService.DraggedItem is Shared.Dtos.Intercom draggedIntercom)
             {
                 if (draggedIntercom != null && !string.IsNullOrEmpty(draggedIntercom.Id))
                 {
@@ -214,7 +214,7 @@ namespace Infinity.Client.Components.Devices
                     }
                 }
             }
-            else if (Data != null && dragDropService.DraggedItem as Shared.Dtos.ExpansionPanel is Shared.Dtos.ExpansionPanel expPanel)
+            else if (Data != null && dragDropService.DraggedItem is Shared.Dtos.ExpansionPanel expPanel)
             {
 
                 Shared.Dtos.Intercom intercom = (Shared.Dtos.Intercom)Data;

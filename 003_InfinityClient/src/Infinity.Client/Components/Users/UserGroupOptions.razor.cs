@@ -197,7 +197,7 @@ namespace Infinity.Client.Components.Users
         {
             if (UserGroup != null)
             {
-                await apiService!.SendCommandAsync(ApiCommandHelpers.Update(ApiCommandHelpers.UserGroup(ApiCommand.Create(), UserGroup.Id), UserGroup as Shared.Dtos.UserGroup));
+                await apiService!.SendCommandAsync(ApiCommandHelpers.Update(ApiCommandHelpers.UserGroup(ApiCommand.Create(), UserGroup.Id), UserGroup));
             }
         }
     }

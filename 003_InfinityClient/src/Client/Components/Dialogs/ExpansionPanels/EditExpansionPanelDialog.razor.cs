@@ -112,10 +112,10 @@ public class EditExpansionPanelDialog : ComponentBase
     {
         if (Data != null)
         {
-            await apiService.SendCommandAsync((ICommand)ApiCommandHelpers.Update(ApiCommandHelpers.ExpansionPanel(ApiCommand.Create(), Data.Id), (IDataObject)Data));
+            await apiService.SendCommandAsync(ApiCommandHelpers.Update(ApiCommandHelpers.ExpansionPanel(ApiCommand.Create(), Data.Id), Data));
             Shared.Dtos.Firmware dataObject = stateService.SelectedFirmware as Shared.Dtos.Firmware;
             if (dataObject != null && Data.Firmware != dataObject.Version)
-                await apiService.SendCommandAsync((ICommand)ApiCommandHelpers.AddParameters(ApiCommandHelpers.System(ApiCommand.Create(), "SETFIRMWARE"), "EXPANSIONPANEL", (object)Data.Id, "VERSION", (object)dataObject?.Version));
+                await apiService.SendCommandAsync(ApiCommandHelpers.AddParameters(ApiCommandHelpers.System(ApiCommand.Create(), "SETFIRMWARE"), "EXPANSIONPANEL", Data.Id, "VERSION", dataObject?.Version));
         }
     }
 }
