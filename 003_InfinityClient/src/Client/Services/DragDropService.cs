@@ -201,7 +201,7 @@ namespace Infinity.Client.Services
                 return;
             }
 
-            if (targetKey.Index == -10 && newItem is Source)
+            if (targetKey.Index == DeviceLayoutService.PROGRAM_SOURCE && newItem is Source)
             {
                 await AddSourceToKey(intercomId, sceneId, assignmentId);
             }
