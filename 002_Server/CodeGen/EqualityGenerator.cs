@@ -7,7 +7,7 @@ namespace Infinity.CodeGen
 {
     /// <summary>
     /// Writes Equals/GetHashCode over the public properties of each partial class marked [GenerateEqualityMethod]
-    /// that does not override Equals itself (the form of src/Shared/DataClasses.Gen.cs). Collections compare item by item.
+    /// that does not override Equals itself (the form of src/Infinity.Server/Services/IntercomApi/Audio.Gen.cs). Collections compare item by item.
     /// </summary>
     [Generator]
     public sealed class EqualityGenerator : IIncrementalGenerator
