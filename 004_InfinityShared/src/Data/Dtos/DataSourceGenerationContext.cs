@@ -1,7 +1,0 @@
-using System.Text.Json;
-using System.Text.Json.Serialization;
-
-namespace Infinity.Shared.Dtos;
-
-[JsonSerializable(typeof(Data))]
-public partial class DataSourceGen : JsonSerializerContext;
