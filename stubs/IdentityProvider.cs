@@ -160,7 +160,7 @@ public static class IdentityProvider
 		{
 			Directory.CreateDirectory(dir);
 			using var rsa = RSA.Create(2048);
-			var request = new CertificateRequest("CN=localhost", rsa, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+			var request = new CertificateRequest("CN=Infinity identity provider stand-in", rsa, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
 			var names = new SubjectAlternativeNameBuilder();
 			names.AddDnsName("localhost");
 			names.AddIpAddress(IPAddress.Loopback);
