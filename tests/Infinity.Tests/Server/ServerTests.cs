@@ -130,6 +130,17 @@ public class ServerTests : ServerTestBase
     }
 
     [Fact]
+    public async Task TokenSignedWithAnotherLoginKeyIsSentBackToTheLogin()
+    {
+        using var client = CreateClient(out var cookies);
+        cookies.Add(client.BaseAddress!, new Cookie("Infinity.Dashboard.jwtToken", Jwt.GenerateJwtToken("the login key of another Infinity server", "https://auth.example", "https://portal.auth.example", TimeSpan.FromMinutes(5), "admin")));
+
+        var negotiate = await client.PostAsync("apiservice/negotiate?negotiateVersion=1", null);
+
+        Assert.Equal(HttpStatusCode.Unauthorized, negotiate.StatusCode);
+    }
+
+    [Fact]
     public async Task HubLoginWithTheLoginPagesTokenAnswersWithThatUser()
     {
         using var client = CreateClient(out var cookies);

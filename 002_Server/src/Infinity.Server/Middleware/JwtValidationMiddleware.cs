@@ -6,6 +6,7 @@ using System.Text.Json;
 using System.Text;
 using Infinity.Server.Services.InfinityApi;
 using Infinity.Server.Services;
+using Infinity.Server.Services.CommandPipeline.CommandProcessors;
 
 namespace Infinity.Server.Middleware
 {
@@ -72,7 +73,8 @@ namespace Infinity.Server.Middleware
                 if (!string.IsNullOrEmpty(jwt))
                 {
                     var parts = jwt.Split('.');
-                    if (parts.Length == 3)
+                    var security = context.RequestServices.GetServices<ICommandProcessor>().OfType<SecurityCommandProcessor>().Single();
+                    if (parts.Length == 3 && (security.IsAuth0Token(jwt) ? await security.ValidateAuth0Token(jwt) != null : Jwt.DecodeJwtToken(jwt, configuration.GetValue<string>("Secrets:Login")!) != null))
                     {
                         var payload = parts[1];
                         // pad

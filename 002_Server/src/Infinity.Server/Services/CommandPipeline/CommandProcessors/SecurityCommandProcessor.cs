@@ -151,7 +151,7 @@ public class SecurityCommandProcessor(DataService dataService, IServiceProvider 
         }
     }
 
-    private bool IsAuth0Token(string token)
+    internal bool IsAuth0Token(string token)
     {
         var parts = token.Split('.');
         if (parts.Length != 3) return false;
@@ -168,7 +168,7 @@ public class SecurityCommandProcessor(DataService dataService, IServiceProvider 
         return base64.PadRight(base64.Length + (4 - base64.Length % 4) % 4, '=');
     }
 
-    private async Task<ClaimsPrincipal?> ValidateAuth0Token(string token)
+    internal async Task<ClaimsPrincipal?> ValidateAuth0Token(string token)
     {
         var authority = _configuration["Auth0:Authority"];
         var audience = _configuration["Auth0:Audience"];
