@@ -79,4 +79,18 @@ public class ClientTests
 
         Assert.Equal(["s1"], list.Instance.SelectedItems.Select(x => x.Id));
     }
+
+    [Fact]
+    public void SearchingTheExpansionsListsOnlyThoseWhoseNameHoldsTheText()
+    {
+        using var context = new BunitContext();
+        context.JSInterop.Mode = JSRuntimeMode.Loose;
+        context.Services.AddSingleton(new HttpClient { BaseAddress = new Uri("http://localhost/") });
+        context.Services.AddClientServices();
+        var list = context.Render<Infinity.Client.Components.Devices.Expansions>(p => p.Add(x => x.Data, [new ExpansionPanel { Id = "e1", Name = "Studio A" }, new ExpansionPanel { Id = "e2", Name = "Newsroom" }]));
+
+        list.Find("input").Input("news");
+
+        Assert.Equal(["e2"], list.FindComponents<DtoVisualizer>().Select(x => x.Instance.Data!.Id));
+    }
 }

@@ -53,7 +53,7 @@ namespace Infinity.Client.Components.Devices
             {
                 if (Data != null)
                 {
-                    foreach (var expansion in Data)
+                    foreach (var expansion in Data.Where(x => string.IsNullOrEmpty(SearchCriteria) || (!string.IsNullOrEmpty(x.Name) && x.Name.Contains(SearchCriteria, StringComparison.InvariantCultureIgnoreCase))))
                     {
                         listBuilder.OpenElement(20, "div");
                         listBuilder.AddAttribute(21, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, e => OnClick(expansion, e)));
