@@ -416,7 +416,7 @@ namespace Infinity.Shared.Helpers
         }
         public static ApiCommand IsDeferredCommand(this ApiCommand apiCommand, bool isTransaction)
         {
-            apiCommand.IsTransactionCommand = isTransaction;
+            apiCommand.IsDefferedCommand = isTransaction;
             return apiCommand;
         }
         public static ApiCommand Adopt(this ApiCommand apiCommand)
